@@ -188,16 +188,16 @@ namespace TalteVik.Domain.StaticValues
 
             // Null keys become empty strings here, so entries built by Make never carry null text.
             return new ParameterInfo(
-                no: no,
-                numericRange: numericRange,
-                rangeJa: rangeKey ?? "",
-                defJa: defKey ?? "",
-                uiHint: hint,
-                nameJa: nameKey ?? "",
-                descJa: descKey ?? "",
-                support: support,
-                group: g,
-                groupSortOrder: sortOrder);
+                CanonicalNo: no,
+                NumericRange: numericRange,
+                RangeDisplayey: rangeKey ?? "",
+                DefaultDisplayKey: defKey ?? "",
+                Hint: hint,
+                NameKey: nameKey ?? "",
+                DescriptionKey: descKey ?? "",
+                Support: support,
+                Group: g,
+                GroupSortOrder: sortOrder);
         }
 
         public static ParameterInfo ResolveOrReserved(int canonicalNo, ParameterInfoContext ctx)
@@ -276,16 +276,16 @@ namespace TalteVik.Domain.StaticValues
         {
             var g = InferGroup(canonicalNo);
             return new ParameterInfo(
-                no: canonicalNo,
-                numericRange: null,
-                rangeJa: "",
-                defJa: "",
-                uiHint: UiHint.Hidden,
-                nameJa: "",
-                descJa: "",
-                support: SupportIf.None,
-                group: g,
-                groupSortOrder: GroupOrder(g));
+                CanonicalNo: canonicalNo,
+                NumericRange: null,
+                RangeDisplayey: "",
+                DefaultDisplayKey: "",
+                Hint: UiHint.Hidden,
+                NameKey: "",
+                DescriptionKey: "",
+                Support: SupportIf.None,
+                Group: g,
+                GroupSortOrder: GroupOrder(g));
         }
 
         /// <summary>
