@@ -275,24 +275,6 @@ internal static class MotorSpecCatalogGenerator
         {
             RenderSpecRow(sb, specRows[i], i == specRows.Count - 1);
         }
-        sb.AppendLine("            };");
-        sb.AppendLine();
-        sb.AppendLine("        private static partial IReadOnlyList<ModelEntry> LoadGeneratedModels()");
-        sb.AppendLine("            => new ModelEntry[]");
-        sb.AppendLine("            {");
-        for (int i = 0; i < modelRows.Count; i++)
-        {
-            RenderModelRow(sb, modelRows[i], i == modelRows.Count - 1);
-        }
-        sb.AppendLine("            };");
-        sb.AppendLine();
-        sb.AppendLine("        private static partial IReadOnlyList<FirmwarePatch> LoadGeneratedPatches()");
-        sb.AppendLine("            => new FirmwarePatch[]");
-        sb.AppendLine("            {");
-        for (int i = 0; i < patchRows.Count; i++)
-        {
-            RenderPatchRow(sb, patchRows[i], i == patchRows.Count - 1);
-        }
         sb.AppendLine("            };\n    }");
         sb.AppendLine("}");
 

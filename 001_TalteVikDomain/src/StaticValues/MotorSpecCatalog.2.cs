@@ -69,6 +69,12 @@ public static partial class MotorSpecCatalog
     public static IReadOnlyList<string> ManufacturerItems => _manufacturerItems;
 
     /// <summary>
+    /// One spec per model and feedback kind, generated from MotorSpecCatalog.xlsx into
+    /// MotorSpecCatalog.Generated.cs by tools/MotorSpecCatalogGenerator.
+    /// </summary>
+    private static partial IReadOnlyList<MotorSpec> LoadGeneratedSpecs();
+
+    /// <summary>
     /// Returns the models in display order, RALREVAN first, then NPM. The first argument does not
     /// follow list order, while the sixth counts 0 to 76 along the list. For example, the fifth
     /// entry (MDH-2006) has first argument 6 and sixth argument 4, because MDH models are slotted

@@ -65,7 +65,7 @@ public static partial class MotorSpecCatalog
 
         foreach (var entry in _models.OrderBy(x => x.DisplayOrder).ThenBy(x => x.ModelNo))
         {
-            // A model with no specs is still listed, with no required feedback. No normal resolve
+            // A model with no specs is still listed, with no preferred feedback. No normal resolve
             // rule exists for it, so TryResolve returns false for that model.
             if (!_feedbacksByModel.TryGetValue(entry.ModelNo, out var feedbacks) || feedbacks.Count == 0)
             {
@@ -76,14 +76,14 @@ public static partial class MotorSpecCatalog
                     Size: entry.Size,
                     FullName: entry.FullName,
                     DisplayOrder: entry.DisplayOrder,
-                    RequiredFeedback: null));
+                    PreferredFeedback: null));
                 continue;
             }
 
-            // A Mitsubishi MDS-13 model is split into one row per feedback kind, and each row
-            // carries that kind as RequiredFeedback. For example, Size "20" with Optical gives
+            // A RALREVAN MDS-13 model is split into one row per feedback kind, and each row
+            // carries that kind as PreferredFeedback. For example, Size "20" with Optical gives
             // FullName "MDS-13(Opt)20". Both rows share the same ModelNo.
-            if (entry.Manufacturer == Manufacturer.MITSUBISHI &&
+            if (entry.Manufacturer == Manufacturer.RALREVAN &&
                 string.Equals(entry.Series, "MDS-13", StringComparison.Ordinal))
             {
                 if (feedbacks.Contains(MotorFeedbackKind.Optical))
@@ -97,7 +97,7 @@ public static partial class MotorSpecCatalog
                         Size: entry.Size,
                         FullName: selOptFullName,
                         DisplayOrder: entry.DisplayOrder,
-                        RequiredFeedback: MotorFeedbackKind.Optical));
+                        PreferredFeedback: MotorFeedbackKind.Optical));
                 }
 
                 if (feedbacks.Contains(MotorFeedbackKind.Magnetic))
@@ -111,7 +111,7 @@ public static partial class MotorSpecCatalog
                         Size: entry.Size,
                         FullName: selMagFullName,
                         DisplayOrder: entry.DisplayOrder,
-                        RequiredFeedback: MotorFeedbackKind.Magnetic));
+                        PreferredFeedback: MotorFeedbackKind.Magnetic));
                 }
 
                 // If an MDS-13 model has specs but neither Optical nor Magnetic, this continue
@@ -127,7 +127,7 @@ public static partial class MotorSpecCatalog
                 Size: entry.Size,
                 FullName: entry.FullName,
                 DisplayOrder: entry.DisplayOrder,
-                RequiredFeedback: null));
+                PreferredFeedback: null));
         }
 
         return list;
@@ -549,11 +549,4 @@ public static partial class MotorSpecCatalog
     private readonly record struct MotorSpecKey(
         int MotorModelNo,
         MotorFeedbackKind Feedback);
-
-    public sealed partial record MotorElectricalSpec(
-        double LineToLineResistanceOhm,
-        double LineToLineInductanceDH,
-        double LineToLineInductanceQH,
-        double FluxLinkageWb
-    );
 }

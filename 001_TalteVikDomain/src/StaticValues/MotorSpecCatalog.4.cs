@@ -4,7 +4,7 @@ namespace TalteVik.Domain.StaticValues
     /// 모터별 사양 데이터 정의 (전기/기계/열/한계/Gain/AutoTuning)
     /// JSON 직렬화를 위해 POCO 형태로 구성
     /// </summary>
-    public static class MotorSpecCatalog
+    public static partial class MotorSpecCatalog
     {
         #region MotorElectricalSpec
         /// <summary>
@@ -108,7 +108,7 @@ namespace TalteVik.Domain.StaticValues
         /// <param name="AT_660_AddSearchHz">검색 추가 Hz (660/AddSearchHz)</param>
         /// <param name="AT_677_Vsearch_PgainMin">Vsearch P 게인 최소값 (677/Vsearch_PgainMin)</param>
         /// <param name="AT_678_Vsearch_IgainMin">Vsearch I 게인 최소값 (678/Vsearch_IgainMin)</param>
-        public sealed record AutoTuneSet(
+        public sealed partial record AutoTuneSet(
             int AT_618_L_voltRate,
             int AT_619_L_voltInit,
             int AT_624_PHI_ampVolt,
@@ -121,7 +121,10 @@ namespace TalteVik.Domain.StaticValues
             int AT_659_StartSearchHz,
             int AT_660_AddSearchHz,
             int AT_677_Vsearch_PgainMin,
-            int AT_678_Vsearch_IgainMin);
+            int AT_678_Vsearch_IgainMin)
+        {
+            private int my = AT_678_Vsearch_IgainMin;
+        }
         #endregion
     }
 }
