@@ -17,7 +17,7 @@ using TalteVik.Domain.Language;
 using TalteVik.Domain.Repositories.Drivers;
 using TalteVik.Domain.Repositories.Sessions;
 using TalteVik.Domain.StaticValues;
-using TalteVik.Domain.StaticValues.DefList;
+using static TalteVik.Domain.StaticValues.DefList;
 using TalteVik.Domain.ValueObjects;
 using TalteVik.Domain.ValueObjects.Drivers;
 

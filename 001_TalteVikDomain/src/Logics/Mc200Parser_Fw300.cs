@@ -1,7 +1,7 @@
 /*
  * Specializes the MC200 polling parser for FW3.00 by supplying only its firmware branch.
  */
-using TalteVik.Domain.ValueObjects.Drivers.FirmwareVersion;
+using static TalteVik.Domain.ValueObjects.Drivers.FirmwareVersion;
 
 namespace TalteVik.Domain.Logics;
 

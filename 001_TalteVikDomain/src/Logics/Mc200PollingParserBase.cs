@@ -8,10 +8,10 @@
  * One instance should therefore follow a single stream in order.
  */
 using TalteVik.Domain.StaticValues;
-using TalteVik.Domain.StaticValues.AppRuntimeConfig;
-using TalteVik.Domain.StaticValues.DefList;
+using static TalteVik.Domain.StaticValues.AppRuntimeConfig;
+using static TalteVik.Domain.StaticValues.DefList;
 using TalteVik.Domain.ValueObjects.Drivers;
-using TalteVik.Domain.ValueObjects.Drivers.FirmwareVersion;
+using static TalteVik.Domain.ValueObjects.Drivers.FirmwareVersion;
 using System;
 using System.Globalization;
 
@@ -414,12 +414,12 @@ public abstract class Mc200PollingParserBase
         var decoded = Fw300StatusAlarmCodec.DecodeDriverStatus426(stRaw);
         // サーボオン状態を保持する。
         _servoOnKnown = true;
-        _servoOn = decoded.ServoOn;
+        _servoOn = decoded.ReverseLag;
         // Decoded status fields fill the leading slots: elapsed time, servo-on, zero-speed, the
         // blacked flag and the warning flag.
         snap = new DriverSnapshot(
             snap, utc,
-            decoded.PosTimeElapsedTenth, decoded.ServoOn, decoded.ZeroSpeed, false, decoded.Blacked, false, decoded.Warn, null, null, false, null, false, null, null,
+            decoded.DriverStatus, decoded.ReverseLag, decoded.ErrorData, false, decoded.Busy, false, decoded.Warning, null, null, false, null, false, null, null,
             null, null, null,
             null, null, null, null, null, null, null, null, null,
             null, null, null, null, null, null, null,

@@ -7,9 +7,9 @@
  * built from the previous one.
  */
 using System;
-using TalteVik.Domain.StaticValues.AppRuntimeConfig;
+using static TalteVik.Domain.StaticValues.AppRuntimeConfig;
 using TalteVik.Domain.ValueObjects.Drivers;
-using TalteVik.Domain.ValueObjects.Drivers.FirmwareVersion;
+using static TalteVik.Domain.ValueObjects.Drivers.FirmwareVersion;
 
 namespace TalteVik.Domain.Logics
 {

@@ -185,13 +185,13 @@ namespace TalteVik.Domain.Logics
 
             var si = new TalteVik.Domain.Logics.ParameterEditingService(info, commands);
             var writeRes = await si.WriteManyWithAppliedAsync(edits, scanCtx, progress, ct).ConfigureAwait(false);
-            int written = writeRes.Written;
+            int written = writeRes.count;
             var applied = writeRes.Applied;
             var appliedFinal = new Dictionary<int, string>(applied.Count);
             // The final map holds the value the drive reported after the write, not the value
             // taken from the file.
             foreach (var kv in applied)
-                appliedFinal[kv.Key] = NormalizeParamValue(kv.Value.RealValue);
+                appliedFinal[kv.Key] = NormalizeParamValue(kv.Value.After);
             var changes = BuildChangesFromApplied(applied);
             return new ImportResult(written, appliedFinal, changes);
         }

@@ -163,12 +163,12 @@ public static class PowerResetWaiter
                 new ApplyModelSettingsProgress(
                     phase,
                     AppText.Footer_PowerResetInProgress,
-                    isBusy: true,
-                    errorNo: null,
-                    driverOnline: online,
-                    modelChangeCallIndex: resetIndex,
-                    powerResetPopupSerial: popupSerial,
-                    popupKind: popupKind
+                    Busy: true,
+                    ProgressPercent: null,
+                    ConnectionOnline: online,
+                    ResetIndex: resetIndex,
+                    PopupSerial: popupSerial,
+                    PopupKind: popupKind
                 )
             );
         }

@@ -674,7 +674,7 @@ public sealed partial class ProgramRunEngine
 
         targetPos = pos;
         var op = line.Mode == ProgramLineMode.A ? "$A" : "$I";
-        if (unit == ProgramSpeedUnit.RotSpeed)
+        if (unit == ProgramSpeedUnit.Rpm)
         {
             rotSpeedRpm = speed;
             cmd = $"{op}{pos},100";

@@ -16,7 +16,6 @@ using TalteVik.Domain.Repositories.Drivers;
 using TalteVik.Domain.Repositories.Feeds;
 using TalteVik.Domain.Repositories.Sessions;
 using TalteVik.Domain.Runtime;
-using TalteVik.Domain.Services.Params;
 using TalteVik.Domain.StaticValues;
 using TalteVik.Domain.ValueObjects;
 using TalteVik.Domain.ValueObjects.Drivers;

@@ -9,7 +9,7 @@
  * in the tables.
  */
 using System;
-using TalteVik.Domain.ValueObjects.Drivers.FirmwareVersion;
+using static TalteVik.Domain.ValueObjects.Drivers.FirmwareVersion;
 
 namespace TalteVik.Domain.StaticValues
 {

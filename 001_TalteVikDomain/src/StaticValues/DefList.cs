@@ -717,6 +717,8 @@ public static class DefList
         GRAPH_USB_BaudRate = 900,               // グラフ USB BaudRate
         GRAPH_SAMPLING_TIME_MS = 901,           // グラフ サンプリング時間 ms
         GRAPH_OUTPUT_CONTENTS = 902,            // グラフ 出力内容
+        MESSAGE_SELECTION = GRAPH_SAMPLING_TIME_MS,   // graph preset restored on close: sample ms
+        DEVICE_OPE_MODE_SET = GRAPH_OUTPUT_CONTENTS,  // graph preset restored on close: output mask
 
         /// <summary>
         /// The last two members, 950 and 951, are the highest values in this enum.

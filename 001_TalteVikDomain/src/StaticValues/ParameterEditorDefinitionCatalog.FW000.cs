@@ -690,7 +690,7 @@ public static class ParameterEditorDefinitionCatalog_FW000
                 new RadioOption("18", V(18)),
             }),
         MotorModel77_Map,
-        unknownValue: 0);
+        NoDataValue: 0);
 
     
     #endregion

@@ -600,8 +600,8 @@ namespace TalteVik.Domain.StaticValues
                 new ComboOption(Name(DefList.DriverModelNo.MC_200_7220),         10,   Visible: true),
                 new ComboOption(Name(DefList.DriverModelNo.MC_200C_6018),        11,   Visible: true),
                 new ComboOption(Name(DefList.DriverModelNo.MC_210C_6018),        12,   Visible: ctx.IsDeveloperMode),
-                new ComboOption(Name(DefList.DriverModelNo.MC_200_4010_HPK),     1000, Visible: ctx.IsDeveloperMode),
-                new ComboOption(Name(DefList.DriverModelNo.MC_200C3_0503_TMU),   1001, Visible: ctx.IsDeveloperMode),
+                new ComboOption(Name(DefList.DriverModelNo.MC_200_4010_FENRAREL),     1000, Visible: ctx.IsDeveloperMode),
+                new ComboOption(Name(DefList.DriverModelNo.MC_200C3_0503_MELRILIX),   1001, Visible: ctx.IsDeveloperMode),
                 new ComboOption(Name(DefList.DriverModelNo.MC_300_7220),         20,   Visible: true),
             };
         }

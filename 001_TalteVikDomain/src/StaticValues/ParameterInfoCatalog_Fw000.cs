@@ -9,7 +9,7 @@
  * placeholder. Groups come from InferGroup's number ranges, and each group's sort order is the
  * group enum's own value.
  */
-using TalteVik.Domain.DefList;
+using static TalteVik.Domain.StaticValues.DefList;
 using TalteVik.Domain.Language;
 using static TalteVik.Domain.Language.ParameterInfo_Fw000;
 using static TalteVik.Domain.StaticValues.ParameterInfoCatalog_Fw300;

@@ -9,8 +9,6 @@
  * most filtering off. No state is shared beyond constant tables and the immutable ScanContext
  * passed in.
  */
-using TalteVik.Domain.Converters;
-using TalteVik.Domain.Entities;
 using TalteVik.Domain.ValueObjects.Drivers;
 using System;
 using System.Collections.Generic;
@@ -148,10 +146,10 @@ namespace TalteVik.Domain.StaticValues
                 return true;
 
             var infoCtx = new ParameterInfoCatalog_Fw300.ParameterInfoContext(
-                driverFirmCode: ctx.DriverFirmCode,
-                driverModelNo: ctx.DriverModelNo,
-                firmware: ctx.Firmware,
-                highInterfaceModel: ctx.HighInterface,
+                DriverFirmCode: ctx.DriverFirmCode,
+                DriverModelNo: ctx.DriverModelNo,
+                Firmware: ctx.Firmware,
+                HighInterface: ctx.HighInterface,
                 isDeveloperMode: ctx.IsDeveloperMode);
 
             // 300–399 consult the Fw300 catalog; 1–299 fall through to the Fw000 catalog.

@@ -43,6 +43,12 @@ public readonly struct ConnectionSessionStatus
     /// </summary>
     public bool UiLockedByFullRead { get; }
 
+    /// <summary>
+    /// <see langword="false"/> when the work is busy with no percentage to show (e.g. waiting for a
+    /// power reset); fixed-text statuses always show it.
+    /// </summary>
+    public bool ProgressVisible { get; }
+
     /// <param name="text">HUD および UI 通知に表示する文言。</param>
     /// <param name="busy">真文脈＝接続や通信が処理中。</param>
     /// <param name="uiLockedByFullRead">「全項目リード」の排他期間中か（<see langword="true"/>）。</param>
@@ -70,6 +76,7 @@ public readonly struct ConnectionSessionStatus
         // With busy false, even a requested 80 is stored as 0.
         ProgressPercent = busy ? p : 0;
         UiLockedByFullRead = uiLockedByFullRead;
+        ProgressVisible = true;
     }
 
     /// <summary>
@@ -79,7 +86,8 @@ public readonly struct ConnectionSessionStatus
     /// <param name="busy">真文脈＝接続や通信が処理中。</param>
     /// <param name="progressPercent">進捗 0～100（未指定時は 0）。</param>
     /// <param name="uiLockedByFullRead">「全項目リード」の排他期間中か（<see langword="true"/>）。</param>
-    public ConnectionSessionStatus(Func<string> textFactory, bool busy, int progressPercent = 0, bool uiLockedByFullRead = false)
+    /// <param name="progressVisible">Whether a percentage is shown while busy (default <see langword="true"/>).</param>
+    public ConnectionSessionStatus(Func<string> textFactory, bool busy, int progressPercent = 0, bool uiLockedByFullRead = false, bool progressVisible = true)
     {
         // A null factory throws here instead of falling back to fixed text.
         _textFactory = textFactory ?? throw new ArgumentNullException(nameof(textFactory));
@@ -92,6 +100,7 @@ public readonly struct ConnectionSessionStatus
 
         ProgressPercent = busy ? p : 0;
         UiLockedByFullRead = uiLockedByFullRead;
+        ProgressVisible = progressVisible;
     }
 
     /// <summary>
@@ -104,6 +113,6 @@ public readonly struct ConnectionSessionStatus
         if (_textFactory is null)
             return new ConnectionSessionStatus(_text, Busy, progressPercent, UiLockedByFullRead);
 
-        return new ConnectionSessionStatus(_textFactory, Busy, progressPercent, UiLockedByFullRead);
+        return new ConnectionSessionStatus(_textFactory, Busy, progressPercent, UiLockedByFullRead, ProgressVisible);
     }
 }

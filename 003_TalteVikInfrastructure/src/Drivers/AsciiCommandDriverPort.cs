@@ -8,7 +8,6 @@
  * start and stop have their own loops.
  */
 using System.Globalization;
-using TalteVik.Domain.Drivers;
 using TalteVik.Domain.Logics;
 using TalteVik.Domain.Language;
 using TalteVik.Domain.Repositories.Drivers;
@@ -71,7 +70,7 @@ public sealed class AsciiCommandDriverPort : IDriverPort
         // instead of ending the loop. The first Ack returns at once. Otherwise the kind from the
         // fifth attempt is returned, so an earlier Nak can be replaced by a later non-Ack kind.
         var timeoutMs = GetTimeoutMs(cmd);
-        var lastReply = DriverCommandReplyPolicy.ReplyKind.None;
+        var lastReply = DriverCommandReplyPolicy.ReplyKind.NoReply;
         const int MaxAckAttempts = 5;
 
         for (var attempt = 1; attempt <= MaxAckAttempts; attempt++)
@@ -348,7 +347,7 @@ public sealed class AsciiCommandDriverPort : IDriverPort
 
         var kind = DriverCommandReplyPolicy.ParseKind(raw);
         var normalized = DriverCommandReplyPolicy.Normalize(raw);
-        if (kind == DriverCommandReplyPolicy.ReplyKind.Nak)
+        if (kind == DriverCommandReplyPolicy.ReplyKind.Nack)
         {
             throw new InvalidOperationException(FormatCommError($"cmd={line}{Environment.NewLine}reply={normalized}"));
         }
@@ -565,7 +564,7 @@ public sealed class AsciiCommandDriverPort : IDriverPort
 
         // Nak means the driver answered and refused, so it gets the not-accepted message. None or
         // an unrecognised kind after five attempts is reported as a timeout carrying the command.
-        if (kind == DriverCommandReplyPolicy.ReplyKind.Nak)
+        if (kind == DriverCommandReplyPolicy.ReplyKind.Nack)
         {
             throw new InvalidOperationException(AppText.Err_Driver_CommandNotAccepted);
         }
@@ -616,14 +615,14 @@ public sealed class AsciiCommandDriverPort : IDriverPort
 
             var kind = DriverCommandReplyPolicy.ParseKind(raw);
             lastRaw = DriverCommandReplyPolicy.Normalize(raw);
-            if (kind == DriverCommandReplyPolicy.ReplyKind.Nak)
+            if (kind == DriverCommandReplyPolicy.ReplyKind.Nack)
             {
                 throw new InvalidOperationException(AppText.Err_Driver_CommandNotAccepted);
             }
 
             // The frame check is repeated on the normalized text, so a reply recognisable as a
             // frame only after normalizing does not raise an error.
-            if (kind == DriverCommandReplyPolicy.ReplyKind.Unknown &&
+            if (kind == DriverCommandReplyPolicy.ReplyKind.Other &&
                 lastRaw.Length > 0 &&
                 !GraphStreamFrameAssembler.LooksLikeGraphFrameLine(lastRaw))
             {

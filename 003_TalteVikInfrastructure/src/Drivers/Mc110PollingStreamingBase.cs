@@ -15,8 +15,7 @@ using TalteVik.Domain.Logics;
 using TalteVik.Domain.Repositories.Drivers;
 using TalteVik.Domain.Repositories.Transports;
 using TalteVik.Domain.StaticValues;
-using TalteVik.Domain.StaticValues.DefList;
-using TalteVik.Domain.Utilities;
+using static TalteVik.Domain.StaticValues.DefList;
 using TalteVik.Domain.ValueObjects.Drivers;
 
 namespace TalteVik.Infrastructure.Drivers

@@ -14,8 +14,7 @@ using TalteVik.Domain.Logics;
 using TalteVik.Domain.Repositories.Drivers;
 using TalteVik.Domain.Repositories.Transports;
 using TalteVik.Domain.StaticValues;
-using TalteVik.Domain.StaticValues.DefList;
-using TalteVik.Domain.Utilities;
+using static TalteVik.Domain.StaticValues.DefList;
 using TalteVik.Domain.ValueObjects.Drivers;
 
 namespace TalteVik.Infrastructure.Drivers
@@ -52,7 +51,7 @@ namespace TalteVik.Infrastructure.Drivers
 		/// Static, so it is computed once for all MC200 instances. The command string for it is
 		/// still resolved per instance.
 		/// </summary>
-		private static readonly int CanonicalDir = ParameterSkipCatalog.CanonicalNoOf(ParamContents_Fw300.Dir);
+		private static readonly int CanonicalDir = ParameterSkipCatalog.CanonicalNoOf(ParamContents_Fw300.MOTOR_INIT_POSITION);
 		private readonly string _cmdDir;
 
 		//	Dir 取得済みフラグ (取得後は問い合わせない)。
@@ -66,9 +65,9 @@ namespace TalteVik.Infrastructure.Drivers
 		protected Mc200PollingStreamingBase(ICommandTransport transport, ParameterSkipCatalog.ScanContext ctx)
 			: base(transport, ctx)
 		{
-			_pnoDriverSts = ParameterSkipCatalog.CanonicalNoOf(ParamContents_Fw300.DriverSts);
-			_pnoAlarm = ParameterSkipCatalog.CanonicalNoOf(ParamContents_Fw300.Alarm);
-			_pnoAlarmSub = ParameterSkipCatalog.CanonicalNoOf(ParamContents_Fw300.AlarmSub);
+			_pnoDriverSts = ParameterSkipCatalog.CanonicalNoOf(ParamContents_Fw300.DRIVER_STS);
+			_pnoAlarm = ParameterSkipCatalog.CanonicalNoOf(ParamContents_Fw300.ALARM);
+			_pnoAlarmSub = ParameterSkipCatalog.CanonicalNoOf(ParamContents_Fw300.ALARM_SUB);
 			_cmdDriverSts = ResolveReadCmd(_pnoDriverSts);
 			_cmdAlarm = ResolveReadCmd(_pnoAlarm);
 			_cmdAlarmSub = ResolveReadCmd(_pnoAlarmSub);

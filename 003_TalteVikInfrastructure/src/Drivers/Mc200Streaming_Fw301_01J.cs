@@ -5,7 +5,7 @@
 using TalteVik.Domain.Logics;
 using TalteVik.Domain.Repositories.Drivers;
 using TalteVik.Domain.StaticValues;
-using TalteVik.Domain.StaticValues.DefList;
+using static TalteVik.Domain.StaticValues.DefList;
 using TalteVik.Domain.Repositories.Transports;
 using TalteVik.Domain.ValueObjects.Drivers;
 

@@ -11,7 +11,7 @@ using System.Globalization;
 using TalteVik.Domain.Logics;
 using TalteVik.Domain.Repositories.Drivers;
 using TalteVik.Domain.Repositories.Transports;
-using TalteVik.Domain.StaticValues.DefList;
+using static TalteVik.Domain.StaticValues.DefList;
 using TalteVik.Domain.ValueObjects.Drivers;
 
 namespace TalteVik.Infrastructure.Drivers;
@@ -430,19 +430,19 @@ public sealed class Mc300Streaming_Fw400 : IDriverStreamingPort, IAsyncDisposabl
     /// These commands are the decimal text of the enum's integer values, unlike the $-prefixed
     /// commands used for the scalars and pins.
     /// </summary>
-    private static readonly string CmdDriverStatus = CmdOf(ParamContents_Fw300._AlarmState_A);
-    private static readonly string CmdAlarm = CmdOf(ParamContents_Fw300._Alarm_B);
-    private static readonly string CmdAlarmSub = CmdOf(ParamContents_Fw300._AlarmSub_E);
+    private static readonly string CmdDriverStatus = CmdOf(ParamContents_Fw300.DRIVER_STS);
+    private static readonly string CmdAlarm = CmdOf(ParamContents_Fw300.ALARM);
+    private static readonly string CmdAlarmSub = CmdOf(ParamContents_Fw300.ALARM_SUB);
     /// <summary>
     /// Order matters: slot i of _publishedAlarmHist tracks CmdAlarmHist[i].
     /// </summary>
     private static readonly string[] CmdAlarmHist =
     {
-        CmdOf(ParamContents_Fw300._AlarmHist1_01),
-        CmdOf(ParamContents_Fw300._AlarmHist2_02),
-        CmdOf(ParamContents_Fw300._AlarmHist3_03),
-        CmdOf(ParamContents_Fw300._AlarmHist4_04),
-        CmdOf(ParamContents_Fw300._AlarmHist5_05),
+        CmdOf(ParamContents_Fw300.ALARM_PREV),
+        CmdOf(ParamContents_Fw300.ALARM_2T),
+        CmdOf(ParamContents_Fw300.ALARM_3T),
+        CmdOf(ParamContents_Fw300.ALARM_4T),
+        CmdOf(ParamContents_Fw300.ALARM_5T),
     };
 
     /// <summary>

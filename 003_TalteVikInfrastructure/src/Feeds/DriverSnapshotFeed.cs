@@ -349,8 +349,8 @@ public sealed class DriverSnapshotFeed : IDriverSnapshotFeed
             auto = av;
 
         // FW 3.02-03B: Driver Sts BIT 추가
-        if (branch == FirmwareVersion.DriverFirmwareBranch.Mc200Fw302_03B
-            && Interlocked.Read(in _lastMpTickMs) != long.MinValue)
+        if (branch == FirmwareVersion.DriverFirmwareBranch.Mc200_Fw302_03B
+            && Interlocked.Read(ref _lastMpTickMs) != long.MinValue)
         {
             // This block runs only for the FW302_03B branch once a payload sample has arrived. It
             // decodes servo, in-position, alarm and busy bits from that status value and returns
@@ -456,7 +456,7 @@ public sealed class DriverSnapshotFeed : IDriverSnapshotFeed
                 alarmSub: alarmSub,
                 driverSts: drv,
                 servoOn: svMp1,
-                inPosition: branch == FirmwareVersion.DriverFirmwareBranch.Mc200Fw302_03B ? (bool?)inpMp1 : null,
+                inPosition: branch == FirmwareVersion.DriverFirmwareBranch.Mc200_Fw302_03B ? (bool?)inpMp1 : null,
                 alarmOn: onMp1,
                 warningOn: false,
                 internalCommandBusy: busyMp1,
@@ -519,7 +519,7 @@ public sealed class DriverSnapshotFeed : IDriverSnapshotFeed
         var now = Environment.TickCount64;
         // The throttle uses the monotonic TickCount64, and the first frame always passes. For
         // example, with frames at 0, 150 and 210 ms, the ones at 0 and 210 are published.
-        var prev = Interlocked.Read(in _lastGraphTelemetryPublishTickMs);
+        var prev = Interlocked.Read(ref _lastGraphTelemetryPublishTickMs);
         if (prev != long.MinValue && now - prev < 200L)
             return;
         // The timestamp is recorded before the frame is processed, so any frame that gets past
@@ -549,7 +549,7 @@ public sealed class DriverSnapshotFeed : IDriverSnapshotFeed
             && AppRuntimeConfig.GraphLegacyFw.TryBuildMc110HighSpeedContext(
                 _info.CurrentParameterList,
                 _info.RoutingFirmwareVersion.Main,
-                ref mcCtx))
+                out mcCtx))
         {
             // Channel numbers 4, 5 and 6 match the raw slots used for current speed, command
             // current and current current in TelemetryFromRaw9.
@@ -571,7 +571,7 @@ public sealed class DriverSnapshotFeed : IDriverSnapshotFeed
         bool? alarmFromFrame = null, warningFromFrame = null;
         // For MC300 FW400, slot 9's low two bits are read: bit 0 sets alarmOn and bit 1 sets
         // warningOn.
-        if (branch == FirmwareVersion.DriverFirmwareBranch.Mc300Fw400 && raw10.Length > 9)
+        if (branch == FirmwareVersion.DriverFirmwareBranch.Mc300_Fw400 && raw10.Length > 9)
         {
             var statusPair = (int)(raw10[9] & 3L);
             alarmFromFrame   = (statusPair & 1) != 0;
@@ -702,7 +702,7 @@ public sealed class DriverSnapshotFeed : IDriverSnapshotFeed
         }
 
         // MC300 FW400 samples skip the alarm-word tracking and are staged as they are.
-        if (branch == FirmwareVersion.DriverFirmwareBranch.Mc300Fw400)
+        if (branch == FirmwareVersion.DriverFirmwareBranch.Mc300_Fw400)
         {
             lock (_sync)
                 _pendingCycleSnapshot = next;
@@ -756,13 +756,13 @@ public sealed class DriverSnapshotFeed : IDriverSnapshotFeed
             driverSts: null,
             servoOn: null,
             inPosition: null,
-            hasExplicitInPosition: false,
+            touchInPosition: false,
             alarmOn: null,
             warningOn: null,
             internalCommandBusy: null,
             isSuppression: null,
-            alarmC: null,
-            hasMc200Details: false,
+            mpXStatus: null,
+            touchAlarm: false,
             alarm: null,
             touchAlarmSub: false,
             alarmSub: null,
@@ -819,13 +819,13 @@ public sealed class DriverSnapshotFeed : IDriverSnapshotFeed
     private static ApplyFn? CreateApply(FirmwareVersion.DriverFirmwareBranch branch) =>
         branch switch
         {
-            FirmwareVersion.DriverFirmwareBranch.Mc300Fw400 => new ApplyFn(new Parser_Mc300_Fw400().TryApply),
-            FirmwareVersion.DriverFirmwareBranch.Mc110Fw000 => new ApplyFn(new Parser_Mc110_Fw000().TryApply),
-            FirmwareVersion.DriverFirmwareBranch.Mc110Fw210 => new ApplyFn(new Parser_Mc110_Fw210().TryApply),
-            FirmwareVersion.DriverFirmwareBranch.Mc200Fw300 => new ApplyFn(new Mc200Parser_Fw300().TryApply),
-            FirmwareVersion.DriverFirmwareBranch.Mc200Fw301_01J => new ApplyFn(new Mc200Parser_Fw301_01J().TryApply),
-            FirmwareVersion.DriverFirmwareBranch.Mc200Fw302_01 => new ApplyFn(new Mc200Parser_Fw302_01().TryApply),
-            FirmwareVersion.DriverFirmwareBranch.Mc200Fw302_03B => new ApplyFn(new Mc200Parser_Fw302_03B().TryApply),
+            FirmwareVersion.DriverFirmwareBranch.Mc300_Fw400 => new ApplyFn(new Parser_Mc300_Fw400().TryApply),
+            FirmwareVersion.DriverFirmwareBranch.Mc110_Fw000 => new ApplyFn(new Parser_Mc110_Fw000().TryApply),
+            FirmwareVersion.DriverFirmwareBranch.Mc110_Fw210 => new ApplyFn(new Parser_Mc110_Fw210().TryApply),
+            FirmwareVersion.DriverFirmwareBranch.Mc200_Fw300 => new ApplyFn(new Mc200Parser_Fw300().TryApply),
+            FirmwareVersion.DriverFirmwareBranch.Mc200_Fw301_01J => new ApplyFn(new Mc200Parser_Fw301_01J().TryApply),
+            FirmwareVersion.DriverFirmwareBranch.Mc200_Fw302_01 => new ApplyFn(new Mc200Parser_Fw302_01().TryApply),
+            FirmwareVersion.DriverFirmwareBranch.Mc200_Fw302_03B => new ApplyFn(new Mc200Parser_Fw302_03B().TryApply),
             _ => null
         };
 
@@ -978,7 +978,7 @@ public sealed class DriverSnapshotFeed : IDriverSnapshotFeed
         // When a value is computed, the snapshot is rebuilt with that InPosition and the explicit
         // flag set. Otherwise it is returned unchanged.
         if (TryComputeInPositionFromDelta(snap, out var computed))
-            return new DriverSnapshot(snap, utcTime: snap.UtcTime, inPosition: computed, hasExplicitInPosition: true);
+            return new DriverSnapshot(snap, utcTime: snap.UtcTime, inPosition: computed, touchInPosition: true);
         return snap;
     }
 
@@ -992,7 +992,7 @@ public sealed class DriverSnapshotFeed : IDriverSnapshotFeed
 
         // For these two branches, InPosition is never computed from the delta, so the driver's own
         // value stands.
-        if (snap.Branch is FirmwareVersion.DriverFirmwareBranch.Mc300Fw400 or FirmwareVersion.DriverFirmwareBranch.Mc200Fw302_03B)
+        if (snap.Branch is FirmwareVersion.DriverFirmwareBranch.Mc300_Fw400 or FirmwareVersion.DriverFirmwareBranch.Mc200_Fw302_03B)
             return false;
 
         // No InPosition is computed unless servo is known to be on; a null or false ServoOn skips
@@ -1056,7 +1056,7 @@ public sealed class DriverSnapshotFeed : IDriverSnapshotFeed
         value = 0;
         if (list is null) return false;
         if ((uint)idx >= (uint)list.Count) return false;
-        return Fw300StatusAlarmCodec.TryParseBitWord32(list[idx], ref value);
+        return Fw300StatusAlarmCodec.TryParseBitWord32(list[idx], out value);
     }
 
     /// <summary>

@@ -12,7 +12,7 @@ using TalteVik.Domain.Logics;
 using TalteVik.Domain.Repositories.Feeds;
 using TalteVik.Domain.Repositories.Sessions;
 using TalteVik.Domain.Repositories.Transports;
-using TalteVik.Domain.ValueObjects.Drivers.FirmwareVersion;
+using static TalteVik.Domain.ValueObjects.Drivers.FirmwareVersion;
 
 namespace TalteVik.Infrastructure.Feeds
 {
@@ -356,14 +356,14 @@ namespace TalteVik.Infrastructure.Feeds
             bool complete;
             long[] arr;
             DriverFirmwareBranch branch = CurrentBranch();
-            // Both Ralrevan911 branches use the Fw000 assembler, Legacy911LvBrdFw uses the 10-byte
+            // Both MC110 branches use the Fw000 assembler, Mc300_Fw400 uses the 10-byte
             // UDP token format, and every other branch, including ones not listed here, uses the
             // 7-byte legacy format.
-            if (branch == DriverFirmwareBranch.Ralrevan911CtrlBrd || branch == DriverFirmwareBranch.Ralrevan911Brd1BrdLiteral)
+            if (IsMc110(branch))
             {
                 complete = _assembler000.TryPushLine(line, out arr);
             }
-            else if (branch == DriverFirmwareBranch.Legacy911LvBrdFw)
+            else if (branch == DriverFirmwareBranch.Mc300_Fw400)
             {
                 complete = _assembler400.TryPushLine(line, out arr);
             }

@@ -19,9 +19,8 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 
-using TalteVik.Domain.Exceptions.Drivers;
 using TalteVik.Domain.StaticValues;
-using TalteVik.Domain.StaticValues.DefList;
+using static TalteVik.Domain.StaticValues.DefList;
 using TalteVik.Domain.Repositories.Transports;
 using TalteVik.Domain.Repositories.Drivers;
 using TalteVik.Domain.Repositories.Sessions;
@@ -420,7 +419,7 @@ namespace TalteVik.Infrastructure.Sessions {
 
             if (endpoint == null)
                 throw new ArgumentNullException(nameof(endpoint));
-            bool wantFullReadDuringConnect = readMode == PostConnectReadMode.EnsureFullParameterList;
+            bool wantFullReadDuringConnect = readMode == PostConnectReadMode.Full;
             // Captured only in reconnect mode. IsSameReconnectTarget compares it with the fresh
             // snapshot, so a normal connect always counts as a new target.
             ConnectDriverSessionSnapshot? before = preserveSessionStateOnReconnect ? CurrentConnectResult : null;
@@ -669,7 +668,7 @@ namespace TalteVik.Infrastructure.Sessions {
                 _streamingPort = DriverStreamingPortFactory.Create(
                     snap, _transport!, RoutingSnapshot, IsDeveloperModeEnabled);
                 // A full read runs only when it was requested, the target changed, and the cache
-                // holds no usable full list. Reconnects pass RestoreBaselineStreaming, so they
+                // holds no usable full list. Reconnects pass Minimal, so they
                 // never start one here.
                 bool runFullRead = !sameTarget && wantFullReadDuringConnect &&
                                    !_cache.HasUsableFullParameterCacheFor(snap, RoutingSnapshot);
@@ -1001,23 +1000,23 @@ namespace TalteVik.Infrastructure.Sessions {
         }
 
         /// <summary>
-        /// The branch decides the decoding. The Fw401To405 and Fw410To440 branches take bit 0, so
-        /// bits 5 (binary 101) means on and 4 means off. The Fw300 and Fw500 families use the
-        /// codec's decoded ServoOn. Other branches return false, leaving servoOn false.
+        /// The branch decides the decoding. The MC110 branches take bit 0, so
+        /// bits 5 (binary 101) means on and 4 means off. The MC200 and MC300 branches use the
+        /// codec's decoded bit 0 (ReverseLag). Other branches return false, leaving servoOn false.
         /// </summary>
         private bool TryGetServoOnFromDriverStatus(uint bits, out bool servoOn) {
             servoOn = false;
             switch (RoutingFirmwareBranch) {
-            case FirmwareVersion.DriverFirmwareBranch.Fw401To405:
-            case FirmwareVersion.DriverFirmwareBranch.Fw410To440:
+            case FirmwareVersion.DriverFirmwareBranch.Mc110_Fw000:
+            case FirmwareVersion.DriverFirmwareBranch.Mc110_Fw210:
                 servoOn = (bits & 1u) != 0;
                 return true;
-            case FirmwareVersion.DriverFirmwareBranch.Fw300To399:
-            case FirmwareVersion.DriverFirmwareBranch.Fw500Beta:
-            case FirmwareVersion.DriverFirmwareBranch.Fw500BetaTo700:
-            case FirmwareVersion.DriverFirmwareBranch.Fw500To502:
-            case FirmwareVersion.DriverFirmwareBranch.Fw500To700:
-                servoOn = Fw300StatusAlarmCodec.DecodeDriverStatus426(bits).ServoOn;
+            case FirmwareVersion.DriverFirmwareBranch.Mc200_Fw300:
+            case FirmwareVersion.DriverFirmwareBranch.Mc200_Fw301_01J:
+            case FirmwareVersion.DriverFirmwareBranch.Mc200_Fw302_01:
+            case FirmwareVersion.DriverFirmwareBranch.Mc200_Fw302_03B:
+            case FirmwareVersion.DriverFirmwareBranch.Mc300_Fw400:
+                servoOn = Fw300StatusAlarmCodec.DecodeDriverStatus426(bits).ReverseLag;
                 return true;
             default:
                 return false;
@@ -1296,7 +1295,7 @@ namespace TalteVik.Infrastructure.Sessions {
                             IReadOnlyList<string> raw = await new ParameterReader(_driverPort).ReadAllParameterAsync(
                                 scanCtx,
                                 maxNo,
-                                windowSize: 32,
+                                maxBatchSize: 32,
                                 progress: new Progress<int>(v => {
                                     _status.ReportProgress(v);
                                 }),
@@ -1325,7 +1324,7 @@ namespace TalteVik.Infrastructure.Sessions {
                     // The connected footer is restored only if the session is still connected.
                     // After a disconnect, the status that disconnect set is left in place.
                     if (!_disposing && _driverPort != null && CurrentConnectResult != null)
-                        _status.SetFooterConnected(progressVisible: true);
+                        _status.SetFooterConnected(force: true);
                 }
             }
             finally {
@@ -1360,7 +1359,7 @@ namespace TalteVik.Infrastructure.Sessions {
             bool resumeBaseline = Volatile.Read(ref _baselineStreamingHeld) != 0;
             bool ok = await ConnectAsyncCore(
                 wake,
-                PostConnectReadMode.RestoreBaselineStreaming,
+                PostConnectReadMode.Minimal,
                 reportErrors: false,
                 preserveSessionStateOnReconnect: true,
                 ct: ct).ConfigureAwait(false);
@@ -1562,7 +1561,7 @@ namespace TalteVik.Infrastructure.Sessions {
 
                 if (_shouldReconnect && _endpoint != null) {
                     try {
-                        await owner.ConnectAsync(_endpoint, PostConnectReadMode.RestoreBaselineStreaming, CancellationToken.None)
+                        await owner.ConnectAsync(_endpoint, PostConnectReadMode.Minimal, CancellationToken.None)
                             .ConfigureAwait(false);
                         return;
                     }
@@ -1631,20 +1630,20 @@ namespace TalteVik.Infrastructure.Sessions {
         /// </summary>
         private static ConnectionSessionStatus BuildPowerResetStatus(ApplyModelSettingsProgress progress) {
             switch (progress.Phase) {
-            case ApplyModelSettingsPhase.PowerResetWaiting:
+            case ApplyModelSettingsPhase.PowerResetInProgress:
                 return new ConnectionSessionStatus(
                     () => AppText.Footer_PowerResetInProgress,
-                    Busy: true,
-                    ProgressPercent: 0,
-                    ProgressVisible: false);
+                    busy: true,
+                    progressPercent: 0,
+                    progressVisible: false);
 
-            case ApplyModelSettingsPhase.WaitingPowerOn:
-                return new ConnectionSessionStatus(() => AppText.Footer_PowerOnWaiting, Busy: true, ProgressPercent: 0,
-                    ProgressVisible: false);
+            case ApplyModelSettingsPhase.PowerOffDetected:
+                return new ConnectionSessionStatus(() => AppText.Footer_PowerOnWaiting, busy: true, progressPercent: 0,
+                    progressVisible: false);
 
-            case ApplyModelSettingsPhase.ReconnectWaiting:
-                return new ConnectionSessionStatus(() => AppText.Footer_WakingUp, Busy: true, ProgressPercent: 0,
-                    ProgressVisible: false);
+            case ApplyModelSettingsPhase.PowerOnDetected:
+                return new ConnectionSessionStatus(() => AppText.Footer_WakingUp, busy: true, progressPercent: 0,
+                    progressVisible: false);
 
             case ApplyModelSettingsPhase.Completed:
                 return SessionStatusStore.FooterConnectedStatus();
@@ -2044,16 +2043,16 @@ namespace TalteVik.Infrastructure.Sessions {
         /// </summary>
         private static int GetDriverStatusCanonicalNo(FirmwareVersion.DriverFirmwareBranch branch) {
             switch (branch) {
-            case FirmwareVersion.DriverFirmwareBranch.Fw401To405:
-            case FirmwareVersion.DriverFirmwareBranch.Fw410To440:
+            case FirmwareVersion.DriverFirmwareBranch.Mc110_Fw000:
+            case FirmwareVersion.DriverFirmwareBranch.Mc110_Fw210:
                 return 87;
 
-            case FirmwareVersion.DriverFirmwareBranch.Fw300To399:
-            case FirmwareVersion.DriverFirmwareBranch.Fw500Beta:
-            case FirmwareVersion.DriverFirmwareBranch.Fw500BetaTo700:
-            case FirmwareVersion.DriverFirmwareBranch.Fw500To502:
-            case FirmwareVersion.DriverFirmwareBranch.Fw500To700:
-                return (int)ParamContents_Fw300.DRV_STATUS;
+            case FirmwareVersion.DriverFirmwareBranch.Mc200_Fw300:
+            case FirmwareVersion.DriverFirmwareBranch.Mc200_Fw301_01J:
+            case FirmwareVersion.DriverFirmwareBranch.Mc200_Fw302_01:
+            case FirmwareVersion.DriverFirmwareBranch.Mc200_Fw302_03B:
+            case FirmwareVersion.DriverFirmwareBranch.Mc300_Fw400:
+                return (int)ParamContents_Fw300.DRIVER_STS;
 
             default:
                 return -1;

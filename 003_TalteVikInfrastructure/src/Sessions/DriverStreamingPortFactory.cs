@@ -7,7 +7,7 @@
  */
 using TalteVik.Domain.Repositories.Drivers;
 using TalteVik.Domain.Repositories.Transports;
-using TalteVik.Domain.StaticValues.ParameterSkipCatalog;
+using static TalteVik.Domain.StaticValues.ParameterSkipCatalog;
 using TalteVik.Domain.ValueObjects;
 using TalteVik.Domain.ValueObjects.Drivers;
 
@@ -32,26 +32,26 @@ namespace TalteVik.Infrastructure.Sessions
 
             switch (routing.Branch)
             {
-                case FirmwareVersion.DriverFirmwareBranch.FW400:
+                case FirmwareVersion.DriverFirmwareBranch.Mc300_Fw400:
                     // The FW400 branch and the MC200_302_03B branch below take only the transport.
                     return new TalteVik.Infrastructure.Drivers.Mc300Streaming_Fw400(transport);
 
-                case FirmwareVersion.DriverFirmwareBranch.MC110_000:
+                case FirmwareVersion.DriverFirmwareBranch.Mc110_Fw000:
                     return new TalteVik.Infrastructure.Drivers.Mc110Streaming_Fw000(transport, scanContext);
 
-                case FirmwareVersion.DriverFirmwareBranch.MC110_210:
+                case FirmwareVersion.DriverFirmwareBranch.Mc110_Fw210:
                     return new TalteVik.Infrastructure.Drivers.Mc110Streaming_Fw210(transport, scanContext);
 
-                case FirmwareVersion.DriverFirmwareBranch.MC200_300:
+                case FirmwareVersion.DriverFirmwareBranch.Mc200_Fw300:
                     return new TalteVik.Infrastructure.Drivers.Mc200Streaming_Fw300(transport, scanContext);
 
-                case FirmwareVersion.DriverFirmwareBranch.MC200_301_01J:
+                case FirmwareVersion.DriverFirmwareBranch.Mc200_Fw301_01J:
                     return new TalteVik.Infrastructure.Drivers.Mc200Streaming_Fw301_01J(transport, scanContext);
 
-                case FirmwareVersion.DriverFirmwareBranch.MC200_302_01:
+                case FirmwareVersion.DriverFirmwareBranch.Mc200_Fw302_01:
                     return new TalteVik.Infrastructure.Drivers.Mc200Streaming_Fw302_01(transport, scanContext);
 
-                case FirmwareVersion.DriverFirmwareBranch.MC200_302_03B:
+                case FirmwareVersion.DriverFirmwareBranch.Mc200_Fw302_03B:
                     return new TalteVik.Infrastructure.Drivers.Mc200Streaming_Fw302_03B(transport);
 
                 default:

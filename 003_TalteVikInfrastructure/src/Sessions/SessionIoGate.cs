@@ -71,7 +71,7 @@ internal sealed class SessionIoGate
     }
 
     /// <summary>当前低速抑制引用计数是否 &gt;0（Volatile 语义，对齐原 <c>Connect._suppressDepth &gt; 0</c>）。担保：无副作用。</summary>
-    public bool IsStreamingSuppressed => System.Threading.Volatile.Read(in _suppressDepth) > 0;
+    public bool IsStreamingSuppressed => System.Threading.Volatile.Read(ref _suppressDepth) > 0;
 
     /// <summary>阶段U U.2.2：应用层 IO_Mutex 获取器（异步版），支持异步重入。
     /// 首次进入真正 <c>SemaphoreSlim.WaitAsync</c> 加锁并把内层深度置 1；重入仅递增深度，配合 [外层等内层] 消除交叉争用死锁。

@@ -45,13 +45,13 @@ internal sealed class SessionLeaseState
     }
 
     /// <summary>高速流租约是否由「计量开始线程」持有（引用计数 &gt;0；Volatile 语义，对齐原 <c>Connect._highSpeedLeaseDepth &gt; 0</c>）。担保：无副作用。</summary>
-    public bool IsHighSpeedStreamingLeased => System.Threading.Volatile.Read(in _highSpeedLeaseDepth) > 0;
+    public bool IsHighSpeedStreamingLeased => System.Threading.Volatile.Read(ref _highSpeedLeaseDepth) > 0;
 
     /// <summary>后台参数通道是否应被「使用权租约」排除（编程在途 &gt; 0；Volatile 语义，对齐原 <c>Connect._programRunningLeaseCount &gt; 0</c>）。担保：无副作用。</summary>
-    public bool IsProgramRunningLeased => System.Threading.Volatile.Read(in _programRunningLeaseCount) > 0;
+    public bool IsProgramRunningLeased => System.Threading.Volatile.Read(ref _programRunningLeaseCount) > 0;
 
     /// <summary>是否存在「低速参数图」活动挂图（左图/右图/总图三种视图挂图引用；Volatile 语义，对齐原 <c>Connect._lowSpeedGraphLeaseCount &gt; 0</c>）。担保：无副作用。</summary>
-    public bool IsLowSpeedGraphActive => System.Threading.Volatile.Read(in _lowSpeedGraphLeaseCount) > 0;
+    public bool IsLowSpeedGraphActive => System.Threading.Volatile.Read(ref _lowSpeedGraphLeaseCount) > 0;
 
 
     /// <summary>计量开始持有高速流租约；<c>_highSpeedLeaseDepth 首 1<->首 0</c> 时触发 <see cref="StateChanged.HighSpeedStreamingLeaseChanged"/>（由 UI 协调器执行挂图/断图）。</summary>

@@ -12,7 +12,7 @@ using System.Linq;
 
 namespace TalteVik.Domain.ValueObjects.Drivers
 {
-    public sealed class DriverSnapshot
+    public sealed record DriverSnapshot
     {
         /// <summary>
         /// Bits 30 and 31 of a raw alarm word; BuildLampBitsCore sends each one either to a limit
@@ -47,7 +47,7 @@ namespace TalteVik.Domain.ValueObjects.Drivers
         /// Null in any of these nullable fields means no value has been received yet, not false or
         /// zero; the update constructor keeps the previous value when it is given null.
         /// </summary>
-        public bool? ServoOn { get; }
+        public bool? ServoOn { get; init; }
         public bool? InPosition { get; }
         public bool? AlarmOn { get; }
         public bool? WarningOn { get; }
@@ -79,8 +79,8 @@ namespace TalteVik.Domain.ValueObjects.Drivers
         /// Raw values and their Rpm or Arms counterparts are stored side by side; nothing here
         /// converts one into the other.
         /// </summary>
-        public long? CommandPos { get; }
-        public long? CurrentPos { get; }
+        public long? CommandPos { get; init; }
+        public long? CurrentPos { get; init; }
         public long? PositionDelta { get; }
         public int? CommandSpeedRaw { get; }
         public int? CurrentSpeedRaw { get; }
@@ -104,6 +104,42 @@ namespace TalteVik.Domain.ValueObjects.Drivers
         // user interaction
 
         public byte? AutoTuning { get; }
+
+        // ==========================================================================
+        // MC110 legacy samples ($X/$E/$R/$Edev/$Espd and params 85/86/87): set only by the
+        // MC110 parsers and carried forward like the fields above
+        // ==========================================================================
+
+        public DateTime LastSampleTimeUtc { get; init; }
+        public int? BusyCode { get; init; }
+        public bool? Busy { get; init; }
+        public bool? EmergencyStop { get; init; }
+        public bool? IgnoreBE { get; init; }
+        public bool? Running { get; init; }
+        public bool? Origin { get; init; }
+        public bool? Escape { get; init; }
+        public bool? Door { get; init; }
+        public bool? OriginPos { get; init; }
+        public bool? OriginPau { get; init; }
+        public bool? EscapePos { get; init; }
+        public bool? EscapePau { get; init; }
+        public bool? DoorPos { get; init; }
+        public bool? DoorPau { get; init; }
+        public int? Load { get; init; }
+        public long? Difference { get; init; }
+        public int? PositionFollowingSt { get; init; }
+        public int? PositionFollowingHostDecel { get; init; }
+        public int? MitsPos { get; init; }
+        public int? DeviationCounter { get; init; }
+        public double? SpeedRpm { get; init; }
+        public int? RawEncoderLatest { get; init; }
+        public int? RawEncoderSync { get; init; }
+        public uint? Status { get; init; }
+        public int? Timer { get; init; }
+        public int? DriverStsRaw { get; init; }
+        public bool? IsStopped { get; init; }
+        public bool? IsAlarm { get; init; }
+        public bool? IsModeChange { get; init; }
 
         // ==========================================================================
         // property
@@ -318,8 +354,29 @@ namespace TalteVik.Domain.ValueObjects.Drivers
             bool touchCurrentPos = false,
             bool touchPositionDelta = false,
             bool touchCurrentSpeed = false,
-            bool touchCurrentCurrent = false)
+            bool touchCurrentCurrent = false,
+            bool? busy = null,
+            int? rawEncoderLatest = null,
+            double? motorSpeedRpm = null,
+            int? rawEncoderSync = null,
+            uint? status = null,
+            int? timer = null,
+            int? driverStsRaw = null,
+            bool? isStopped = null,
+            bool? isAlarm = null,
+            bool? isModeChange = null)
+            : this(prev) // copies the MC110 legacy fields; the rest is set below
         {
+            Busy = busy ?? prev.Busy;
+            RawEncoderLatest = rawEncoderLatest ?? prev.RawEncoderLatest;
+            SpeedRpm = motorSpeedRpm ?? prev.SpeedRpm;
+            RawEncoderSync = rawEncoderSync ?? prev.RawEncoderSync;
+            Status = status ?? prev.Status;
+            Timer = timer ?? prev.Timer;
+            DriverStsRaw = driverStsRaw ?? prev.DriverStsRaw;
+            IsStopped = isStopped ?? prev.IsStopped;
+            IsAlarm = isAlarm ?? prev.IsAlarm;
+            IsModeChange = isModeChange ?? prev.IsModeChange;
             // Same UTC normalisation as the full constructor.
             UtcTime = utcTime.Kind == DateTimeKind.Utc
                 ? utcTime

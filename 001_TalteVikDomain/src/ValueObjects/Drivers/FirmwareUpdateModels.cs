@@ -4,7 +4,7 @@
  * single timeout as flat properties, so callers read settings from the request rather than from
  * the endpoint. The USB boot request carries only port names and a file path.
  */
-using TalteVik.Domain.ValueObjects.Transports.EndpointOpenConfig;
+using static TalteVik.Domain.ValueObjects.Transports.EndpointOpenConfig;
 
 namespace TalteVik.Domain.ValueObjects.Drivers;
 

@@ -152,9 +152,9 @@ public sealed record FirmwareVersion(int Major, int Minor, int Patch, char Suffi
 
         // A trailing letter or '@' counts as the suffix only when something comes before it, so a
         // lone "A" is left in place and later fails the digit check.
-        if (s.Length >= 2 && IsSuffixChar(s[^1]))
+        if (s.Length >= 2 && IsSuffixChar(s.ToString()[^1]))
         {
-            subChar = s[^1];
+            subChar = s.ToString()[^1];
             s = s[..^1].TrimEnd();
         }
 

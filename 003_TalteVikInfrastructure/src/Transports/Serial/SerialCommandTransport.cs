@@ -295,7 +295,7 @@ namespace TalteVik.Infrastructure.Transports.Serial
                     // Stopwatch ticks to milliseconds, e.g. 2,500,000 ticks at a 10,000,000 Hz
                     // frequency give 250 ms.
                     double ms = (Stopwatch.GetTimestamp() - t0) * 1000.0 / Stopwatch.Frequency;
-                    ComTransportDebugLog.RxLine(_portName, "", ms, totalTimeout: true);
+                    ComTransportDebugLog.RxLine(_portName, "", ms, timeout: true);
 
                     return "";
                 }
@@ -316,7 +316,7 @@ namespace TalteVik.Infrastructure.Transports.Serial
                 double elapsedMs = (Stopwatch.GetTimestamp() - t0) * 1000.0 / Stopwatch.Frequency;
                 response ??= "";
 
-                ComTransportDebugLog.RxLine(_portName, response, elapsedMs, totalTimeout: false);
+                ComTransportDebugLog.RxLine(_portName, response, elapsedMs, timeout: false);
 
                 return response;
             }
@@ -424,7 +424,7 @@ namespace TalteVik.Infrastructure.Transports.Serial
                     }
 
                     double msTimeout = (Stopwatch.GetTimestamp() - t0) * 1000.0 / Stopwatch.Frequency;
-                    ComTransportDebugLog.RxBytes(_portName, line, Array.Empty<byte>(), msTimeout, totalTimeout: true);
+                    ComTransportDebugLog.RxBytes(_portName, line, Array.Empty<byte>(), msTimeout, timeout: true);
 
                     return Array.Empty<byte>();
                 }
@@ -447,7 +447,7 @@ namespace TalteVik.Infrastructure.Transports.Serial
                 double elapsedMs = (Stopwatch.GetTimestamp() - t0) * 1000.0 / Stopwatch.Frequency;
                 response ??= Array.Empty<byte>();
 
-                ComTransportDebugLog.RxBytes(_portName, line, response, elapsedMs, totalTimeout: false);
+                ComTransportDebugLog.RxBytes(_portName, line, response, elapsedMs, timeout: false);
 
                 return response;
             }

@@ -25,8 +25,8 @@ namespace TalteVik.Infrastructure.Transports.Serial
             foreach (var name in names)
             {
                 result.Add(new SerialPortInfo(
-                    PortName: name,
-                    Description: name
+                    portName: name,
+                    displayName: name
                 ));
             }
 

@@ -396,7 +396,7 @@ public sealed class TcpCommandTransport : ICommandTransport, IAsyncDisposable
                     _pendingCmd = "";
                 }
 
-                ComTransportDebugLog.RxLine(_endpointText, "", dtMs, TimedOut: true);
+                ComTransportDebugLog.RxLine(_endpointText, "", dtMs, timeout: true);
                 return "";
             }
 
@@ -412,7 +412,7 @@ public sealed class TcpCommandTransport : ICommandTransport, IAsyncDisposable
                 resp = "";
             }
 
-            ComTransportDebugLog.RxLine(_endpointText, resp, dtMs, TimedOut: false);
+            ComTransportDebugLog.RxLine(_endpointText, resp, dtMs, timeout: false);
             return resp;
         }
         finally
@@ -523,7 +523,7 @@ public sealed class TcpCommandTransport : ICommandTransport, IAsyncDisposable
                 }
                 // 超时后补一次 drain，避免残留数据影响下一条命令
                 try { await ConsumeAvailableAsync().ConfigureAwait(false); } catch { }
-                ComTransportDebugLog.RxBytes(_endpointText, line, Array.Empty<byte>(), dtMs, TimedOut: true);
+                ComTransportDebugLog.RxBytes(_endpointText, line, Array.Empty<byte>(), dtMs, timeout: true);
                 return Array.Empty<byte>();
             }
 
@@ -537,7 +537,7 @@ public sealed class TcpCommandTransport : ICommandTransport, IAsyncDisposable
                 resp = Array.Empty<byte>();
             }
 
-            ComTransportDebugLog.RxBytes(_endpointText, line, resp, dtMs, TimedOut: false);
+            ComTransportDebugLog.RxBytes(_endpointText, line, resp, dtMs, timeout: false);
             return resp;
         }
         finally
