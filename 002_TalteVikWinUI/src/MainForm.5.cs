@@ -79,7 +79,7 @@ namespace TalteVik.WinUI
             {
                 // Set first so that code reading _selectedTransport, such as the graph flow,
                 // treats this state as Wi-Fi offline rather than plain disconnected.
-                _o._selectedTransport = TransportKind.WIFI;
+                _o._selectedTransport = TransportKind.Offline;
 
                 // Fallback for non-blank but unparsable firmwareNo: the literal "4.00.00" if it
                 // parses, otherwise FirmwareVersion.Default.
@@ -484,7 +484,7 @@ namespace TalteVik.WinUI
             {
                 if (_o.IsDisposed) return Task.CompletedTask;
 
-                var isWifiOffline = _o._selectedTransport == TransportKind.WIFI;
+                var isWifiOffline = _o._selectedTransport == TransportKind.Offline;
 
                 var wifiOfflineReadOnlyWhenVersionLt8 = !_o._isOnline && isWifiOffline;
                 if (!_o._isOnline && !isWifiOffline)
@@ -516,7 +516,7 @@ namespace TalteVik.WinUI
                     ? string.IsNullOrWhiteSpace(_o._offlineFirmwareNo)
                         ? TalteVik.WinUI.Language.UiText.Footer_Offline
                         : string.Format(global::System.Globalization.CultureInfo.CurrentCulture, TalteVik.WinUI.Language.UiText.Header_OfflineFw_Format, _o._offlineFirmwareNo)
-                    : (_o._isOnline && _o._selectedTransport != TransportKind.WIFI)
+                    : (_o._isOnline && _o._selectedTransport != TransportKind.Offline)
                         ? ConnectionHeaderText.Normalize(_o._conSession.CurrentEndpointText)
                         : ConnectionHeaderText.Normalize(null);
 

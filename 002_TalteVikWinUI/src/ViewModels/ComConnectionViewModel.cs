@@ -237,12 +237,12 @@ public sealed class ComConnectionViewModel : INotifyPropertyChanged
 
         // 既定値はここで実体化する（View に依存しない）
         var cfg = new EndpointOpenConfig.Serial(
-            portName: SelectedPort.PortName,
-            baudRate: SelectedBaud,
-            readTimeoutMs: 300,
-            writeTimeoutMs: 300,
-            requestDtr: true,
-            requestRts: true);
+            PortName: SelectedPort.PortName,
+            BaudRate: SelectedBaud,
+            ReadTimeoutMs: 300,
+            WriteTimeoutMs: 300,
+            DtrEnable: true,
+            RtsEnable: true);
 
         // Opening the port is left to the subscriber; nothing happens if none is attached.
         ConnectionRequested?.Invoke(this, cfg);

@@ -294,6 +294,18 @@ namespace TalteVik.Infrastructure.Sessions {
         }
 
         /// <summary>
+        /// Shows the session as connected or disconnected in the footer status, for a UI that
+        /// switches modes (such as offline) without a connect or disconnect of its own. Forced, so
+        /// an open status scope or full-read lock does not hold the old text.
+        /// </summary>
+        public void SetConnectedOnlineForUi(bool online) {
+            if (online)
+                _status.SetFooterConnected(force: true);
+            else
+                _status.SetFooterDisconnected(force: true);
+        }
+
+        /// <summary>
         /// ParameterListUpdated is posted only when the cache call returns true. Updates that are
         /// ignored after dispose, or that the cache reports as unchanged, raise nothing.
         /// </summary>
