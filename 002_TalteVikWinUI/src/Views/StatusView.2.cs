@@ -15,8 +15,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Threading;
 using TalteVik.WinUI.Themes;
-using TalteVik.Domain.Alarms;
-using TalteVik.Domain.ValueObjects.Logging;
 using TalteVik.Domain.Runtime;
 using TalteVik.Domain.ValueObjects.Drivers;
 using TalteVik.WinUI.Language;

@@ -306,6 +306,10 @@ namespace TalteVik.WinUI.Views
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                _detailToolTip?.Dispose();
+            }
             base.Dispose(disposing);
         }
 

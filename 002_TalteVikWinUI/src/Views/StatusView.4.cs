@@ -13,13 +13,10 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq; // LINQ 확장 (Where, Sum 등)
 using System.Windows.Forms;
-using TalteVik.Domain.StoreSettings;
-using TalteVik.Domain.RealTime;
 using TalteVik.WinUI.Themes;
 using TalteVik.WinUI.ViewModels;
-using TalteVik.WinUI.Helpers;
 using System.Threading; // Timer
-using TalteVik.Domain.ValueObjects.Drivers.FirmwareVersion;
+using static TalteVik.Domain.ValueObjects.Drivers.FirmwareVersion;
 using TalteVik.Domain.StaticValues;
 namespace TalteVik.WinUI.Views
 {
