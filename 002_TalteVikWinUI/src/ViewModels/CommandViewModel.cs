@@ -13,7 +13,6 @@ using TalteVik.Domain.Logics;
 using TalteVik.Domain.Repositories.Sessions;
 using TalteVik.Domain.Repositories.Drivers;
 using TalteVik.Domain.StaticValues;
-using TalteVik.Domain.Systems.Security;
 using TalteVik.WinUI.Language;
 using System;
 using System.ComponentModel;

@@ -11,8 +11,8 @@ using TalteVik.Domain.Repositories.Feeds;
 using TalteVik.Domain.Repositories.Sessions;
 using TalteVik.Domain.Repositories.Transports;
 using TalteVik.Domain.Runtime;
-using TalteVik.Domain.ValueObjects.Drivers.FirmwareVersion;
-using TalteVik.Domain.StaticValues.AppRuntimeConfig;
+using static TalteVik.Domain.ValueObjects.Drivers.FirmwareVersion;
+using static TalteVik.Domain.StaticValues.AppRuntimeConfig;
 using System.Globalization;
 
 namespace TalteVik.WinUI.ViewModels

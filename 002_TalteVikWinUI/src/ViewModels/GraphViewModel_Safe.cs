@@ -11,7 +11,7 @@ using TalteVik.Domain.Repositories.Feeds;
 using TalteVik.Domain.Repositories.Sessions;
 using TalteVik.Domain.Repositories.Transports;
 using TalteVik.Domain.ValueObjects.Drivers;
-using TalteVik.Domain.ValueObjects.Drivers.FirmwareVersion;
+using static TalteVik.Domain.ValueObjects.Drivers.FirmwareVersion;
 
 namespace TalteVik.WinUI.ViewModels
 {

@@ -11,7 +11,6 @@
 using TalteVik.Domain.Logics;
 using TalteVik.Domain.Repositories.Sessions;
 using TalteVik.Domain.StaticValues;
-using TalteVik.Domain.StaticValues.Drivers;
 using TalteVik.Domain.ValueObjects;
 using TalteVik.Domain.ValueObjects.Drivers;
 using System;

@@ -20,9 +20,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 
 using TalteVik.Domain;
-using TalteVik.Domain.Model;
 using TalteVik.Domain.StaticValues;
-using TalteVik.WinUI.Theme;
 using TalteVik.WinUI.Themes;
 
 namespace TalteVik.WinUI.Views

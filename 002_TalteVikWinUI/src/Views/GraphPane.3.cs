@@ -9,7 +9,6 @@
  */
 namespace TalteVik.WinUI.Views;
 
-using TalteVik.Infrastructure.Preferences;
 using TalteVik.WinUI.ViewModels;
 using TalteVik.WinUI.Themes;
 using System.Drawing;

@@ -17,17 +17,8 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using TalteVik.Domain.Logics.Graph;
-using TalteVik.Domain.Logics.Graph.Browse;
 using TalteVik.Domain.Logics.Graph.Measurement;
-using TalteVik.Domain.Logics.Graph.Selection;
-using TalteVik.Domain.Logics.Logs;
-using TalteVik.Domain.Logics.Signals;
-using TalteVik.Domain.Models.Signals;
-using TalteVik.Domain.Services.Graph;
-using TalteVik.Infrastructure.Graph;
-using TalteVik.Infrastructure.Settings;
 using TalteVik.WinUI.Language;
-using TalteVik.WinUI.Strategy;
 using TalteVik.WinUI.Themes;
 
 namespace TalteVik.WinUI.Views

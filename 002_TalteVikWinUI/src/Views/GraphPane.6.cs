@@ -11,11 +11,6 @@
  */
 using Microsoft.Win32;
 using TalteVik.Domain.ValueObjects;
-using TalteVik.Infrastructure.Configuration;
-using TalteVik.WinUI.Controls;
-using TalteVik.WinUI.Forms;
-using TalteVik.WinUI.Forms.Alarms;
-using TalteVik.WinUI.Forms.RangeDetail;
 using TalteVik.WinUI.Language;
 using TalteVik.WinUI.Themes;
 using System;

@@ -112,12 +112,6 @@ namespace TalteVik.WinUI.Views
         // ------------------------------
         private int _focusSig = -1;
 
-        /// <summary>
-        /// Null until the context menu is built, which is why ApplyUiTextToContextMenu checks it
-        /// before setting text.
-        /// </summary>
-        private ToolStripMenuItem _miMeasureToggle;
-        private ToolStripMenuItem _miMeasureClear;
 
         /// <summary>
         /// Mouse-down point in the client coordinates of the control that was pressed.

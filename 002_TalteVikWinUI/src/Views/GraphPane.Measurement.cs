@@ -245,7 +245,7 @@ namespace TalteVik.WinUI.Views
                 // runs on the UI thread and may touch _chart directly.
                 if (_blinkTimer == null)
                 {
-                    _blinkTimer = new Timer { Interval = BlinkIntervalMs };
+                    _blinkTimer = new System.Windows.Forms.Timer { Interval = BlinkIntervalMs };
                     _blinkTimer.Tick += (_, __) =>
                     {
                         _blinkOn = !_blinkOn;

@@ -12,16 +12,12 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using TalteVik.Domain.Entities;
-using TalteVik.Domain.Logics.Alarm;
 using TalteVik.Domain.Logics.Graph;
 using TalteVik.Domain.Logics.Graph.Measurement;
-using TalteVik.Domain.Logics.Graph.Rendering;
 using TalteVik.Domain.ValueObjects;
 using TalteVik.WinUI.Language;
 using TalteVik.WinUI.Themes;
 using WeifenLuo.WinFormsUI.Docking;
-using ProjectLog = TalteVik.Domain.Logging.Log;
 
 namespace TalteVik.WinUI.Views
 {
@@ -104,7 +100,7 @@ namespace TalteVik.WinUI.Views
         /// </summary>
         bool _suppressCenterGuideForImage;
         MeasurePoint? _hoverSnap;
-        Timer? _blinkTimer;
+        System.Windows.Forms.Timer? _blinkTimer;
         bool _blinkOn;
         MeasurementRole _dragRole;
         bool _measureDragActive;
@@ -694,9 +690,7 @@ namespace TalteVik.WinUI.Views
         {
             var a = new System.Windows.Forms.DataVisualization.Charting.ChartArea(name)
             {
-                Position = { Auto = false },
                 Position = new System.Windows.Forms.DataVisualization.Charting.ElementPosition(0, 0, 100, 100),
-                InnerPlotPosition = { Auto = false },
                 InnerPlotPosition = new System.Windows.Forms.DataVisualization.Charting.ElementPosition(10, 20, 80, 62),
                 BackColor = Color.Transparent
             };

@@ -12,11 +12,7 @@ using TalteVik.Domain.Language;
 using TalteVik.Domain.Runtime;
 using TalteVik.Domain.StaticValues;
 using TalteVik.Domain.ValueObjects;
-using TalteVik.Domain.ValueObjects.Units;
 using TalteVik.WinUI.Language;
-using TalteVik.WinUI.Runtime;
-using TalteVik.WinUI.Services.Models;
-using TalteVik.WinUI.Services.UseCases;
 using TalteVik.WinUI.Themes;
 using System;
 using System.ComponentModel;
@@ -24,7 +20,6 @@ using System.Drawing;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
-using TooltipHelper = TalteVik.WinUI.Controls.TooltipHelper;
 
 namespace TalteVik.WinUI.Views
 {

@@ -18,7 +18,6 @@ using System.Windows.Forms;
 using TalteVik.Domain.StaticValues;
 using TalteVik.Domain.ValueObjects;
 using TalteVik.Domain.ValueObjects.Drivers;
-using TalteVik.Domain.ValueObjects.Services;
 using TalteVik.Domain.Language;
 using TalteVik.WinForms.ViewModels;
 using TalteVik.WinUI.Language;
