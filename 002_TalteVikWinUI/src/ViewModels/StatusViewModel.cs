@@ -3,8 +3,8 @@
  * the session's connection and lease flags, and turns them into display strings: positions as
  * plain counts, speed with two decimals in rpm, currents with four decimals in Arms, the alarm now
  * occurring and the five history slots as catalog texts, the DIN1-4 inputs as buttons or state
- * lamps labelled with their configured function, and the two driver chips for the firmware
- * branch. Every source event rebuilds that state under one lock and raises StateChanged, which may
+ * lamps labelled with their configured function, and the two driver chips for the operation
+ * mode. Every source event rebuilds that state under one lock and raises StateChanged, which may
  * arrive on any thread; the view marshals it. DIN toggles and the ABS-check commands go through
  * the session's command service.
  */
@@ -311,7 +311,7 @@ namespace TalteVik.WinUI.ViewModels
                 CommandCurrentArms = FormatFixed(s?.CommandCurrentArms, "F4");
                 CurrentCurrentArms = FormatFixed(s?.CurrentCurrentArms, "F4");
 
-                BuildDriverChips(branch);
+                BuildDriverChips(connected);
                 BuildAlarmOccurrence(s);
 
                 AlarmHist1Text = FormatHistory(s?.AlarmHist1);
@@ -333,25 +333,21 @@ namespace TalteVik.WinUI.ViewModels
             => value?.ToString(format, CultureInfo.InvariantCulture);
 
         /// <summary>
-        /// MC110 reports in-position and oscillation errors as one lamp (INPOS_OSC); the other
-        /// branches have separate in-position and oscillation error lamps.
+        /// The two chips show the driver's operation mode: chip 4 the command source (internal or
+        /// external), chip 5-6 the control method (position, speed or current). Without a mode
+        /// from the parameter cache or the connect snapshot both show a dash.
         /// </summary>
-        private void BuildDriverChips(DriverFirmwareBranch branch)
+        private void BuildDriverChips(bool connected)
         {
-            if (branch == DriverFirmwareBranch.Unknown)
+            if (connected && OperationModePolicy.TryGetFromInfo(_info, out var mode))
             {
-                Driver4ChipText = UiText.Common_DashWide;
-                Driver5_6ChipText = UiText.Common_DashWide;
-            }
-            else if (FirmwareVersion.IsMc110(branch))
-            {
-                Driver4ChipText = UiText.StatusView_DriverLabel_InposOsc;
-                Driver5_6ChipText = UiText.Common_DashWide;
+                Driver4ChipText = OperationModePolicy.GetStatusCommandChipText(mode);
+                Driver5_6ChipText = OperationModePolicy.GetStatusControlChipText(mode);
             }
             else
             {
-                Driver4ChipText = UiText.StatusView_DriverLabel_InposErr;
-                Driver5_6ChipText = UiText.StatusView_DriverLabel_OscErr;
+                Driver4ChipText = UiText.Common_DashWide;
+                Driver5_6ChipText = UiText.Common_DashWide;
             }
         }
 

@@ -1400,7 +1400,7 @@ internal sealed partial class ParameterUiEditorHost : UserControl
 
             // Single pairs parse a float and store it in round-trip form. Every other kind parses
             // an integer. Text that fails to parse leaves the labels as they were.
-            if (def.Kind == ParameterEditorDefinitionCatalog_FW000.PairKind.Single)
+            if (def.Kind == ParameterEditorDefinitionCatalog_FW000.PairKind.Single_UShortPair)
             {
                 if (!float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float f))
                     return;
@@ -1428,7 +1428,7 @@ internal sealed partial class ParameterUiEditorHost : UserControl
                     ParameterEditorDefinitionCatalog_FW000.ParamCodec_Fw000.SplitDecimal10000(v, out hi, out lo);
                     break;
 
-                case ParameterEditorDefinitionCatalog_FW000.PairKind.Int32Bits:
+                case ParameterEditorDefinitionCatalog_FW000.PairKind.Int32Bits_Int16Pair:
                 {
                     // The firmware value is copied into a local so it can be passed by ref to the
                     // codec without handing over _scanCtx itself.
@@ -1437,7 +1437,7 @@ internal sealed partial class ParameterUiEditorHost : UserControl
                     break;
                 }
 
-                case ParameterEditorDefinitionCatalog_FW000.PairKind.Int32:
+                case ParameterEditorDefinitionCatalog_FW000.PairKind.Int32_UShortPair:
                     ParameterEditorDefinitionCatalog_FW000.ParamCodec_Fw000.SplitInt32ToParamUShortPair(v, out hi, out lo);
                     break;
 
@@ -3103,11 +3103,11 @@ internal sealed partial class ParameterUiEditorHost : UserControl
             if (cbMethod.SelectedItem is ParameterEditorDefinitionCatalog_Fw300.ComboOption mo)
                 method = (ControlMethod)mo.Value;
 
-            // A locking profile writes its default mode; other profiles always write the Driver
+            // A locking profile writes its default mode; other profiles always write the internal
             // command source with the kept method.
             var op = prof.LockCommandAndMethod
                 ? prof.DefaultMode
-                : new OperationModeSetting(CommandSource.Driver, method);
+                : new OperationModeSetting(CommandSource.InternalCommand, method);
 
             SetRowValues(
             [
@@ -3138,7 +3138,7 @@ internal sealed partial class ParameterUiEditorHost : UserControl
 
             var op = prof.LockCommandAndMethod
                 ? prof.DefaultMode
-                : new OperationModeSetting(CommandSource.Driver, (ControlMethod)mo.Value);
+                : new OperationModeSetting(CommandSource.InternalCommand, (ControlMethod)mo.Value);
 
             SetRowValues(
             [
@@ -3206,8 +3206,7 @@ internal sealed partial class ParameterUiEditorHost : UserControl
                     proposed[t] = v;
                 }
 
-                var changed = cb.SelectedItem as ParameterEditorDefinitionCatalog_Fw300.ComboOption;
-                if (changed is null)
+                if (cb.SelectedItem is not ParameterEditorDefinitionCatalog_Fw300.ComboOption changed)
                     return;
 
                 proposed[cno] = changed.Value;
