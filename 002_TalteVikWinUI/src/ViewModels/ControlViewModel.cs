@@ -287,7 +287,7 @@ namespace TalteVik.WinUI.ViewModels
             // Parameter 155 is read from the cache only when Main is 211 through 299; for other
             // firmware, and when the cached entry is missing or not an integer, 0 is passed.
             int p155 = fw.Main is >= 211 and < 300 ? ReadIntParamFromCache(155, 0) : 0;
-            return SendMotionIfServoOnAsync((dp, ct2) => dp.JogStartAsync(fw, cw: true, speedPercent: sp, p155: p155, ct: ct2), ct);
+            return SendMotionIfServoOnAsync((dp, ct2) => dp.JogStartAsync(fw, cw: true, speedPercent: sp, commandParamLoad155: p155, ct: ct2), ct);
         }
 
         public Task<string> JogStartCcwAsync(CancellationToken ct = default)
@@ -298,7 +298,7 @@ namespace TalteVik.WinUI.ViewModels
             var fw = _info.RoutingFirmwareVersion;
             int p155 = fw.Main is >= 211 and < 300 ? ReadIntParamFromCache(155, 0) : 0;
             // Identical to the CW path except for the direction flag.
-            return SendMotionIfServoOnAsync((dp, ct2) => dp.JogStartAsync(fw, cw: false, speedPercent: sp, p155: p155, ct: ct2), ct);
+            return SendMotionIfServoOnAsync((dp, ct2) => dp.JogStartAsync(fw, cw: false, speedPercent: sp, commandParamLoad155: p155, ct: ct2), ct);
         }
 
         public Task<string> JogStopAsync(CancellationToken ct = default)

@@ -150,7 +150,7 @@ namespace TalteVik.WinUI.ViewModels
             _hsAlarmEnabled = fwVer >= 400;
             _prevHsAlarmState = 0;
 
-            bool isMc110 = branch == DriverFirmwareBranch.Fw101Mc110 || branch == DriverFirmwareBranch.Fw102Mc110;
+            bool isMc110 = branch == DriverFirmwareBranch.Mc110_Fw000 || branch == DriverFirmwareBranch.Mc110_Fw210;
 
             int mcol;
             int[] cols;

@@ -266,8 +266,8 @@ namespace TalteVik.WinUI.ViewModels
         private bool IsArmsDirectSnapshotBranch()
         {
             DriverFirmwareBranch branch = Info.RoutingFirmwareBranch;
-            return branch == DriverFirmwareBranch.Fw101Mc110
-                || branch == DriverFirmwareBranch.Fw102Mc110
+            return branch == DriverFirmwareBranch.Mc110_Fw000
+                || branch == DriverFirmwareBranch.Mc110_Fw210
                 || branch == DriverFirmwareBranch.Fw101Mc310
                 || branch == DriverFirmwareBranch.Fw102Mc210;
         }

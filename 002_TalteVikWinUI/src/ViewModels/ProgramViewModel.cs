@@ -374,7 +374,7 @@ public sealed class ProgramViewModel : IAsyncDisposable
         int repeatStored = Math.Max(0, repeatUi - 1);
         // Only negatives are clamped (to 0), and invalid text becomes 100.
         int interval = NormalizeInt(_interval, 100, 0, int.MaxValue);
-        // Copies up to the first 200 lines and pads any gap with NoAction lines numbered i+1.
+        // Copies up to the first 200 lines and pads any gap with empty (None) lines numbered i+1.
         // Lines beyond 200 are dropped.
         ProgramLine[] src = _program.Lines?.ToArray() ?? Array.Empty<ProgramLine>();
         ProgramLine[] fixed200 = new ProgramLine[200];
@@ -382,7 +382,7 @@ public sealed class ProgramViewModel : IAsyncDisposable
         {
             fixed200[i] = i < src.Length
                 ? src[i]
-                : new ProgramLine(i + 1, ProgramLineMode.NoAction, "", "", ProgramFinishMode.OneLine);
+                : new ProgramLine(i + 1, ProgramLineMode.None, "", "", ProgramFinishMode.Inpos);
         }
 
         return new ProgramDefinition(
@@ -409,17 +409,17 @@ public sealed class ProgramViewModel : IAsyncDisposable
         // swapped in with a record `with` copy.
         ProgramLine[] lines = _program.Lines.ToArray();
         ProgramLine row = lines[index0];
-        if (mode == ProgramLineMode.NoAction)
+        if (mode == ProgramLineMode.None)
         {
-            // Switching to NoAction clears position and speed and resets Finish to OneLine.
-            lines[index0] = new ProgramLine(row.No, ProgramLineMode.NoAction, "", "", ProgramFinishMode.OneLine);
+            // Switching to None clears position and speed and resets Finish to Inpos.
+            lines[index0] = new ProgramLine(row.No, ProgramLineMode.None, "", "", ProgramFinishMode.Inpos);
         }
         else
         {
             string speed = (row.Speed ?? "").Trim();
             // A read-only line always carries the marker as its speed. Leaving read-only mode
             // clears the marker, so it never remains as a speed on an editable line.
-            if (mode == ProgramLineMode.PositionWithSpeedReadOnly)
+            if (mode == ProgramLineMode.Raw)
             {
                 speed = ReadOnlyMarker;
             }
@@ -464,7 +464,7 @@ public sealed class ProgramViewModel : IAsyncDisposable
         string v = (value ?? "").Trim();
         // Same marker rule as SetLineMode: a read-only line's speed is pinned to the marker
         // whatever is typed, and a typed marker on any other line becomes empty.
-        if (row.Mode == ProgramLineMode.PositionWithSpeedReadOnly)
+        if (row.Mode == ProgramLineMode.Raw)
         {
             v = ReadOnlyMarker;
         }
@@ -496,7 +496,7 @@ public sealed class ProgramViewModel : IAsyncDisposable
             {
                 next[k] = k < lines.Length
                     ? lines[k]
-                    : new ProgramLine(k + 1, ProgramLineMode.NoAction, "", "", ProgramFinishMode.OneLine);
+                    : new ProgramLine(k + 1, ProgramLineMode.None, "", "", ProgramFinishMode.Inpos);
             }
 
             lines = next;
@@ -527,10 +527,10 @@ public sealed class ProgramViewModel : IAsyncDisposable
         RaiseUi();
     }
 
-    /// <summary>Finish の OneLine⇔UntilExit をトグルする。</summary>
+    /// <summary>Finish の Inpos⇔Time をトグルする。</summary>
     public void ToggleLineFinish(int index0)
     {
-        // Any finish mode other than OneLine toggles to OneLine.
+        // Any finish mode other than Inpos toggles to Inpos.
         if ((uint)index0 >= 200u)
         {
             return;
@@ -538,9 +538,9 @@ public sealed class ProgramViewModel : IAsyncDisposable
 
         ProgramLine[] lines = _program.Lines.ToArray();
         ProgramFinishMode nextFinish =
-            lines[index0].Finish == ProgramFinishMode.OneLine
-                ? ProgramFinishMode.UntilExit
-                : ProgramFinishMode.OneLine;
+            lines[index0].Finish == ProgramFinishMode.Inpos
+                ? ProgramFinishMode.Time
+                : ProgramFinishMode.Inpos;
         lines[index0] = lines[index0] with { Finish = nextFinish };
         _program = _program with { Lines = lines };
         _programRevision++;

@@ -1036,7 +1036,7 @@ public class ControlView : HighSpeedFocusAwareView
 			ref _servoCmdFont,
 			maxPt: 18f,
 			style: FontStyle.Bold,
-			sampleTexts: new[] { UiText.Common_On,UiText.Common_Off,ServoButton?.Text });
+			samples: new[] { UiText.Common_On,UiText.Common_Off,ServoButton?.Text });
 
 		// Each fit is sampled on the fixed label text and on the current text, so the chosen size
 		// suits whichever is wider; maxPt matches the designer's 18 pt bold.
@@ -1045,14 +1045,14 @@ public class ControlView : HighSpeedFocusAwareView
 			ref _counterCmdFont,
 			maxPt: 18f,
 			style: FontStyle.Bold,
-			sampleTexts: new[] { "CLR",CounterClearButton?.Text });
+			samples: new[] { "CLR",CounterClearButton?.Text });
 
 		DockChildBase.ApplyBestFitButtonFont(
 			AlarmResetButton,
 			ref _alarmCmdFont,
 			maxPt: 18f,
 			style: FontStyle.Bold,
-			sampleTexts: new[] { "RST",AlarmResetButton?.Text });
+			samples: new[] { "RST",AlarmResetButton?.Text });
 	}
 
 	/// <summary>

@@ -160,7 +160,7 @@ namespace TalteVik.WinUI.Views
             // The blinker should blink only while the alarm indicator is enabled and an alarm is
             // active, the same condition ApplyVmToUi uses to colour AlarmChecker.
             _alarmBlinker = new AlarmResetBlinker(
-                resetButton: AlarmResetButton,
+                button: AlarmResetButton,
                 shouldBlink: () => _vm.AlarmIndicatorEnabled && _vm.AlarmActive,
                 palette: () => Pal);
 
@@ -568,7 +568,7 @@ namespace TalteVik.WinUI.Views
                 }
 
                 SetChecked(ReplayCheckBox, _vm.Infinite);
-                SetChecked(SpeedUnitRadioButtonA, _vm.SpeedUnit == ProgramSpeedUnit.RPM);
+                SetChecked(SpeedUnitRadioButtonA, _vm.SpeedUnit == ProgramSpeedUnit.Rpm);
                 SetChecked(SpeedUnitRadioButtonB, _vm.SpeedUnit == ProgramSpeedUnit.Percent);
 
                 // The in-position lamp is lit only when its indicator is enabled and the driver
@@ -1128,7 +1128,7 @@ namespace TalteVik.WinUI.Views
         {
             if (SpeedUnitRadioButtonA.Checked)
             {
-                _vm.SpeedUnit = ProgramSpeedUnit.RPM;
+                _vm.SpeedUnit = ProgramSpeedUnit.Rpm;
             }
         }
 
@@ -2352,7 +2352,7 @@ namespace TalteVik.WinUI.Views
             DockChildBase.ApplyBestFitButtonFont(
                 ServoButton,
                 ref _servoCmdFont,
-                nominalPt: 18f,
+                maxPt: 18f,
                 style: FontStyle.Bold,
                 UiText.Common_On,
                 UiText.Common_Off,
@@ -2362,7 +2362,7 @@ namespace TalteVik.WinUI.Views
             DockChildBase.ApplyBestFitButtonFont(
                 CounterClearButton,
                 ref _counterCmdFont,
-                nominalPt: 18f,
+                maxPt: 18f,
                 style: FontStyle.Bold,
                 "CLR",
                 CounterClearButton?.Text);
@@ -2370,7 +2370,7 @@ namespace TalteVik.WinUI.Views
             DockChildBase.ApplyBestFitButtonFont(
                 AlarmResetButton,
                 ref _alarmCmdFont,
-                nominalPt: 18f,
+                maxPt: 18f,
                 style: FontStyle.Bold,
                 "RST",
                 AlarmResetButton?.Text);

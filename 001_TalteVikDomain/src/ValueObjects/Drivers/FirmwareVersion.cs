@@ -368,6 +368,20 @@ public sealed record FirmwareVersion(int Major, int Minor, int Patch, char Suffi
         Mc200_Fw301_01J,
         Mc200_Fw302_01,
         Mc200_Fw302_03B,
-        Mc300_Fw400
+        Mc300_Fw400,
+        /// <summary>
+        /// Branches of other driver families that views test for (graph signal sets, status
+        /// lamps, indicator rules). ResolveBranch never yields them for this driver line, so those
+        /// tests stay false here.
+        /// </summary>
+        Fw101Mc310,
+        Fw102Mc210,
+        U_FW,
+        I_FW,
+        Mp11Rotary,
+        MR_CC4151,
+        MR_CC415P,
+        Pf144DigitalLink,
+        Pulse
     }
 }
