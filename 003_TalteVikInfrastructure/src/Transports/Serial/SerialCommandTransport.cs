@@ -128,6 +128,18 @@ namespace TalteVik.Infrastructure.Transports.Serial
             _lineDispatchLoop = Task.Run(LineDispatchLoopAsync);
             _port.DataReceived += OnDataReceived;
             _port.Open();
+            // Mono never raises DataReceived: there a read loop calls the same handler.
+            if (Type.GetType("Mono.Runtime") != null)
+                _ = Task.Run(PollDataReceivedAsync);
+        }
+
+        private async Task PollDataReceivedAsync()
+        {
+            while (Volatile.Read(ref _disposing) == 0)
+            {
+                try { if (_port.IsOpen && _port.BytesToRead > 0) OnDataReceived(_port, null!); } catch { }
+                await Task.Delay(1).ConfigureAwait(false);
+            }
         }
 
         /// <summary>
