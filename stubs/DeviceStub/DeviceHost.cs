@@ -209,7 +209,7 @@ public sealed class DeviceHost : IDisposable
     /// <summary>Sends the graph lines the model made, every 10 ms, in order with the replies.</summary>
     private void StreamGraph(Link link)
     {
-        long sent = 0, lastLogMs = _clock.ElapsedMilliseconds;
+        long sent = 0, total = 0, lastLogMs = _clock.ElapsedMilliseconds;
         string last = "";
         while (!link.Closed)
         {
@@ -217,15 +217,25 @@ public sealed class DeviceHost : IDisposable
             lock (link.WriteLock)
             {
                 var lines = Core.DrainGraphLines();
-                if (lines.Count == 0) continue;
-                link.Write(Encoding.ASCII.GetBytes(string.Join("\r", lines) + "\r"));
-                sent += lines.Count;
-                last = lines[lines.Count - 1];
+                if (lines.Count > 0)
+                {
+                    link.Write(Encoding.ASCII.GetBytes(string.Join("\r", lines) + "\r"));
+                    sent += lines.Count;
+                    last = lines[lines.Count - 1];
+                }
             }
-            if (_clock.ElapsedMilliseconds - lastLogMs >= 1000)
+            bool stopped = total + sent > 0 && !Core.GraphOn;
+            if (sent > 0 && (stopped || _clock.ElapsedMilliseconds - lastLogMs >= 1000))
             {
-                _log.Exchange(link.Name, $"graph stream: {sent} lines sent, last {DeviceLog.Show(last)}");
+                total += sent;
+                _log.Exchange(link.Name, $"graph stream: {sent} lines sent ({total} since start), last {DeviceLog.Show(last)}");
+                sent = 0;
                 lastLogMs = _clock.ElapsedMilliseconds;
+            }
+            if (stopped)
+            {
+                _log.Exchange(link.Name, $"graph stream stopped after {total} lines");
+                total = 0;
             }
         }
     }
@@ -417,7 +427,17 @@ public sealed class DeviceHost : IDisposable
         _flash = null;
         if (_writeSocat != null)
         {
-            try { if (!_writeSocat.HasExited) _writeSocat.Kill(); } catch (Exception) { }
+            // socat ends (and removes its link) when the connection closes; killed, it leaves the link behind.
+            try
+            {
+                if (!_writeSocat.WaitForExit(1000))
+                {
+                    _writeSocat.Kill();
+                    _writeSocat.WaitForExit(1000);
+                    File.Delete(_opt.WriteLink!);
+                }
+            }
+            catch (Exception) { }
             _writeSocat.Dispose();
             _writeSocat = null;
         }

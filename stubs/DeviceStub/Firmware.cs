@@ -28,7 +28,7 @@ public static class FirmwareImage
 
     public static int Store(string stateDir, string what, byte[] data, DeviceLog log)
     {
-        string path = Path.Combine(stateDir, what + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss", CultureInfo.InvariantCulture) + ".bin");
+        string path = Path.Combine(stateDir, what + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss-fff", CultureInfo.InvariantCulture) + ".bin");
         File.WriteAllBytes(path, data);
         int sum = Sum16(data);
         log.Event($"{what}: image received, {data.Length} bytes, sum16=0x{sum:X4}, crc32=0x{Crc32(data):X8}, saved {path}");
