@@ -192,7 +192,7 @@ public sealed class FirmUpdateViewModel : INotifyPropertyChanged
         }
     }
 
-    public bool IsMc300 => TargetKind == DriverKind.Mc300;
+    public bool IsMc300 => TargetKind == DriverKind.MC300;
 
     /// <summary>
     /// These setters raise PropertyChanged only when the value actually changes, so repeated
@@ -321,13 +321,13 @@ public sealed class FirmUpdateViewModel : INotifyPropertyChanged
             // MC300 sequence: a boot port is required, then the USB boot setup, then a write port,
             // then the flash write; a missing input or failed step ends with a failed result
             // instead of throwing.
-            if (TargetKind == DriverKind.Mc300)
+            if (TargetKind == DriverKind.MC300)
             {
                 mc300BootPort = (mc300BootPort ?? "").Trim();
                 if (string.IsNullOrWhiteSpace(mc300BootPort))
                 {
                     StatusText = AppText.Footer_FirmwareUpdateFailed;
-                    result = new FirmwareUpdateResult(false, AppText.Err_Fw_SelectUsbBootCom, DriverKind.Mc300, null, null);
+                    result = new FirmwareUpdateResult(false, AppText.Err_Fw_SelectUsbBootCom, DriverKind.MC300, null, null);
                 }
                 else
                 {
@@ -350,7 +350,7 @@ public sealed class FirmUpdateViewModel : INotifyPropertyChanged
                     if (!okSetup)
                     {
                         StatusText = AppText.Footer_FirmwareUpdateFailed;
-                        result = new FirmwareUpdateResult(false, AppText.Err_Fw_SetupTransferFailed, DriverKind.Mc300, null, null);
+                        result = new FirmwareUpdateResult(false, AppText.Err_Fw_SetupTransferFailed, DriverKind.MC300, null, null);
                     }
                     else
                     {
@@ -369,7 +369,7 @@ public sealed class FirmUpdateViewModel : INotifyPropertyChanged
                         if (string.IsNullOrWhiteSpace(writeport))
                         {
                             StatusText = AppText.Footer_FirmwareUpdateFailed;
-                            result = new FirmwareUpdateResult(false, AppText.Err_Fw_SelectWriteflashCom, DriverKind.Mc300, null, null);
+                            result = new FirmwareUpdateResult(false, AppText.Err_Fw_SelectWriteflashCom, DriverKind.MC300, null, null);
                         }
                         else
                         {
@@ -465,7 +465,7 @@ public sealed class FirmUpdateViewModel : INotifyPropertyChanged
                 }
                 // Read-back after a successful MC200 write tries for up to 8 seconds with 800 ms
                 // per attempt; values already in the result win over the probed ones.
-                if (result is { Success: true } && TargetKind != DriverKind.Mc300)
+                if (result is { Success: true } && TargetKind != DriverKind.MC300)
                 {
                     // メインfwアップデート後、数秒リトライしてヘッダーへ表示する。
                     var firmwareAfterFromUser = await ProbeMc200Firmware427UntilAsync(totalMs: 8000, onceTimeoutMs: 800, ct: ct);
@@ -530,12 +530,12 @@ public sealed class FirmUpdateViewModel : INotifyPropertyChanged
         // is also missing.
         if (!File.Exists(ispBinPath))
         {
-            return new FirmwareUpdateResult(false, AppText.Err_Fw_IspBinNotFound, DriverKind.Mc200);
+            return new FirmwareUpdateResult(false, AppText.Err_Fw_IspBinNotFound, DriverKind.MC200);
         }
 
         if (!File.Exists(mainBinPath))
         {
-            return new FirmwareUpdateResult(false, AppText.Err_Fw_MainBinNotFound, DriverKind.Mc200);
+            return new FirmwareUpdateResult(false, AppText.Err_Fw_MainBinNotFound, DriverKind.MC200);
         }
 
         _cts = new CancellationTokenSource();
@@ -570,15 +570,15 @@ public sealed class FirmUpdateViewModel : INotifyPropertyChanged
             await showBootResetMessageAsync();
 
             // The version probe and the reset dialog both run before this write; the dialog
-            // delegate is called directly, so it must be supplied. Each command gets a 10000 ms
-            // timeout, and UseM4KnConfig is passed through unchanged.
+            // delegate is called directly, so it must be supplied. The port gets 10000 ms to
+            // reopen, and UseM4KnConfig is passed through unchanged.
             result = await _updater.Mc200_SingleWriteAsync(
                 new Mc200SingleUpdateRequest(
                     _endpoint,
                     IspBinPath: ispBinPath,
-                    FirmwareBinPath: mainBinPath,
+                    MainBinPath: mainBinPath,
                     UseM4KnConfig: useM4KnConfig,
-                    TimeoutMsPerCommand: 10000),
+                    WaitPortOpenTimeoutMs: 10000),
                 progress: progress,
                 log: AppendLog,
                 ct: ct);
@@ -590,12 +590,12 @@ public sealed class FirmUpdateViewModel : INotifyPropertyChanged
         catch (OperationCanceledException)
         {
             StatusText = AppText.Footer_FirmwareUpdateCanceled;
-            result = new FirmwareUpdateResult(false, AppText.Msg_Canceled, DriverKind.Mc200, firmwareBefore);
+            result = new FirmwareUpdateResult(false, AppText.Msg_Canceled, DriverKind.MC200, firmwareBefore);
         }
         catch (Exception ex)
         {
             StatusText = AppText.Footer_FirmwareUpdateFailed;
-            result = new FirmwareUpdateResult(false, $"{AppText.Err_UnexpectedPrefix}{ex.Message}", DriverKind.Mc200, firmwareBefore);
+            result = new FirmwareUpdateResult(false, $"{AppText.Err_UnexpectedPrefix}{ex.Message}", DriverKind.MC200, firmwareBefore);
         }
         finally
         {

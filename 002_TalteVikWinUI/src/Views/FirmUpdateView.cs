@@ -94,7 +94,7 @@ namespace TalteVik.WinUI.Views
         private TextBox tbMainBin;
         private Button btnBrowseMainBin;
         /// <summary>
-        /// Its Checked value is passed as m4knDebugMode when a Single update starts. It is disabled
+        /// Its Checked value is passed as useM4KnConfig when a Single update starts. It is disabled
         /// while busy.
         /// </summary>
         private CheckBox chkM4Kn;
@@ -766,8 +766,8 @@ namespace TalteVik.WinUI.Views
                 // RequestMc300WritePortAsync compares the port list against the snapshot taken
                 // just before this call. The snapshot is cleared afterwards so a later run takes a
                 // fresh one.
-                res = await _vm.StartUserUpdateAsync(bin, bootPort, deviceSetupPortName: null,
-                    firmwareSetupPortName: null, requestMc300WritePortNameAsync: RequestMc300WritePortAsync);
+                res = await _vm.StartUserUpdateAsync(bin, bootPort, mc300PreferredWritePort: null,
+                    showMc200ResetMessageAsync: null, requestMc300WritePortAsync: RequestMc300WritePortAsync);
                 _mc300PortsBeforeSetup = Array.Empty<string>();
                 ApplyResultToMessageBox(res);
                 // Both branches close the view after the result dialog. Exceptions from Close are
@@ -778,10 +778,10 @@ namespace TalteVik.WinUI.Views
 
             // Both power-reset callbacks show the same message. Each completes only after the user
             // dismisses the box, because MessageBox.Show blocks.
-            res = await _vm.StartUserUpdateAsync(bin, bootPort: null,
-                showFirmPowerResetDeviceAsync: () => ShowPowerResetPopupAsync(AppText.Dialog_PowerResetPleaseNoWait, AppText.View_FirmUpdate_Title),
-                showDeviceSetupPowerResetDeviceAsync: () => ShowPowerResetPopupAsync(AppText.Dialog_PowerResetPleaseNoWait, AppText.View_FirmUpdate_Title),
-                requestMc300WritePortNameAsync: null);
+            res = await _vm.StartUserUpdateAsync(bin, mc300BootPort: null, mc300PreferredWritePort: null,
+                requestPowerResetAfterAsync: () => ShowPowerResetPopupAsync(AppText.Dialog_PowerResetPleaseNoWait, AppText.View_FirmUpdate_Title),
+                showMc200ResetMessageAsync: () => ShowPowerResetPopupAsync(AppText.Dialog_PowerResetPleaseNoWait, AppText.View_FirmUpdate_Title),
+                requestMc300WritePortAsync: null);
             ApplyResultToMessageBox(res);
 
             try { Close(); } catch { }
@@ -815,10 +815,9 @@ namespace TalteVik.WinUI.Views
             var res = await _vm.StartSingleUpdateAsync(
                 ispBinPath: isp,
                 mainBinPath: main,
-                m4knDebugMode: chkM4Kn.Checked,
-                showBootResetDeviceAsync: () => ShowPowerResetPopupAsync(AppText.Dialog_FirmUpdate_BootResetPlease, AppText.View_FirmUpdate_Title),
-                showFirmPowerResetDeviceAsync: () => ShowPowerResetPopupAsync(AppText.Dialog_PowerResetPleaseNoWait, AppText.View_FirmUpdate_Title),
-                requestMc300WritePortNameAsync: null);
+                useM4KnConfig: chkM4Kn.Checked,
+                showBootResetMessageAsync: () => ShowPowerResetPopupAsync(AppText.Dialog_FirmUpdate_BootResetPlease, AppText.View_FirmUpdate_Title),
+                requestPowerResetAfterAsync: () => ShowPowerResetPopupAsync(AppText.Dialog_PowerResetPleaseNoWait, AppText.View_FirmUpdate_Title));
 
             ApplyResultToMessageBox(res);
 

@@ -1,5 +1,6 @@
 /*
- * Names the driver families, with Unknown as the zero default.
+ * Names the driver families, with Unknown as the zero default. Mc200X2ndRedundancy is an MC200
+ * firmware-update target: it runs the MC200 update sequence, and the session reconnects after it.
  */
 namespace TalteVik.Domain.ValueObjects.Drivers;
 
@@ -9,4 +10,5 @@ public enum DriverKind
     MC110,
     MC200,
     MC300,
+    Mc200X2ndRedundancy,
 }
