@@ -49,7 +49,7 @@ namespace TalteVik.WinUI
 			// Falls back to a new WinForms context when none is installed yet on this thread.
 			_uiCtx = SynchronizationContext.Current ?? new WindowsFormsSynchronizationContext();
 
-			_fleet = new ConnectionSessionPool(sessionFactory: () =>
+			_fleet = new ConnectionSessionPool(createSession: () =>
 				new ConnectionSession(new SystemSerialPortDiscovery()));
 
 			// The first window keeps its COM dialog flags false, unlike windows opened through
@@ -262,7 +262,7 @@ namespace TalteVik.WinUI
 			bool excludePortsInUseOnComDialog = false)
 		{
 			var form = new MainForm(
-				openNewSession: () => OpenNewSessionAsync(),
+				openNewSessionAsync: () => OpenNewSessionAsync(),
 				fleet: _fleet,
 				sessionId: sessionId,
 				openModelOnShown: openModelOnShown,

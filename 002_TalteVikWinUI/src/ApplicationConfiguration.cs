@@ -1,7 +1,7 @@
 /*
- * Sets process-wide Windows Forms defaults: visual styles, GDI text rendering, per-monitor DPI
- * awareness and a default font. It must run before the first window is created, because
- * SetCompatibleTextRenderingDefault throws after that.
+ * Sets process-wide Windows Forms defaults: visual styles and GDI text rendering. It must run
+ * before the first window is created, because SetCompatibleTextRenderingDefault throws after that.
+ * .NET Framework has no SetHighDpiMode or SetDefaultFont; each form sets its own font.
  */
 using System.Drawing;
 using System.Windows.Forms;
@@ -15,16 +15,6 @@ namespace TalteVik.WinUI
             // Application-level settings
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-
-            // High DPI mode
-            Application.SetHighDpiMode(HighDpiMode.PerMonitorV2);
-
-            // Default font
-            Application.SetDefaultFont(new System.Drawing.Font(
-                new System.Drawing.FontFamily("Yu Gothic UI"),
-                9.75F,
-                System.Drawing.FontStyle.Regular,
-                System.Drawing.GraphicsUnit.Point));
         }
     }
 }

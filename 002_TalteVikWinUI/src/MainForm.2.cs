@@ -83,7 +83,7 @@ namespace TalteVik.WinUI
                 return;
             }
 
-            if (result.Compatibility == FirmwareCompatibility.Newer)
+            if (result.Compatibility == FirmwareCompatibility.NewerThanSupported)
             {
                 var msg = string.Format(AppText.Msg_FirmwareNewer_Format, shownVersion, range);
                 if (MessageBox.Show(this, msg, title, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) == DialogResult.Cancel)
@@ -315,7 +315,7 @@ namespace TalteVik.WinUI
                 && _isOnline
                 && Interlocked.Exchange(ref _atomic.StartupModelShownGate, 1) == 0)
             {
-                ShowModelViewAsync(bringToFront: false); // ✅ fire-and-forget
+                ShowModelViewAsync(false); // ✅ fire-and-forget
             }
         }
 

@@ -345,7 +345,7 @@ namespace TalteVik.WinUI
 
             if (btnMax != null)
             {
-                btnMax.Click += tg;
+                btnMax.Click += ToggleMaximize;
             }
 
             if (btnMin != null)
@@ -449,7 +449,7 @@ namespace TalteVik.WinUI
                 _miLanguage.DropDownItems.Add(_miLangJa);
                 _miLanguage.DropDownItems.Add(_miLangEn);
 
-                _miHelp = CreateMenuItem(() => ShowHelpGuide());
+                _miHelp = CreateMenuItem(() => _helpFlow.ShowHelpGuide());
 
                 _viewMenu.Items.Add(_miTheme);
                 _viewMenu.Items.Add(new ToolStripSeparator());

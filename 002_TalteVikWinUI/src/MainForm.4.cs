@@ -394,7 +394,7 @@ namespace TalteVik.WinUI
         /// </summary>
         private void HandleModelViewError(string message)
         {
-            _conSession.ReportStatus(new ConnectionSessionStatus(message, busy: false, progressPercent: 0, fullReadLock: false));
+            _conSession.ReportStatus(new ConnectionSessionStatus(message, busy: false, progressPercent: 0, uiLockedByFullRead: false));
         }
 
         /// <summary>
@@ -429,7 +429,7 @@ namespace TalteVik.WinUI
                 // Saves the footer status so it can be put back after the temporary "reading model
                 // info" status.
                 var restoreStatus = _conSession.CurrentStatus;
-                _conSession.ReportStatus(new ConnectionSessionStatus(() => UiText.Footer_ReadingModelInfo, busy: true, progressPercent: 0, fullReadLock: false));
+                _conSession.ReportStatus(new ConnectionSessionStatus(() => UiText.Footer_ReadingModelInfo, busy: true, progressPercent: 0, uiLockedByFullRead: false));
                 try
                 {
                     await _conSession.RefreshConnectSnapshotAsync();
@@ -652,7 +652,7 @@ namespace TalteVik.WinUI
             {
                 try
                 {
-                    var result = Invoke(() => (View: EnsureParameterViewInstanceCore(silent, out var available), Available: available));
+                    var result = ((ParameterView? View, bool Available))Invoke(new Func<(ParameterView? View, bool Available)>(() => (View: EnsureParameterViewInstanceCore(silent, out var available), Available: available)));
                     ioAvailable = result.Available;
                     return result.View;
                 }

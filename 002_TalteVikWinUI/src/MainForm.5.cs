@@ -8,34 +8,17 @@
  * graph flow checks connection state and firmware version, then opens a mode chooser or a graph
  * view, and the parameter coordinator keeps an offline value snapshot and footer status helpers.
  */
-using AutoUpdaterDotNET;
 using TalteVik.Domain.Language;
 using TalteVik.Domain.Logics;
 using TalteVik.Domain.Repositories.Feeds;
 using TalteVik.Domain.Repositories.Sessions;
 using TalteVik.Domain.StaticValues;
-using TalteVik.Domain.StaticValues.Constants;
 using TalteVik.Domain.ValueObjects;
-using TalteVik.Domain.ValueObjects.Common;
-using TalteVik.Domain.ValueObjects.DebugInfos;
 using TalteVik.Domain.ValueObjects.Drivers;
-using TalteVik.Domain.ValueObjects.NodeInfos;
 using TalteVik.Domain.ValueObjects.Transports;
 using TalteVik.Infrastructure.Drivers;
-using TalteVik.Infrastructure.Interop.AutoUpdates;
-using TalteVik.Infrastructure.Lists.FirmwareCatalog;
-using TalteVik.Infrastructure.Lists.ParamMetadata;
-using TalteVik.Infrastructure.Protocols.Sessions;
-using TalteVik.Infrastructure.Repositories.Feeds;
-using TalteVik.Infrastructure.Repositories.Sessions;
-using TalteVik.Infrastructure.Settings;
 using TalteVik.Infrastructure.Transports.Serial;
-using TalteVik.WinUI.Abstractions;
-using TalteVik.WinUI.Events;
 using TalteVik.WinUI.Language;
-using TalteVik.WinUI.Models;
-using TalteVik.WinUI.Notifications;
-using TalteVik.WinUI.Presenters;
 using TalteVik.WinUI.Services;
 using TalteVik.WinUI.Themes;
 using TalteVik.WinUI.ViewModels;
@@ -110,8 +93,8 @@ namespace TalteVik.WinUI
                 catch { /* ignore */ }
                 // These refreshes run after the disconnect, so they read the disconnected session
                 // together with the override set above.
-                _o.RefreshHeaderFromSession();
-                _o.UpdateOnlineButtons();
+                _o.RefreshHeaderFromSession(_o._isOnline);
+                _o.UpdateOnlineButtons(_o._isOnline);
                 _o.UpdateChildHeaderConnectionText();
                 _o.RebuildOpenChildViewsForConnectionContext();
                 _o.Ui(() => _o.lblVersionValue.Text = _o._offlineFirmwareNo);
@@ -219,7 +202,7 @@ namespace TalteVik.WinUI
                     updater,
                     endpoint,
                     kind,
-                    enterUpdateMode: async () =>
+                    onFirmwareUpdateStartAsync: async () =>
                     {
                         // Any leftover scope is swapped out atomically and disposed before a new
                         // one is entered, so FwScope holds at most one scope. Disposal errors are
@@ -236,7 +219,7 @@ namespace TalteVik.WinUI
                         var scope = await _o._conSession.EnterFirmwareUpdateScopeAsync(CancellationToken.None);
                         Interlocked.Exchange(ref _o._atomic.FwScope, scope);
                     },
-                    exitUpdateMode: async () =>
+                    onFirmwareUpdateEndAsync: async () =>
                     {
                         // Exchanging with null means that whichever of this callback and the
                         // FormClosed handler runs first takes the scope and disposes it. The other
@@ -256,7 +239,7 @@ namespace TalteVik.WinUI
                             try
                             {
                                 if (_o._conSession.CurrentConnectResult is null || _o._conSession.CurrentDriverPort is null)
-                                    await _o._conSession.ConnectAsync(endpoint);
+                                    await _o._conSession.ConnectAsync(endpoint, PostConnectReadMode.Minimal, CancellationToken.None);
                             }
                             catch { /* ignore */ }
                         }
@@ -396,7 +379,7 @@ namespace TalteVik.WinUI
                 var vm = _o._excludePortsInUseOnComDialog
                     ? new ComConnectionViewModel(
                         new SystemSerialPortDiscovery(),
-                        excludePortNames: () => _o._fleet.GetConnectedPortNames(exceptId: _o._sessionId)
+                        portsInUseQuery: () => _o._fleet.GetConnectedPortNames(excludeSessionId: _o._sessionId)
                     )
                     : new ComConnectionViewModel(new SystemSerialPortDiscovery());
 
@@ -428,10 +411,12 @@ namespace TalteVik.WinUI
                                 // Read and write timeouts are fixed at 300 ms, and the baud rate
                                 // comes from the picker's view model.
                                 var serial = new EndpointOpenConfig.Serial(
-                                    portName: port,
-                                    baudRate: sb,
-                                    readTimeoutMs: 300,
-                                    writeTimeoutMs: 300
+                                    PortName: port,
+                                    BaudRate: sb,
+                                    ReadTimeoutMs: 300,
+                                    WriteTimeoutMs: 300,
+                                    DtrEnable: true,
+                                    RtsEnable: true
                                 );
 
                                 tcs.TrySetResult(serial);

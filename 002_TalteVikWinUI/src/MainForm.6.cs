@@ -56,7 +56,7 @@ namespace TalteVik.WinUI
                 DriverKind driver = default;
                 // The three contexts start as defaults and are filled by reference; scan.Firmware
                 // then selects the catalog below.
-                _o._conSession.BuildParameterCatalogContexts(ref driver, ref scan, ref info);
+                _o._conSession.BuildParameterCatalogContexts(out driver, out scan, out info);
 
                 foreach (var kv in changes)
                 {
@@ -756,10 +756,10 @@ namespace TalteVik.WinUI
 
                 // The field starts at 1, so nothing is shown until ResetForNewOnlineSession sets
                 // it to 0.
-                if (Volatile.Read(in _startupGuideDismissed) != 0) return;
+                if (Volatile.Read(ref _startupGuideDismissed) != 0) return;
 
                 if (_o.IsModelViewOpen()) return;
-                if (Volatile.Read(in _o._atomic.ModelViewShowInProgress) != 0) return;
+                if (Volatile.Read(ref _o._atomic.ModelViewShowInProgress) != 0) return;
 
                 var dock = _o.dockPanel1;
                 if (dock == null || dock.IsDisposed) return;
@@ -798,7 +798,7 @@ namespace TalteVik.WinUI
             /// </summary>
             private bool IsEligibleOnline()
             {
-                if (_o._selectedTransport == TransportKind.OffLine) return false;
+                if (_o._selectedTransport == TransportKind.Offline) return false;
                 return _o._lastWorkerOnline || _o._isOnline;
             }
 

@@ -143,7 +143,7 @@ namespace TalteVik.WinUI
                 // endpoint type.
                 if (last is EndpointOpenConfig.Serial or EndpointOpenConfig.Tcp)
                 {
-                    _o._selectedTransport = last is EndpointOpenConfig.Serial ? TransportKind.Serial : TransportKind.Ethernet;
+                    _o._selectedTransport = last is EndpointOpenConfig.Serial ? TransportKind.SerialCom : TransportKind.EthernetTcp;
                     _o._offlineFirmwareNo = null;
                     _o._conSession.SetRoutingFirmwareOverride(null);
                     // Not awaited: the caller gets true at once, and this path shows no wizard
@@ -275,7 +275,7 @@ namespace TalteVik.WinUI
                     getExisting: () => _o._modalTcpDialog,
                     onOpen: () =>
                     {
-                        _o._selectedTransport = TransportKind.Ethernet;
+                        _o._selectedTransport = TransportKind.EthernetTcp;
                         // A newly chosen transport clears any offline firmware and its routing
                         // override.
                         _o._offlineFirmwareNo = null;
@@ -288,7 +288,7 @@ namespace TalteVik.WinUI
                         var last = _o._conSession.LastEndpoint as EndpointOpenConfig.Tcp;
                         // When in-use ports are excluded, the view model asks the fleet for port
                         // names connected under `_sessionId`; otherwise it gets no provider.
-                        var vm = _o._excludePortsInUseOnComDialog ? new TcpConnectionViewModel(last, connectedPortsProvider: () => _o._fleet.GetConnectedPortNames(_o._sessionId)) : new TcpConnectionViewModel(last, connectedPortsProvider: null);
+                        var vm = _o._excludePortsInUseOnComDialog ? new TcpConnectionViewModel(last, endpointsInUseQuery: () => _o._fleet.GetConnectedPortNames(_o._sessionId)) : new TcpConnectionViewModel(last, endpointsInUseQuery: null);
 
                         var view = new TCPConnectionView(vm) { HideOnClose = false };
                         view.ConnectRequested += async (_, config) =>
@@ -312,7 +312,7 @@ namespace TalteVik.WinUI
                     getExisting: () => _o._modalComDialog,
                     onOpen: () =>
                     {
-                        _o._selectedTransport = TransportKind.Serial;
+                        _o._selectedTransport = TransportKind.SerialCom;
                         _o._offlineFirmwareNo = null;
                         _o._conSession.SetRoutingFirmwareOverride(null);
                     },
@@ -320,7 +320,7 @@ namespace TalteVik.WinUI
                     clearModalRef: () => _o._modalComDialog = null,
                     createDialog: () =>
                     {
-                        var vm = _o._excludePortsInUseOnComDialog ? new ComConnectionViewModel(new SystemSerialPortDiscovery(), inUseProvider: () => _o._fleet.GetConnectedPortNames(_o._sessionId)) : new ComConnectionViewModel(new SystemSerialPortDiscovery(), inUseProvider: null);
+                        var vm = _o._excludePortsInUseOnComDialog ? new ComConnectionViewModel(new SystemSerialPortDiscovery(), portsInUseQuery: () => _o._fleet.GetConnectedPortNames(_o._sessionId)) : new ComConnectionViewModel(new SystemSerialPortDiscovery(), portsInUseQuery: null);
 
                         var view = new COMConnectionView(vm, false) { HideOnClose = false };
                         view.ConnectRequested += async (_, config) =>
@@ -346,7 +346,7 @@ namespace TalteVik.WinUI
             {
                 // goToModel true requests a full read after connecting; otherwise only the level 1
                 // handshake.
-                var mode = goToModel ? PostConnectReadMode.FullRead : PostConnectReadMode.L1Handshake;
+                var mode = goToModel ? PostConnectReadMode.Full : PostConnectReadMode.Minimal;
                 return await _o._conSession.ConnectAsync(config, mode, CancellationToken.None).ConfigureAwait(true);
             }
 
@@ -405,7 +405,7 @@ namespace TalteVik.WinUI
                 {
                     _o.SetInitialModelDecisionPending(true);
                     _o.RequestEnsureFullReadWhenModelViewClosed();
-                    await _o.ShowModelViewAsync(keepSplashAtStart: false);
+                    await _o.ShowModelViewAsync(false);
                 }
                 return true;
             }
@@ -413,33 +413,27 @@ namespace TalteVik.WinUI
             private async Task ApplyOfflineSelectionAsync(string? firmwareNo)
             {
                 // Errors while stopping are ignored so offline mode is applied anyway.
-                try { await _o.StopDriverConnectionAsync(silent: true, ct: CancellationToken.None); } catch { }
+                try { await _o.SafeDisconnectAsync(); } catch { }
 
-                _o._conSession.SetConnectedOnlineForUi(false);
-                // The firmware number also becomes the routing override; a null value, as on the
-                // cancel path, shows the offline footer text.
+                _o.UpdateOnlineButtons(false);
+                // The firmware number also becomes the routing override (when it parses); a null
+                // value, as on the cancel path, shows the offline footer text.
                 _o._offlineFirmwareNo = firmwareNo;
-                _offlineLogByteCount = 0;
-                _o._conSession.SetRoutingFirmwareOverride(_o._offlineFirmwareNo);
+                _o._conSession.SetRoutingFirmwareOverride(FirmwareVersion.TryParse(_o._offlineFirmwareNo ?? "", out var fw) ? fw : null);
 
                 _o.BeginInvoke(new System.Action(() =>
                 {
                     _o.lblVersionValue.Text = _o._offlineFirmwareNo ?? UiText.Footer_Offline;
                 }));
 
-                // Modes go back to defaults, version detection on, word and safe mode off, and the
-                // worker gets the same settings.
-                _isVerDetect = true;
-                _isWordMode = false;
-                _isSafeMode = false;
+                // The transport mode becomes Offline, which the header text, the File menu and the
+                // graph flow read.
+                _o._selectedTransport = TransportKind.Offline;
 
-                _o._worker.SetSafeMode(false);
-                _o._worker.SetWordMode(false);
-
-                // Feature locks and the grid are recomputed from the new offline state before the
-                // UI lock is released.
-                _o.UpdateFeatureLocks();
-                _o.LoadGridForCurrentGroup();
+                // Lock states and the open views (the parameter grid follows the routing firmware)
+                // are recomputed from the new offline state before the UI lock is released.
+                _o.ApplyUiLockState();
+                _o.RebuildOpenChildViewsForConnectionContext();
 
                 SetComDialogModal(false);
             }

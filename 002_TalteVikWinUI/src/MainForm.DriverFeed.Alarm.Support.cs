@@ -74,8 +74,8 @@ namespace TalteVik.WinUI
             if (_mc200GFeed != null) return _mc200GFeed;
 
             _mc200GFeed = new GraphStreamFeed(
-                conInfo: (IConnectionInfoSource)_conSession,
-                conEvents: (IConnectionEventSource)_conSession);
+                info: (IConnectionInfoSource)_conSession,
+                events: (IConnectionEventSource)_conSession);
 
             return _mc200GFeed;
         }
@@ -88,10 +88,10 @@ namespace TalteVik.WinUI
             var gfeed = EnsureMc200GFeed();
 
             _driverSnapshotFeed = new DriverSnapshotFeed(
-                conInfo: (IConnectionInfoSource)_conSession,
-                conEvents: (IConnectionEventSource)_conSession,
+                info: (IConnectionInfoSource)_conSession,
+                events: (IConnectionEventSource)_conSession,
                 worker: _comWorker,
-                mc200Feed: gfeed);
+                graphFeed: gfeed);
 
             EnsureAlarmAutoPopupWired(_driverSnapshotFeed);
             return _driverSnapshotFeed;

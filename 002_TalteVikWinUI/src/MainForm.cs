@@ -8,43 +8,18 @@
  * but only if RequestEnsureFullReadWhenModelViewClosed was called first and the session is still
  * connected with a driver port and a connect result.
  */
-using AutoUpdaterDotNET;
-using TalteVik.Domain.Contracts.Files;
-using TalteVik.Domain.Contracts.IO;
-using TalteVik.Domain.Contracts.Offline;
-using TalteVik.Domain.Contracts.Parsing;
 using TalteVik.Domain.Language;
 using TalteVik.Domain.Logics;
 using TalteVik.Domain.Repositories.Feeds;
 using TalteVik.Domain.Repositories.Sessions;
-using TalteVik.Domain.Services.Files;
-using TalteVik.Domain.Services.Offline;
-using TalteVik.Domain.Services.Parsing;
-using TalteVik.Domain.Services.Sessions;
-using TalteVik.Domain.Topology;
 using TalteVik.Domain.ValueObjects;
 using TalteVik.Domain.ValueObjects.Drivers;
-using TalteVik.Domain.ValueObjects.Edits;
-using TalteVik.Domain.ValueObjects.Firmware;
-using TalteVik.Domain.ValueObjects.GCodes;
-using TalteVik.Domain.ValueObjects.Parameters;
 using TalteVik.Domain.ValueObjects.Transports;
-using TalteVik.Infrastructure.Files;
-using TalteVik.Infrastructure.IO;
-using TalteVik.Infrastructure.Parsing;
-using TalteVik.Infrastructure.Programs;
 using TalteVik.Infrastructure.Sessions;
-using TalteVik.WinUI.Forms.Modals;
 using TalteVik.WinUI.Language;
-using TalteVik.WinUI.Presenters.Dialogs;
-using TalteVik.WinUI.Presenters.Edits;
-using TalteVik.WinUI.Presenters.Files;
-using TalteVik.WinUI.Readback;
 using TalteVik.WinUI.Services;
-using TalteVik.WinUI.Services.Help;
 using TalteVik.WinUI.Themes;
 using TalteVik.WinUI.Views;
-using TalteVik.WinUI.Views.Help;
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -76,7 +51,7 @@ namespace TalteVik.WinUI
         private int _ensureFullReadWhenModelViewClosed;
         private TalteVik.WinForms.Views.PowerResetWizardForm _powerResetDialog = null;
         private int _powerResetDialogResetIndex = 0;
-        private PowerResetUiStage _powerResetUiStage = PowerResetUiStage.Idle;
+        private PowerResetUiStage _powerResetUiStage = PowerResetUiStage.None;
         /// <summary>
         /// Holds the model view's previous dock state so ModelView_DockStateChanged can compare it
         /// with the new one. It starts at Unknown, so an Unknown-to-Hidden change does not count as
@@ -286,7 +261,7 @@ namespace TalteVik.WinUI
             _dockUi?.Reapply();
             try { dockPanel1.Invalidate(true); } catch { }
             try { this.Invalidate(true); } catch { }
-            RefreshHelpThemeIfAny();
+            _helpFlow.RefreshThemeIfAny();
         }
 
         /// <summary>
@@ -295,10 +270,10 @@ namespace TalteVik.WinUI
         /// </summary>
         private void ApplyToolStripTheme_All()
         {
-            sh(_fileMenu);
-            sh(_viewMenu);
-            sh(_miTheme?.DropDown);
-            sh(_miLanguage?.DropDown);
+            ApplyToolStripThemeSafe(_fileMenu);
+            ApplyToolStripThemeSafe(_viewMenu);
+            ApplyToolStripThemeSafe(_miTheme?.DropDown);
+            ApplyToolStripThemeSafe(_miLanguage?.DropDown);
         }
         private ContextMenuStrip _viewMenu;
         /// <summary>
@@ -510,7 +485,7 @@ namespace TalteVik.WinUI
             Ui(() =>
             {
                 ApplyUiText_TopMenus();
-                RefreshStartupGuideTextIfAny();
+                _helpFlow.RefreshTextIfAny();
             });
             try { RefreshHeaderLedTooltips(); } catch { }
             UpdateChildHeaderConnectionText();
@@ -543,7 +518,7 @@ namespace TalteVik.WinUI
             // disconnect, so it starts from the same value after every link change.
             _conSession.Disconnected += (_, __) =>
             {
-                ResetStartupGuideForNewOnlineSession();
+                _helpFlow.ResetForNewOnlineSession();
                 _isOnline = false;
                 _lastWorkerOnline = false;
                 Interlocked.Exchange(ref _atomic.AlarmPrevActive, -1);
@@ -604,7 +579,7 @@ namespace TalteVik.WinUI
         /// </summary>
         private void ComSession_StatusChanged(object sender, ConnectionSessionStatus status)
         {
-            UpdateUiLockState(uiLocked: status.UiLockedByFullRead);
+            UpdateUiLockState(fullRead: status.UiLockedByFullRead);
             ApplyFooterFromSessionStatus(status);
         }
 
@@ -738,9 +713,9 @@ namespace TalteVik.WinUI
                 // After a connected refresh, IsOfflineTransportSelected is therefore always false.
                 _selectedTransport = _conSession.LastEndpoint switch
                 {
-                    EndpointOpenConfig.Serial => TransportKind.Serial,
-                    EndpointOpenConfig.Tcp => TransportKind.Tcp,
-                    _ => TransportKind.Unknown
+                    EndpointOpenConfig.Serial => TransportKind.SerialCom,
+                    EndpointOpenConfig.Tcp => TransportKind.EthernetTcp,
+                    _ => TransportKind.None
                 };
 
                 // FirmUpdate/USB scan 用の serial hint：
@@ -794,8 +769,8 @@ namespace TalteVik.WinUI
 
             return _selectedTransport switch
             {
-                TransportKind.Serial => UiText.ConnectionMethodSelectView_Button_Com,
-                TransportKind.Tcp => UiText.ConnectionMethodSelectView_Button_Tcp,
+                TransportKind.SerialCom => UiText.ConnectionMethodSelectView_Button_Com,
+                TransportKind.EthernetTcp => UiText.ConnectionMethodSelectView_Button_Tcp,
                 _ => UiText.Header_Conn_Unselected,
             };
         }
