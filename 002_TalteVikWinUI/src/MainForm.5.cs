@@ -624,25 +624,25 @@ namespace TalteVik.WinUI
                 GraphViewModelBase vmGraph = offlineMode ? new GraphViewModel_OfflineBrowse(
                     convert,
                     labels) : mode == GraphCaptureMode.Safe ? new GraphViewModel_Safe(
-                        host: _o._conSession,
-                        selection: _o._conSession,
-                        controlStatus: _o._conSession,
-                        comWorker: _o._comWorker ?? throw new InvalidOperationException(TalteVik.Domain.Language.AppText.Dialog_Msg_DriverNotConnected),
-                        snapshotFeed: _o.EnsureDriverSnapshotFeed(),
+                        info: _o._conSession,
+                        commands: _o._conSession,
+                        events: _o._conSession,
+                        worker: _o._comWorker ?? throw new InvalidOperationException(TalteVik.Domain.Language.AppText.Dialog_Msg_DriverNotConnected),
+                        feed: _o.EnsureDriverSnapshotFeed(),
                         protocol: routingFw.Main > 0 && routingFw.Main < 300 ? proto000 : proto300,
-                        mp11RotaryUsesDmpv: branch == TalteVik.Domain.ValueObjects.Drivers.FirmwareVersion.DriverFirmwareBranch.Mp11Rotary,
+                        useFixedMask902: branch == TalteVik.Domain.ValueObjects.Drivers.FirmwareVersion.DriverFirmwareBranch.Mp11Rotary,
                         convert,
-                        signalNamesJaForDisplay: labels) : new GraphViewModel_HighSpeed(
-                            host: _o._conSession,
-                            selection: _o._conSession,
-                            controlStatus: _o._conSession,
-                            comWorker: _o._comWorker ?? throw new InvalidOperationException(TalteVik.Domain.Language.AppText.Dialog_Msg_DriverNotConnected),
-                            graphFeed: _o.EnsureMc200GFeed(),
+                        sigNames: labels) : new GraphViewModel_HighSpeed(
+                            info: _o._conSession,
+                            commands: _o._conSession,
+                            events: _o._conSession,
+                            worker: _o._comWorker ?? throw new InvalidOperationException(TalteVik.Domain.Language.AppText.Dialog_Msg_DriverNotConnected),
+                            gFeed: _o.EnsureMc200GFeed(),
                             snapshotFeed: _o.EnsureDriverSnapshotFeed(),
-                            protocol: proto300,
+                            protocol300: proto300,
                             proto000,
                             convert,
-                            signalNamesJaForDisplay: labels);
+                            sigNames: labels);
 
                 // The branch is also set on the view model, and the view formats values through
                 // the view model's RawToDisplay.

@@ -415,7 +415,7 @@ namespace TalteVik.WinUI
                 // Errors while stopping are ignored so offline mode is applied anyway.
                 try { await _o.SafeDisconnectAsync(); } catch { }
 
-                _o.UpdateOnlineButtons(false);
+                _o._conSession.SetConnectedOnlineForUi(false);
                 // The firmware number also becomes the routing override (when it parses); a null
                 // value, as on the cancel path, shows the offline footer text.
                 _o._offlineFirmwareNo = firmwareNo;
