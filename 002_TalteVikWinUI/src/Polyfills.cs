@@ -9,94 +9,110 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
-namespace TalteVik.WinUI;
-
-internal static class Polyfills
+namespace TalteVik
 {
-    extension(Environment)
+    internal static class Polyfills
     {
-        /// <summary>Milliseconds of a monotonic clock (Stopwatch), like .NET's TickCount64.</summary>
-        public static long TickCount64 => (long)(Stopwatch.GetTimestamp() * (1000.0 / Stopwatch.Frequency));
-
-        /// <summary>Path of the started executable (under Mono the entry assembly, not the mono binary).</summary>
-        public static string? ProcessPath =>
-            Assembly.GetEntryAssembly()?.Location is { Length: > 0 } path ? path : Application.ExecutablePath;
-    }
-
-    extension(ValueTask)
-    {
-        public static ValueTask CompletedTask => default;
-    }
-
-    extension(Control control)
-    {
-        /// <summary>The DPI of the display the control is on (96 when it cannot be read).</summary>
-        public int DeviceDpi
+        extension(Environment)
         {
-            get
+            /// <summary>Milliseconds of a monotonic clock (Stopwatch), like .NET's TickCount64.</summary>
+            public static long TickCount64 => (long)(Stopwatch.GetTimestamp() * (1000.0 / Stopwatch.Frequency));
+
+            /// <summary>Path of the started executable (under Mono the entry assembly, not the mono binary).</summary>
+            public static string? ProcessPath =>
+                Assembly.GetEntryAssembly()?.Location is { Length: > 0 } path ? path : Application.ExecutablePath;
+        }
+
+        extension(ValueTask)
+        {
+            public static ValueTask CompletedTask => default;
+        }
+
+        extension(Control control)
+        {
+            /// <summary>The DPI of the display the control is on (96 when it cannot be read).</summary>
+            public int DeviceDpi => DpiOf(control);
+
+            /// <summary>Scales a 96-DPI value to the control's DPI.</summary>
+            public int LogicalToDeviceUnits(int value) => ScaleToDpi(control, value);
+        }
+
+        internal static int DpiOf(Control control)
+        {
+            try
             {
-                try
-                {
-                    using var g = control.CreateGraphics();
-                    return g.DpiX > 0 ? (int)Math.Round(g.DpiX) : 96;
-                }
-                catch
-                {
-                    return 96;
-                }
+                using var g = control.CreateGraphics();
+                return g.DpiX > 0 ? (int)Math.Round(g.DpiX) : 96;
+            }
+            catch
+            {
+                return 96;
             }
         }
 
-        /// <summary>Scales a 96-DPI value to the control's DPI.</summary>
-        public int LogicalToDeviceUnits(int value) => (int)Math.Round(value * control.DeviceDpi / 96.0);
-    }
+        internal static int ScaleToDpi(Control control, int value) => (int)Math.Round(value * DpiOf(control) / 96.0);
 
-    private static readonly ConditionalWeakTable<TextBox, string> s_placeholders = new();
+        private static readonly ConditionalWeakTable<TextBox, string> s_placeholders = new();
 
-    extension(TextBox box)
-    {
-        /// <summary>Grey hint shown while the box is empty and has no focus.</summary>
-        public string PlaceholderText
+        extension(TextBox box)
         {
-            get => s_placeholders.TryGetValue(box, out var text) ? text : "";
-            set
+            /// <summary>Grey hint shown while the box is empty and has no focus.</summary>
+            public string PlaceholderText
             {
-                bool first = !s_placeholders.TryGetValue(box, out _);
-                s_placeholders.Remove(box);
-                s_placeholders.Add(box, value ?? "");
-                if (first)
+                get => s_placeholders.TryGetValue(box, out var text) ? text : "";
+                set
                 {
-                    // A TextBox does not raise Paint, so the hint is drawn by a small label laid
-                    // over the box's client area, shown only while the box is empty and unfocused.
-                    var hint = new Label
+                    bool first = !s_placeholders.TryGetValue(box, out _);
+                    s_placeholders.Remove(box);
+                    s_placeholders.Add(box, value ?? "");
+                    if (first)
                     {
-                        AutoSize = false,
-                        BackColor = Color.Transparent,
-                        ForeColor = SystemColors.GrayText,
-                        TextAlign = ContentAlignment.MiddleLeft,
-                        Dock = DockStyle.Fill,
-                        Cursor = Cursors.IBeam,
-                    };
-                    hint.Click += (_, _) => box.Focus();
-                    void Sync()
-                    {
-                        hint.Text = box.PlaceholderText;
-                        hint.Font = box.Font;
-                        hint.Visible = box.TextLength == 0 && !box.Focused;
+                        // A TextBox does not raise Paint, so the hint is drawn by a small label laid
+                        // over the box's client area, shown only while the box is empty and unfocused.
+                        var hint = new Label
+                        {
+                            AutoSize = false,
+                            BackColor = Color.Transparent,
+                            ForeColor = SystemColors.GrayText,
+                            TextAlign = ContentAlignment.MiddleLeft,
+                            Dock = DockStyle.Fill,
+                            Cursor = Cursors.IBeam,
+                        };
+                        hint.Click += (_, _) => box.Focus();
+                        void Sync()
+                        {
+                            hint.Text = box.PlaceholderText;
+                            hint.Font = box.Font;
+                            hint.Visible = box.TextLength == 0 && !box.Focused;
+                        }
+                        box.Controls.Add(hint);
+                        box.TextChanged += (_, _) => Sync();
+                        box.GotFocus += (_, _) => Sync();
+                        box.LostFocus += (_, _) => Sync();
+                        box.FontChanged += (_, _) => Sync();
+                        Sync();
                     }
-                    box.Controls.Add(hint);
-                    box.TextChanged += (_, _) => Sync();
-                    box.GotFocus += (_, _) => Sync();
-                    box.LostFocus += (_, _) => Sync();
-                    box.FontChanged += (_, _) => Sync();
-                    Sync();
-                }
-                else
-                {
-                    foreach (Control c in box.Controls)
-                        if (c is Label l) l.Text = box.PlaceholderText;
+                    else
+                    {
+                        foreach (Control c in box.Controls)
+                            if (c is Label l) l.Text = box.PlaceholderText;
+                    }
                 }
             }
         }
+    }
+}
+
+namespace TalteVik.WinUI.Themes
+{
+    /// <summary>
+    /// Panels read DeviceDpi and call LogicalToDeviceUnits by their simple names, which an
+    /// extension member cannot answer, so the dock panel base class carries them.
+    /// </summary>
+    public partial class DockChildBase
+    {
+        public int DeviceDpi => Polyfills.DpiOf(this);
+
+        public int LogicalToDeviceUnits(int value) => Polyfills.ScaleToDpi(this, value);
     }
 }

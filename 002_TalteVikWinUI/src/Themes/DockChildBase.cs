@@ -24,7 +24,7 @@ namespace TalteVik.WinUI.Themes
     /// Implements IThemeAware, so a DockChildBase nested in another one is themed by its own
     /// ApplyThemeCore and not by the parent's recursive walk.
     /// </summary>
-    public class DockChildBase : DockContent, IThemeAware
+    public partial class DockChildBase : DockContent, IThemeAware
     {
         /// <summary>
         /// Tag tokens that pick a special enabled foreground in ResolveEnabledFore; any substring
