@@ -162,7 +162,7 @@ namespace TalteVik.WinUI.ViewModels
                 GraphLegacyFw.Mc110HighSpeedContext legacyCtx = default;
                 // Returns before any transport work when the legacy context cannot be built, so
                 // nothing needs undoing.
-                if (!GraphLegacyFw.TryBuildMc110HighSpeedContext(Info.CurrentParameterList, fwVer, ref legacyCtx))
+                if (!GraphLegacyFw.TryBuildMc110HighSpeedContext(Info.CurrentParameterList, fwVer, out legacyCtx))
                     return "FW000_GRAPH_CONTEXT_MISSING";
                 // The lambda captures legacyCtx, so every raw-to-display conversion in this run
                 // reuses the one context built above.
@@ -274,7 +274,7 @@ namespace TalteVik.WinUI.ViewModels
             // Stamped before the frame is checked, so even a short frame counts as proof that data
             // is still arriving.
             Interlocked.Exchange(ref _lastFrameTickMs, Environment.TickCount64);
-            ObserveStreamingSuppressionEdge(in utcTime);
+            ObserveStreamingSuppressionEdge(utcTime);
 
             // Frames under nine values are dropped; the alarm step below also needs a tenth value.
             if (raw9 == null || raw9.Length < 9) return;

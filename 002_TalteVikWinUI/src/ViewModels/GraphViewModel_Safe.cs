@@ -177,7 +177,7 @@ namespace TalteVik.WinUI.ViewModels
 
             // スナップショット時刻を UTC に揃える。
             DateTime utcTime = snap.UtcTime.Kind == DateTimeKind.Utc ? snap.UtcTime : snap.UtcTime.ToUniversalTime();
-            ObserveStreamingSuppressionEdge(in utcTime);
+            ObserveStreamingSuppressionEdge(utcTime);
 
             try
             {

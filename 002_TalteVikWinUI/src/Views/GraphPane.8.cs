@@ -286,7 +286,7 @@ namespace TalteVik.WinUI.Views
                 _browseUpdating = true;
                 try
                 {
-                    ShowWindow(_browse, a0, b0);
+                    ShowWindow(_browse, a0, b0, null);
                 }
                 finally { _browseUpdating = false; }
                 return;
@@ -331,7 +331,7 @@ namespace TalteVik.WinUI.Views
             _browseUpdating = true;
             try
             {
-                ShowWindow(_browse, a, b);
+                ShowWindow(_browse, a, b, null);
             }
             finally { _browseUpdating = false; }
         }

@@ -229,15 +229,15 @@ namespace TalteVik.WinUI.Views
         }
 
         /// <summary>
-        /// Runs the blink timer only in measure mode while a set awaits its end, is complete, or no
+        /// Runs the blink timer only in measure mode while a set awaits its start or end, or no
         /// sets exist yet; every other state stops it.
         /// </summary>
         private void UpdateBlinkTimer()
         {
             bool needBlink =
                 _measureMode && (_session.CurrentState == MeasurementState.AwaitingEnd ||
-                _session.CurrentState == MeasurementState.Complete ||
-                (_session.CurrentState == MeasurementState.Empty && _session.Count == 0));
+                _session.CurrentState == MeasurementState.AwaitingStart ||
+                (_session.CurrentState == MeasurementState.Idle && _session.Count == 0));
 
             if (needBlink)
             {
@@ -390,15 +390,15 @@ namespace TalteVik.WinUI.Views
                         // A stored Y range is reused only when it is finite and yMax > yMin;
                         // otherwise the axis falls back to -1..+1 with ticks every 0.5.
                         if (_userYRangeByArea.TryGetValue(ca.Name, out var yr) &&
-                            yr.yMax > yr.yMin &&
-                            !double.IsNaN(yr.yMin) && !double.IsNaN(yr.yMax) &&
-                            !double.IsInfinity(yr.yMin) && !double.IsInfinity(yr.yMax))
+                            yr.Max > yr.Min &&
+                            !double.IsNaN(yr.Min) && !double.IsNaN(yr.Max) &&
+                            !double.IsInfinity(yr.Min) && !double.IsInfinity(yr.Max))
                         {
-                            ca.AxisY.Minimum = yr.yMin;
-                            ca.AxisY.Maximum = yr.yMax;
+                            ca.AxisY.Minimum = yr.Min;
+                            ca.AxisY.Maximum = yr.Max;
                             // Ten intervals across the range, e.g. 0..50 gives a tick every 5,
                             // with a floor of 1e-6 so a tiny range still gets a positive interval.
-                            ca.AxisY.Interval = Math.Max(1e-6, (yr.yMax - yr.yMin) / 10.0);
+                            ca.AxisY.Interval = Math.Max(1e-6, (yr.Max - yr.Min) / 10.0);
                         }
                         else
                         {

@@ -404,7 +404,7 @@ namespace TalteVik.WinUI.Views
                 {
                     // During capture the trigger form shows running, and export stays off until
                     // stop builds a session.
-                    _triggerForm.ApplyRunState(running: true, canExport: false);
+                    _triggerForm.ApplyRunState(capturing: true, hasData: false);
                 }
             }
             catch
@@ -495,7 +495,7 @@ namespace TalteVik.WinUI.Views
 
                 if (_triggerForm is not null && !_triggerForm.IsDisposed)
                 {
-                    _triggerForm.ApplyRunState(running: false, canExport: _vm.CanExport);
+                    _triggerForm.ApplyRunState(capturing: false, hasData: _vm.CanExport);
                 }
 
                 // A failed stop leaves the failure text in place. Finally then skips UpdateUiState
@@ -1364,7 +1364,7 @@ namespace TalteVik.WinUI.Views
 
             if (_triggerForm is not null && !_triggerForm.IsDisposed)
             {
-                _triggerForm.ApplyRunState(running: false, canExport: _vm.CanExport);
+                _triggerForm.ApplyRunState(capturing: false, hasData: _vm.CanExport);
             }
 
             UpdateTriggerButtonText();
@@ -2420,7 +2420,7 @@ namespace TalteVik.WinUI.Views
                     _triggerForm.AddHit(_hits[i]);
                 }
 
-                _triggerForm.ApplyRunState(running: Capturing, canExport: _vm.CanExport);
+                _triggerForm.ApplyRunState(capturing: Capturing, hasData: _vm.CanExport);
 
                 // グラフ画面と同様にドックへ追加し、浮動表示する
                 var targetDock = _triggerForm.DockPanel ?? DockPanel;
@@ -2473,7 +2473,7 @@ namespace TalteVik.WinUI.Views
             base.ApplyThemeCore(p);
 
             // Keep GraphView aligned with the active theme so themed panes and controls do not inherit stale Light-only colors.
-            var theme = TalteVik.WinUI.Themes.Theme.Current;
+            var theme = Theme.Current;
             // Only Dark gets the dark background. Every other theme uses the light grid
             // background.
             bool isDark = theme == TalteVik.WinUI.Themes.UiTheme.Dark;
@@ -2880,9 +2880,9 @@ namespace TalteVik.WinUI.Views
                     // in this loop can therefore already measure against the new set, and its
                     // empty slots are skipped.
                     var pane = new GraphPane(
-                        getMaxUnitCountForLayout: () => GetMaxUnitCountVisible(newPanes),
-                        onRelayoutAll: () => RelayoutAllPanes(),
-                        signalNames: GetSignalNames(),
+                        getMaxUnitCountVisible: () => GetMaxUnitCountVisible(newPanes),
+                        requestRelayout: () => RelayoutAllPanes(),
+                        sigNames: GetSignalNames(),
                         toDisplay: _toDisplay);
 
                     // 構築のたびに信号の可否を適用する
@@ -2952,9 +2952,9 @@ namespace TalteVik.WinUI.Views
                 bool xAxisOnBottom = rows == 2;
                 for (int i = 0; i < _panes.Length; i++)
                 {
-                    // With two rows (counts 2 to 4) the x axis sits on the lower pane. forceLayout
-                    // makes the change apply at once.
-                    _panes[i].SetXAxisLayout(xAxisOnBottom, forceLayout: true);
+                    // With two rows (counts 2 to 4) every pane reserves the x axis space; each
+                    // pane draws its own time axis and relays out at once.
+                    _panes[i].SetXAxisLayout(xAxisOnBottom, drawAxis: true);
                 }
 
                 // 列位置から詳細表示の左右を決める
