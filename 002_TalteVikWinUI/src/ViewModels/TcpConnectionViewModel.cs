@@ -150,8 +150,8 @@ namespace TalteVik.WinUI.ViewModels
             var cfg = new EndpointOpenConfig.Tcp(
                 Host: host,
                 Port: Port,
-                ConnectionTimeoutMs: 300,
-                ReceiveTimeoutMs: 300,
+                ReadTimeoutMs: 300,
+                WriteTimeoutMs: 300,
                 NoDelay: NoDelay
             );
             ConnectionRequested?.Invoke(this, cfg);

@@ -1234,7 +1234,8 @@ public sealed partial class ParameterViewModel : IDisposable
         var dict = await _svc.ReadManyAsync(
             new[] { row.CanonicalNo },
             _scanCtx,
-            cancellationToken: ct).ConfigureAwait(false);
+            progress: null,
+            ct: ct).ConfigureAwait(false);
 
         await InvokeUiAsync(() =>
         {
@@ -1318,7 +1319,7 @@ public sealed partial class ParameterViewModel : IDisposable
             {
                 if (applied.TryGetValue(r.CanonicalNo, out var pair))
                 {
-                    ApplyTransferredChange(r, pair.Before, pair.Applied);
+                    ApplyTransferredChange(r, pair.Before, pair.After);
                 }
             }
 
@@ -1371,7 +1372,8 @@ public sealed partial class ParameterViewModel : IDisposable
         var (ok, applied) = await _svc.WriteManyWithAppliedAsync(
             new[] { (row.CanonicalNo, value) },
             _scanCtx,
-            cancellationToken: ct).ConfigureAwait(false);
+            progress: null,
+            ct: ct).ConfigureAwait(false);
 
         await InvokeUiAsync(() =>
         {
@@ -1381,7 +1383,7 @@ public sealed partial class ParameterViewModel : IDisposable
             {
                 if (applied.TryGetValue(row.CanonicalNo, out var pair))
                 {
-                    ApplyTransferredChange(row, pair.Before, pair.Applied);
+                    ApplyTransferredChange(row, pair.Before, pair.After);
                 }
                 else
                 {

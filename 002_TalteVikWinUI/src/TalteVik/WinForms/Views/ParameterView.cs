@@ -13,6 +13,7 @@
 namespace TalteVik.WinForms.Views {
     using System.Linq;
     using TalteVik.WinForms.ViewModels;
+    using TalteVik.WinUI;
     using TalteVik.WinUI.Themes;
 
     public class ParameterView : DockChildBase {
@@ -801,8 +802,8 @@ namespace TalteVik.WinForms.Views {
             try {
                 // 電源リセット待ちの進捗をメイン画面へ反映し、確認表示に至ったかを記録する。
                 var progress = new System.Progress<TalteVik.Domain.Logics.ApplyModelSettingsProgress>(p => {
-                    if (p.PopupKind == TalteVik.Domain.Logics.ApplyModelPopupKind.Confirmed
-                            || p.Phase == TalteVik.Domain.Logics.ApplyModelSettingsPhase.Done) {
+                    if (p.PopupKind == TalteVik.Domain.Logics.ApplyModelPopupKind.PowerResetConfirmedInfo
+                            || p.Phase == TalteVik.Domain.Logics.ApplyModelSettingsPhase.PowerResetConfirmed) {
                         confirmedShown = true;
                     }
 
