@@ -331,7 +331,7 @@ namespace TalteVik.WinUI.Views
             Load -= OnFirstLoad;
 
             // One-row DPI-aware height
-            int rowHeight = this.LogicalToDeviceUnits(26);
+            int rowHeight = LogicalToDeviceUnits(26);
 
             ContinueMovingDataGridView.RowTemplate.Height = rowHeight;
 

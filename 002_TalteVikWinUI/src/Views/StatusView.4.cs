@@ -317,8 +317,8 @@ namespace TalteVik.WinUI.Views
 
             try
             {
-                if (IsHandleCreated && this.DeviceDpi > 0)
-                    dpi = this.DeviceDpi;
+                if (IsHandleCreated && DeviceDpi > 0)
+                    dpi = DeviceDpi;
             }
             catch { }
 

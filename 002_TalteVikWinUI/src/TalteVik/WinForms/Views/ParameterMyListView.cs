@@ -12,7 +12,6 @@ using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
 using TalteVik.WinForms.ViewModels;
-using TalteVik.WinUI;
 using TalteVik.WinUI.Language;
 using TalteVik.WinUI.Themes;
 

@@ -13,7 +13,6 @@
 namespace TalteVik.WinForms.Views {
     using System.Linq;
     using TalteVik.WinForms.ViewModels;
-    using TalteVik.WinUI;
     using TalteVik.WinUI.Themes;
 
     public class ParameterView : DockChildBase {
