@@ -35,8 +35,8 @@ public sealed class ModelViewModel
     private readonly IConnectionStreamingWorker _worker;
 
     /// <summary>
-    /// Maker whose models fill the series and size lists; it becomes Unknown when the model number
-    /// cannot be resolved.
+    /// Maker whose models fill the series and size lists; it falls back to RALREVAN (the unset
+    /// value) when the model number cannot be resolved.
     /// </summary>
     private MotorSpecCatalog.Manufacturer _motorMakerSelected;
 
@@ -113,6 +113,38 @@ public sealed class ModelViewModel
     public bool AnyAutoGainEnabled => AutoCurrentKp || AutoCurrentKi || AutoVelocityKp || AutoVelocityKi || AutoPositionKp;
 
     public int RoutingDriverFirmCode => _routingDriverFirmCode;
+
+    /// <summary>
+    /// The maker list holds every Manufacturer name, so SetMotorManufacturerFromUi can parse the
+    /// combo text back. The seeding markers start at -1 so the first resolved model seeds all of
+    /// them; the initial snapshot (may be null) then supplies the selection.
+    /// </summary>
+    public ModelViewModel(IConnectionInfoSource info, IConnectionCommandService commands, IConnectionStreamingWorker worker, ConnectDriverSessionSnapshot initialSession)
+    {
+        _info = info;
+        _commands = commands;
+        _worker = worker;
+
+        MotorManufacturerItems = Enum.GetNames(typeof(MotorSpecCatalog.Manufacturer));
+        MotorManufacturerSelected = _motorMakerSelected.ToString();
+        MotorSeriesItems = Array.Empty<string>();
+        MotorSizeItems = Array.Empty<string>();
+        MotorSeriesSelected = "";
+        MotorSizeSelected = "";
+        MotorDisplayNameResolved = "";
+        MotorTypeLabelText = "";
+        MotorModelNoResolved = UnknownMotorModelNo;
+        DriverModelDisplayName = "";
+        DriverInterfaceDisplayName = "";
+        DriverTypeLabelText = "";
+
+        _seedModelNoForManual = -1;
+        _seedModelNoForGainInputs = -1;
+        _seedModelNoForPole = -1;
+
+        RebuildMotorSeriesAndSizeItems();
+        ReloadFromSnapshot(initialSession);
+    }
 
     /// <summary>
     /// Re-reads the display names from the catalogs using the current numbers and leaves the
@@ -520,60 +552,60 @@ public sealed class ModelViewModel
         // sees. Integer fields are parsed back from those texts with SafeParseInt, which turns bad
         // text into 0.
         return new ApplyModelSettingsRequest(
-            MotorModelNoResolved: MotorModelNoResolved,
-            SensorType: SensorType,
-            CountPerPulse_119_multplr_enc: ResolutionPulse,
-            CountPerPulse_302_multplr_enc: poleResolved,
-            DriverModelNo: DriverModelNoResolved,
-            If1: HighInterface101,
-            If2: OperationMode100,
-            If3: REG_117_DriverClockMHz_Double,
-            If4: SafeParseInt(MaximumOperatingSpeedText),
-            If5: SafeParseInt(CriticalSpeedText),
+            TargetMotorModelNo: MotorModelNoResolved,
+            TargetEncoderType: SensorType,
+            TargetPulseSingleValue: ResolutionPulse,
+            TargetPole: poleResolved,
+            TargetDriverModelNo: DriverModelNoResolved,
+            TargetHighInterface101: HighInterface101,
+            TargetOperationMode100: OperationMode100,
+            TargetAbsBaudrate: REG_117_DriverClockMHz_Double,
+            TargetRotSpeed: SafeParseInt(MaximumOperatingSpeedText),
+            TargetDangerSpeed: SafeParseInt(CriticalSpeedText),
 
-            MFR_EE_RATEDI: CurrentLimitText ?? "0",
-            MFR_EE_VLMT: SafeParseInt(SpeedLimitText),
+            TargetCurrentLimit: CurrentLimitText ?? "0",
+            TargetSpeedLimit: SafeParseInt(SpeedLimitText),
 
-            MFR_EE_RAS: PhaseResistanceDisplay ?? "0",
-            MFR_EE_L: InductanceDDisplay ?? "0",
-            MFR_EE_LQ: InductanceQDisplay ?? "0",
-            MFR_EE_J: RotorInertiaDisplay ?? "0",
-            MFR_EE_KT: TorqueConstantDisplay ?? "0",
+            MotorRValue: PhaseResistanceDisplay ?? "0",
+            MotorLdValue: InductanceDDisplay ?? "0",
+            MotorLqValue: InductanceQDisplay ?? "0",
+            MotorMomentInertia: RotorInertiaDisplay ?? "0",
+            MotorTrqConstant: TorqueConstantDisplay ?? "0",
 
-            MFR_EE_RATEDI_1: RatedCurrentDisplay ?? "0",
-            MFR_EE_PKI: MaxCurrentDisplay ?? "0",
+            MotorRatedCurrent: RatedCurrentDisplay ?? "0",
+            MotorMaxCurrent: MaxCurrentDisplay ?? "0",
 
-            MFR_EE_TCRTCON: ContinuousRatingCurrentText ?? "0",
-            MFR_EE_TCRT10S: TenSecondRatingCurrentText ?? "0",
-            MFR_EE_TCRT3S: ThreeSecondRatingCurrentText ?? "0",
-            MFR_EE_MAXCUR: InstantaneousPeakCurrentText ?? "0",
-            MFR_EE_TOLDTIM: SafeParseInt(OverloadDetectionTimeText),
+            EleThrmContinue: ContinuousRatingCurrentText ?? "0",
+            EleThrm10Sec: TenSecondRatingCurrentText ?? "0",
+            EleThrm3Sec: ThreeSecondRatingCurrentText ?? "0",
+            EleThrm100Ms: InstantaneousPeakCurrentText ?? "0",
+            EleThrmContinueTime: SafeParseInt(OverloadDetectionTimeText),
 
-            G2_16_cur_P_gain: cur_kp,
-            G2_17_cur_I_gain: cur_ki,
+            GainC_Kp: cur_kp,
+            GainC_Ki: cur_ki,
 
-            G2_18_spd_P_gain: spd_kp,
-            G2_19_spd_I_gain: spd_ki,
+            GainV_Kp: spd_kp,
+            GainV_Ki: spd_ki,
 
-            G2_20_pos_P_gain: pos_kp,
+            GainP_Kp: pos_kp,
 
-            AT_618_L_volt: at.AT_618_L_voltRate,
-            AT_619_L_volt: at.AT_619_L_voltInit,
-            AT_624_phi_volt: at.AT_624_PHI_ampVolt,
-            AT_625_phi_hz: at.AT_625_PHI_hzInit,
-            AT_627_J_hz: at.AT_627_J_hzInit,
-            AT_630_J_stp: at.AT_630_J_stopSpd,
-            AT_654_inp_cur_val: at.AT_654_InputCurVal,
-            AT_655_overshoot: at.AT_655_OverShoot,
-            AT_657_inp_cur_time: at.AT_657_InputCurTime,
-            AT_659_start_search_Hz: at.AT_659_StartSearchHz,
-            AT_660_add_search_Hz: at.AT_660_AddSearchHz,
-            AT_677_Vsearch_Pgain_min: at.AT_677_Vsearch_PgainMin,
-            AT_678_Vsearch_Igain_min: at.AT_678_Vsearch_IgainMin,
+            At618: at.AT_618_L_voltRate,
+            At619: at.AT_619_L_voltInit,
+            At624: at.AT_624_PHI_ampVolt,
+            At625: at.AT_625_PHI_hzInit,
+            At627: at.AT_627_J_hzInit,
+            At630: at.AT_630_J_stopSpd,
+            At654: at.AT_654_InputCurVal,
+            At655: at.AT_655_OverShoot,
+            At657: at.AT_657_InputCurTime,
+            At659: at.AT_659_StartSearchHz,
+            At660: at.AT_660_AddSearchHz,
+            At677: at.AT_677_Vsearch_PgainMin,
+            At678: at.AT_678_Vsearch_IgainMin,
 
             DoInitialization: doInitialization,
-            ExtraParameterValues: null,
-            SensorTypeWireRawOverride: sensorTypeWireRaw
+            CanonicalParamValues: null,
+            TargetSensorTypeRaw: sensorTypeWireRaw
         );
     }
 
@@ -612,10 +644,10 @@ public sealed class ModelViewModel
             .ExportCurrentDriverParametersToTextAsync(
                 info: _info,
                 commands: _commands,
-                filePath: filePath,
-                useParamNos: null,
+                path: filePath,
+                restrictCanonicalNos: null,
                 progress: progress,
-                cancellationToken: ct)
+                ct: ct)
             .ConfigureAwait(false);
     }
 
@@ -686,7 +718,7 @@ public sealed class ModelViewModel
         if (motorModelNo is < 0 or UnknownMotorModelNo)
         {
             MotorModelNoResolved = UnknownMotorModelNo;
-            _motorMakerSelected = MotorSpecCatalog.Manufacturer.Unknown;
+            _motorMakerSelected = MotorSpecCatalog.Manufacturer.RALREVAN;
             MotorManufacturerSelected = _motorMakerSelected.ToString();
             MotorSeriesSelected = "";
             MotorSizeSelected = "";
@@ -701,7 +733,7 @@ public sealed class ModelViewModel
         if (!MotorSpecCatalog.TryGetModelEntry(motorModelNo, out var entry))
         {
             MotorModelNoResolved = UnknownMotorModelNo;
-            _motorMakerSelected = MotorSpecCatalog.Manufacturer.Unknown;
+            _motorMakerSelected = MotorSpecCatalog.Manufacturer.RALREVAN;
             MotorManufacturerSelected = _motorMakerSelected.ToString();
             MotorSeriesSelected = "";
             MotorSizeSelected = "";
@@ -838,9 +870,9 @@ public sealed class ModelViewModel
         var calc = GainCalculator.Compute(
             s1.Electrical,
             s1.Mechanical,
-            currentLoopHz: Math.Max(1, _chz),
-            velocityLoopHz: Math.Max(1, _vhz),
-            positionLoopHz: Math.Max(1, _phz),
+            currentHz: Math.Max(1, _chz),
+            velocityHz: Math.Max(1, _vhz),
+            positionHz: Math.Max(1, _phz),
             inertiaRatio: Math.Max(0.0, _inertiaRatio));
 
         _calcCurrentKp = calc.CurrentKp;
@@ -937,7 +969,7 @@ public sealed class ModelViewModel
 
     // ------------------ Motor selectors ------------------
 
-    private bool IsNpmSelected => _motorMakerSelected == MotorSpecCatalog.Manufacturer.NpmMicroscience;
+    private bool IsNpmSelected => _motorMakerSelected == MotorSpecCatalog.Manufacturer.NPM;
 
     // FW>=300 はすべて単一フィードバックのため、メーカー単位の全量を使用する
     private IReadOnlyList<MotorSpecCatalog.ModelSelectionEntry> GetCurrentMakerModels(MotorSpecCatalog.Manufacturer maker)
@@ -953,7 +985,7 @@ public sealed class ModelViewModel
 
         return MotorSpecCatalog.GetModels(maker)
             .Select(x => new MotorSpecCatalog.ModelSelectionEntry(
-                x.ModelNo, x.Manufacturer, x.Series, x.Size, x.FullName, x.DisplayOrder, preferredFeedback: null))
+                x.ModelNo, x.Manufacturer, x.Series, x.Size, x.FullName, x.DisplayOrder, PreferredFeedback: null))
             .ToArray();
     }
 

@@ -170,7 +170,7 @@ public partial class ModelView
         DriverInterfaceProfileCatalog.InterfaceProfile prof = default;
         // When the interface name maps to a profile that does not lock command and method, and
         // cmbDriverInterface3 has no selection, the first entry is selected.
-        if (DriverInterfaceProfileCatalog.TryGetProfileByDisplayName(cmbDriverInterface?.Text ?? "", ref prof)
+        if (DriverInterfaceProfileCatalog.TryGetProfileByDisplayName(cmbDriverInterface?.Text ?? "", out prof)
             && !prof.LockCommandAndMethod && combo3 != null && combo3.SelectedIndex < 0)
             combo3.SelectedIndex = 0;
         // The combo's index is used only when it is visible and has a selection; otherwise it is

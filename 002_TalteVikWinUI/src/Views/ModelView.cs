@@ -318,171 +318,73 @@ namespace TalteVik.WinUI.Views
         {
             // (a) 執行/取消
             if (btnStartApply != null)
-                btnStartApply.Click += (_, __) => _ = RunApplyFlowAsync();
+                btnStartApply.Click += OnApplyButtonClickAsync;
 
             // Leaves without applying. Streaming is resumed inside CloseModelViewAsync, not here.
             if (btnNoChange != null)
-                btnNoChange.Click += async (_, __) => await CloseModelViewAsync();
+                btnNoChange.Click += OnButtonCloseClickAsync;
 
             // (b) 連動（容錯：某些控制項可能因設計器變更而存在/不存在）
-            BindCommitOnCommitLike(cmbDriverInterface, () => _vm.CommitModelSpecSelectionsFromUi());
-            // Both interface combos commit through the same call, which takes no argument.
-            // cmbDriverInterface2 is not bound in this method.
-            BindCommitOnCommitLike(cmbDriverInterface3, () => _vm.CommitModelSpecSelectionsFromUi());
-
-            // A driver model change does not commit anything here. It only rebuilds the spec
-            // combos from the catalog.
+            // The handlers live in ModelView.Wiring.cs; each pushes the control into _vm through its
+            // Set*FromUi call and redraws through ApplyVmToUi, which also refills the series and
+            // size combos from the view model's catalog lists.
             if (cmbDriverModel != null)
-                cmbDriverModel.SelectedIndexChanged += (_, __) =>
-                {
-                    // Every handler below begins with this guard. If the working snapshot cannot
-                    // be read, the event is ignored, so nothing is committed or refilled.
-                    if (!_vm.WorkingSnapshot.CanRead)
-                        return;
+                cmbDriverModel.SelectedIndexChanged += OnCmbDriverModelSelectionChanged;
+            // Both interface combos commit through the same handler. cmbDriverInterface2 stays
+            // hidden and is not bound.
+            WireIntegratedDriverModelCommandCombo(cmbDriverInterface, OnCmbDriverInterfaceHardwareOrModbusComChanged);
+            WireIntegratedDriverModelCommandCombo(cmbDriverInterface3, OnCmbDriverInterfaceHardwareOrModbusComChanged);
 
-                    RefillModelSpecCombosStrictFromUidb();
-                };
-            
             // 製造商/系列/尺寸直接吃目錄
             if (cmbMotorManufacturer != null)
-                cmbMotorManufacturer.SelectedIndexChanged += (_, __) =>
-                {
-                    // The manufacturer itself is not committed here. Only the series list is
-                    // rebuilt.
-                    if (!_vm.WorkingSnapshot.CanRead)
-                        return;
-
-                    RefillMotorSeriesComboFromUidb();
-                };
-            
+                cmbMotorManufacturer.SelectedIndexChanged += OnCmbMotorManufacturerChanged;
             if (cmbMotor != null)
-                cmbMotor.SelectedIndexChanged += (_, __) =>
-                {
-                    if (!_vm.WorkingSnapshot.CanRead)
-                        return;
-
-                    // The selection cascades from manufacturer to series to size to the spec and
-                    // gain reload. At each step the new choice is committed before the next list
-                    // is rebuilt.
-                    _vm.CommitMotorSeriesSelectionFromUi();
-                    RefillMotorSizeComboFromUidb();
-                };
-
+                cmbMotor.SelectedIndexChanged += OnCmbMotorChanged;
             if (cmbMotorsize != null)
-                cmbMotorsize.SelectedIndexChanged += (_, __) =>
-                {
-                    if (!_vm.WorkingSnapshot.CanRead)
-                        return;
+                cmbMotorsize.SelectedIndexChanged += OnCmbMotorsizeChanged;
 
-                    // The size is committed first, then the motor spec and gain fields are
-                    // reloaded for that size.
-                    _vm.CommitMotorSizeSelectionFromUi();
-                    ReloadMotorSpecAndGainForSelectedSizeFromUi();
-                };
-
-            // --- notNowSet Encoder：這三件事改了都會影響「數值如何被解讀/哪些 enable 可用」 ---
+            // --- Encoder：種別 / 單位 / 解析度 ---
             if (rdoEncoderAbsolute != null)
-                rdoEncoderAbsolute.CheckedChanged += (_, __) =>
-                {
-                    if (!_vm.WorkingSnapshot.CanRead)
-                        return;
-
-                    // The absolute button's state is the flag passed as the encoder type: checked
-                    // gives true, incremental gives false.
-                    bool notNowSet = rdoEncoderAbsolute.Checked;
-                    _vm.CommitEncoderTypeToWorking(notNowSet);
-
-                    SyncEncoderResolutionNumberTextFromWorking();
-                    ApplyEncoderTypeAndResolutionDigitsFromWorking();
-                };
-
+                rdoEncoderAbsolute.CheckedChanged += OnRdoEncoderAbsoluteCheckedChanged;
             if (rdoEncoderIncremental != null)
-                rdoEncoderIncremental.CheckedChanged += (_, __) =>
-                {
-                    if (!_vm.WorkingSnapshot.CanRead)
-                        return;
-
-                    // Switching buttons in one group raises CheckedChanged on both of them, one
-                    // unchecking and one checking. Reading rdoEncoderAbsolute, and not the sender,
-                    // makes both calls commit the same value. For example, picking Incremental
-                    // commits false twice.
-                    bool notNowSet = rdoEncoderAbsolute != null && rdoEncoderAbsolute.Checked;
-                    _vm.CommitEncoderTypeToWorking(notNowSet);
-
-                    SyncEncoderResolutionNumberTextFromWorking();
-                    ApplyEncoderTypeAndResolutionDigitsFromWorking();
-                };
-
+                rdoEncoderIncremental.CheckedChanged += OnRdoEncoderIncrementalCheckedChanged;
             if (chkboxResolutionUnit != null)
-                chkboxResolutionUnit.CheckedChanged += (_, __) =>
-                {
-                    if (!_vm.WorkingSnapshot.CanRead)
-                        return;
-
-                    // The unit toggle commits nothing. It only redraws the resolution number from
-                    // the working snapshot in the selected unit.
-                    SyncEncoderResolutionNumberTextFromWorking();
-                };
-
+                chkboxResolutionUnit.CheckedChanged += OnChkboxResolutionUnitCheckedChanged;
             if (txtEncoderResolution != null)
             {
-                txtEncoderResolution.TextChanged += (_, __) =>
-                {
-                    if (!_vm.WorkingSnapshot.CanRead)
-                        return;
-
-                    bool notNowSet = rdoEncoderAbsolute != null && rdoEncoderAbsolute.Checked;
-                    // Each keystroke commits the raw text, but only the inference text is
-                    // refreshed. The box being typed in is left alone.
-                    _vm.CommitResolutionNowSetFromText(txtEncoderResolution.Text, notNowSet);
-                    UpdateEncoderResolutionInferenceText();
-                };
-
+                txtEncoderResolution.TextChanged += OnTxtEncoderResolutionTextChanged;
                 // 使用者離開欄位才重算（避免 parse過程覆寫 UI）
-                txtEncoderResolution.Leave += (_, __) =>
-                {
-                    if (!_vm.WorkingSnapshot.CanRead)
-                        return;
-
-                    bool notNowSet = rdoEncoderAbsolute != null && rdoEncoderAbsolute.Checked;
-                    _vm.CommitResolutionNowSetFromText(txtEncoderResolution.Text, notNowSet);
-                    // On leaving the field, the text is committed once more and the box is
-                    // rewritten from the working value. The encoder type display and digit
-                    // settings are then reapplied.
-                    SyncEncoderResolutionNumberTextFromWorking();
-                    ApplyEncoderTypeAndResolutionDigitsFromWorking();
-                };
+                txtEncoderResolution.LostFocus += OnTxtEncoderResolutionLostFocus;
             }
 
             // ---------------- Bandwidth / Inertia ----------------
-            WireCommitOnCommitLikeDec(txtCurrentLoopBandwidth, v => _vm.CommitCurrentLoopBandwidthFromDecText(v));
-            // Each loop bandwidth box and the inertia ratio box has its own decimal-text commit on
-            // the view model. The helper decides which control events trigger it.
-            WireCommitOnCommitLikeDec(txtVelocityLoopBandwidth, v => _vm.CommitVelocityLoopBandwidthFromDecText(v));
-            WireCommitOnCommitLikeDec(txtPositionLoopBandwidth, v => _vm.CommitPositionLoopBandwidthFromDecText(v));
-            WireCommitOnCommitLikeDec(txtInertiaRatio, v => _vm.CommitInertiaMotorRatioFromDecText(v));
+            WireGainInputTextChangedHandler(txtCurrentLoopBandwidth, OnGainInputsChanged);
+            WireGainInputTextChangedHandler(txtVelocityLoopBandwidth, OnGainInputsChanged);
+            WireGainInputTextChangedHandler(txtPositionLoopBandwidth, OnGainInputsChanged);
+            WireGainInputTextChangedHandler(txtInertiaRatio, OnGainInputsChanged);
 
             // ---------------- Gain (Auto checkbox + numbers) ----------------
-            WireCommitOnCommitLike(chkCurrentProportionalGain, () => _vm.CommitAutoGainCheckboxesFromUi());
-            // All five auto-gain checkboxes share one commit call that takes no argument.
-            WireCommitOnCommitLike(chkCurrentIntegralGain, () => _vm.CommitAutoGainCheckboxesFromUi());
-            WireCommitOnCommitLike(chkVelocityProportionalGain, () => _vm.CommitAutoGainCheckboxesFromUi());
-            WireCommitOnCommitLike(chkVelocityIntegralGain, () => _vm.CommitAutoGainCheckboxesFromUi());
-            WireCommitOnCommitLike(chkPositionProportionalGain, () => _vm.CommitAutoGainCheckboxesFromUi());
+            WireGainCheckboxCheckedChanged(chkCurrentProportionalGain, OnGainAutoFlagsChanged);
+            WireGainCheckboxCheckedChanged(chkCurrentIntegralGain, OnGainAutoFlagsChanged);
+            WireGainCheckboxCheckedChanged(chkVelocityProportionalGain, OnGainAutoFlagsChanged);
+            WireGainCheckboxCheckedChanged(chkVelocityIntegralGain, OnGainAutoFlagsChanged);
+            WireGainCheckboxCheckedChanged(chkPositionProportionalGain, OnGainAutoFlagsChanged);
 
-            // The numeric gain boxes commit through the same decimal-text helper as the bandwidth
-            // boxes.
-            WireCommitOnCommitLikeDec(txtCurrentProportionalGain, v => _vm.CommitCurrentProportionalGainFromDecText(v));
-            WireCommitOnCommitLikeDec(txtCurrentIntegralGain, v => _vm.CommitCurrentIntegralGainFromDecText(v));
-            WireCommitOnCommitLikeDec(txtVelocityProportionalGain, v => _vm.CommitVelocityProportionalGainFromDecText(v));
-            WireCommitOnCommitLikeDec(txtVelocityIntegralGain, v => _vm.CommitVelocityIntegralGainFromDecText(v));
-            WireCommitOnCommitLikeDec(txtPositionProportionalGain, v => _vm.CommitPositionProportionalGainFromDecText(v));
+            WireManualGainLostFocusHandler(txtCurrentProportionalGain, OnManualGainTextsLeave);
+            WireManualGainLostFocusHandler(txtCurrentIntegralGain, OnManualGainTextsLeave);
+            WireManualGainLostFocusHandler(txtVelocityProportionalGain, OnManualGainTextsLeave);
+            WireManualGainLostFocusHandler(txtVelocityIntegralGain, OnManualGainTextsLeave);
+            WireManualGainLostFocusHandler(txtPositionProportionalGain, OnManualGainTextsLeave);
         }
 
         // ============================================================
         // A) 使用者事件 handlers（以 async Task 執行，讓 UI 不卡死）
         // ============================================================
 
+        // Left out of the build: the apply flow is built once, from ModelView.Wiring.cs (it uses
+        // ApplyOptions(DoInit, ExportExternal) and the main form's apply suppression); this older
+        // copy names ApplyOptions members and an ApplyModelSettingsAction that do not exist.
+#if MODELVIEW_OLD_APPLY_FLOW
         private async Task RunApplyFlowAsync()
         {
             // A null result means the user declined the first confirmation, so nothing is exported
@@ -515,6 +417,7 @@ namespace TalteVik.WinUI.Views
             TalteVik.Domain.Logics.ApplyModelSettingsAction.ClearInitializeFirstSessionConsentOverride();
             TalteVik.Domain.Logics.ApplyModelSettingsAction.ResetInitializeConfirmedInThisApply();
         }
+#endif
 
         /// <summary>
         /// 詢問使用者執行參數套用的選項
@@ -596,9 +499,9 @@ namespace TalteVik.WinUI.Views
                         // swallowed, so progress still reaches the ApplyUi event.
                         try { TryGetMainForm()?.ApplyPowerResetProgressToUi(p, this); } catch { }
 
-                        // A PowerResetReady popup always reports 0%. For example, a report with
+                        // A PowerResetRequest popup always reports 0%. For example, a report with
                         // ProgressPercent 80 and that popup kind raises 0.
-                        int? pct = p.PopupKind == ApplyModelPopupKind.PowerResetReady
+                        int? pct = p.PopupKind == ApplyModelPopupKind.PowerResetRequest
                             ? 0
                             : p.ProgressPercent;
 
