@@ -296,10 +296,10 @@ namespace TalteVik.WinUI
             // ResetIndex=1 の電源再投入前段階が終わった時点でアラームポップアップを抑止する。
             if (progress.ResetIndex == 1)
             {
-                // Any end state of the first pre-reset step counts: done, cancelled, timed out or
+                // Any end state of the first pre-reset step counts: confirmed, cancelled, timed out or
                 // out of retries. For example, ResetIndex=1 with PowerResetBeforeFirstTimeout
                 // turns popups off, while ResetIndex=2 with the same phase changes nothing.
-                if (progress.Phase == ApplyModelSettingsPhase.PowerResetBeforeFirstDone ||
+                if (progress.Phase == ApplyModelSettingsPhase.PowerResetConfirmed ||
                     progress.Phase == ApplyModelSettingsPhase.PowerResetBeforeFirstCancelled ||
                     progress.Phase == ApplyModelSettingsPhase.PowerResetBeforeFirstTimeout ||
                     progress.Phase == ApplyModelSettingsPhase.PowerResetBeforeFirstMaxRetryExceeded)
@@ -310,9 +310,9 @@ namespace TalteVik.WinUI
             }
 
             // Applying に入ったらアラーム表示のために解除する
-            if (progress.Phase == ApplyModelSettingsPhase.Applying)
+            if (progress.Phase == ApplyModelSettingsPhase.TransferringModel)
             {
-                // Once Applying is reported, alarm popups are allowed again, even if a
+                // Once TransferringModel is reported, alarm popups are allowed again, even if a
                 // ResetIndex=1 phase had turned them off earlier.
                 _suppressAlarmPopupDuringApply = false;
             }

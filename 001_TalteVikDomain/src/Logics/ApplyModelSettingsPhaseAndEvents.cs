@@ -33,7 +33,12 @@ namespace TalteVik.Domain.Logics
         SaveFailed,
 
         Completed,
-        Failed
+        Failed,
+
+        /// <summary>The power reset after initialization (ResetIndex 1) ended without a confirmation.</summary>
+        PowerResetBeforeFirstCancelled,
+        PowerResetBeforeFirstTimeout,
+        PowerResetBeforeFirstMaxRetryExceeded
     }
 
     /// <summary>Popup kind emitted in StatusChanged when the workflow needs a user decision or human action.</summary>
