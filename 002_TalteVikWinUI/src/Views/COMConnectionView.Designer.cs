@@ -381,7 +381,7 @@ partial class COMConnectionView
         Font = new Font("Yu Gothic UI", 10F, FontStyle.Regular, GraphicsUnit.Point, 128);
         FormBorderStyle = FormBorderStyle.None;
         Margin = new Padding(2);
-        MinimumSize = new Size(320, 170);
+        MinimumSize = new Size(320, 250);
         Name = "COMConnectionView";
         ShowHint = WeifenLuo.WinFormsUI.Docking.DockState.Float;
         TabText = "COM";

@@ -3,8 +3,8 @@
  * discovered list (last good port first, ports held by other windows already left out) and a baud
  * rate, then raises ConnectRequested with the Serial config. The list is scanned when the dialog
  * loads and again on Rescan. In firmUpdateSingleCom mode the dialog only picks a port for the
- * firmware updater: the model options are hidden, OK closes with DialogResult.OK and
- * PickOnlySelectedPortName names the chosen port.
+ * firmware updater: the model options give way to a pick-a-port hint, OK closes with
+ * DialogResult.OK and PickOnlySelectedPortName names the chosen port.
  */
 using System;
 using System.ComponentModel;
@@ -68,12 +68,10 @@ public sealed partial class COMConnectionView : DockChildBase
 
         if (_firmUpdateSingleCom)
         {
-            // The port picker of the firmware update needs neither the model options nor their
-            // rows, so the dialog shrinks by them.
+            // The port picker of the firmware update needs no model options; the hint row tells
+            // the user to pick the port instead.
             chkGotoModel.Visible = false;
-            tlHint.Visible = false;
-            tlMain.RowStyles[2].Height = 0F;
-            ClientSize = new System.Drawing.Size(ClientSize.Width, 170);
+            chkRemoveThisNext.Visible = false;
         }
 
         InitializeBindings();
@@ -121,7 +119,7 @@ public sealed partial class COMConnectionView : DockChildBase
             chkGotoModel.Text = UiText.ConnectionDialog_GotoModel;
 
         if (lblModelHint is not null)
-            lblModelHint.Text = UiText.ConnectionDialog_ModelHint;
+            lblModelHint.Text = _firmUpdateSingleCom ? AppText.ComConnection_PickOnly_Hint : UiText.ConnectionDialog_ModelHint;
 
         if (chkRemoveThisNext is not null)
             chkRemoveThisNext.Text = UiText.ConnectionDialog_SkipNextTime;
