@@ -411,8 +411,8 @@ namespace TalteVik.WinUI.Views
             // Items are the strings from SlopeToText, and cell values turn back into TriggerSlope
             // only through TextToSlope, so both must use the same strings.
             colSlope.Items.Clear();
-            colSlope.Items.Add(SlopeToText(TriggerSlope.Positive));
-            colSlope.Items.Add(SlopeToText(TriggerSlope.Negative));
+            colSlope.Items.Add(SlopeToText(TriggerSlope.Rising));
+            colSlope.Items.Add(SlopeToText(TriggerSlope.Falling));
             colSlope.Items.Add(SlopeToText(TriggerSlope.Both));
             colSlope.DisplayStyleForCurrentCellOnly = true;
 
@@ -608,7 +608,7 @@ namespace TalteVik.WinUI.Views
             }
             else if (e.ColumnIndex == colSlope.Index)
             {
-                // Unknown or empty text maps to Positive in TextToSlope.
+                // Unknown or empty text maps to Rising in TextToSlope.
                 var txt = Convert.ToString(row.Cells[colSlope.Index].Value) ?? "";
                 s.Slope = TextToSlope(txt);
                 _config.NotifyChanged();
@@ -846,7 +846,7 @@ namespace TalteVik.WinUI.Views
         {
             switch (s)
             {
-                case TriggerSlope.Negative: return "－"; // U+FF0D
+                case TriggerSlope.Falling: return "－"; // U+FF0D
                 case TriggerSlope.Both: return "＋－";   // U+FF0B + U+FF0D
                 default: return "＋";                    // U+FF0B
             }
@@ -854,10 +854,10 @@ namespace TalteVik.WinUI.Views
 
         private static TriggerSlope TextToSlope(string t)
         {
-            // Any other text, empty included, maps to Positive.
-            if (string.Equals(t, "－", StringComparison.Ordinal)) return TriggerSlope.Negative;
+            // Any other text, empty included, maps to Rising.
+            if (string.Equals(t, "－", StringComparison.Ordinal)) return TriggerSlope.Falling;
             if (string.Equals(t, "＋－", StringComparison.Ordinal)) return TriggerSlope.Both;
-            return TriggerSlope.Positive;
+            return TriggerSlope.Rising;
         }
 
         /// <summary>
