@@ -272,7 +272,7 @@ namespace TalteVik.WinUI
             this.footerPanel.Dock = DockStyle.Fill;
             this.footerPanel.Margin = Padding.Empty;
             this.footerPanel.Name = "footerPanel";
-            this.footerPanel.Padding = new Padding(8, 3, 36, 3);
+            this.footerPanel.Padding = new Padding(8, 3, 4, 3);
             this.footerPanel.TabIndex = 2;
             this.stMessage.AutoEllipsis = true;
             this.stMessage.BackColor = Color.Transparent;
