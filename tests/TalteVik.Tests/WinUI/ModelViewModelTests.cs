@@ -1,0 +1,52 @@
+using System.Globalization;
+using TalteVik.Domain.Logics;
+using TalteVik.Domain.StaticValues;
+using TalteVik.Domain.ValueObjects;
+using TalteVik.Domain.ValueObjects.Drivers;
+using TalteVik.Infrastructure.Sessions;
+using TalteVik.Infrastructure.Transports.Serial;
+using TalteVik.WinUI.ViewModels;
+using Xunit;
+
+namespace TalteVik.Tests.WinUI;
+
+public class ModelViewModelTests
+{
+    // The Model job: a motor chosen by series and size resolves its catalog spec for the connected
+    // firmware; speeds and (Auto) gains are derived from it and the apply request carries them.
+    [Fact]
+    public void Chosen_motor_derives_speeds_and_auto_gains_into_the_apply_request()
+    {
+        var fw = new FirmwareVersion(3, 3, 1);
+        var session = new ConnectionSession(new SystemSerialPortDiscovery());
+        session.SetRoutingFirmwareOverride(fw);
+        var sensor = default(MotorSensorTypeSetting) with { Encoder = SensorType.Incremental };
+        var snap = new ConnectDriverSessionSnapshot(DriverKind.MC200, fw,
+            new DriverConnectionSnapshot(0, 65535, 131072, sensor, 0, 0, 0));
+        var vm = new ModelViewModel(session, session, null!, snap);
+        Assert.True(MotorSpecCatalog.TryGetModelEntry(3, out var entry));
+        Assert.True(MotorSpecCatalog.TryResolve(fw, 3, SensorType.Incremental, out var spec));
+
+        vm.SetMotorSeriesFromUi(entry!.Series);
+        vm.SetMotorSizeFromUi(entry.Size);
+        vm.UpdateMotorSpecFromSelection();
+        vm.SetGainAutoFlagsFromUi(true, true, true, true, true);
+
+        var d = spec!.Defaults;
+        var gains = GainCalculator.Compute(spec.Electrical, spec.Mechanical,
+            d.CurrentLoopBandwidthHz, d.VelocityLoopBandwidthHz, d.PositionLoopBandwidthHz, d.InertiaRatio);
+        int max = spec.Limits.EncoderMaxRpm;
+        int danger = spec.Limits.DangerSpeedRpm > max ? spec.Limits.DangerSpeedRpm : (int)System.Math.Round(max * 1.1, System.MidpointRounding.AwayFromZero);
+        Assert.Equal(3, vm.MotorModelNoResolved);
+        Assert.Equal(max.ToString(CultureInfo.InvariantCulture), vm.MaximumOperatingSpeedText);
+        Assert.Equal(danger.ToString(CultureInfo.InvariantCulture), vm.CriticalSpeedText);
+        Assert.Equal(gains.CurrentKp.ToString(CultureInfo.InvariantCulture), vm.CurrentProportionalGainText);
+        Assert.Equal(gains.SpeedKi.ToString(CultureInfo.InvariantCulture), vm.VelocityIntegralGainText);
+
+        var req = vm.BuildApplyRequest(doInitialization: false);
+        Assert.Equal(3, req.TargetMotorModelNo);
+        Assert.Equal(max, req.TargetRotSpeed);
+        Assert.Equal(danger, req.TargetDangerSpeed);
+        Assert.Equal(vm.PositionProportionalGainText, req.GainP_Kp);
+    }
+}
