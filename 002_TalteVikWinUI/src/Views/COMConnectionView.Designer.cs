@@ -308,7 +308,7 @@ partial class COMConnectionView
         pnlButtons.Location = new Point(10, 184);
         pnlButtons.Margin = new Padding(0);
         pnlButtons.Name = "pnlButtons";
-        pnlButtons.Size = new Size(300, 27);
+        pnlButtons.Size = new Size(300, 31);
         pnlButtons.TabIndex = 4;
         //
         // tlButtons
@@ -329,7 +329,7 @@ partial class COMConnectionView
         tlButtons.Name = "tlButtons";
         tlButtons.RowCount = 1;
         tlButtons.RowStyles.Add(new RowStyle(SizeType.Percent, 100F));
-        tlButtons.Size = new Size(300, 27);
+        tlButtons.Size = new Size(300, 31);
         tlButtons.TabIndex = 0;
         //
         // btnOk
@@ -345,7 +345,7 @@ partial class COMConnectionView
         btnOk.Location = new Point(36, 2);
         btnOk.Margin = new Padding(2);
         btnOk.Name = "btnOk";
-        btnOk.Size = new Size(96, 23);
+        btnOk.Size = new Size(96, 27);
         btnOk.TabIndex = 0;
         btnOk.Tag = "theme:border=always";
         btnOk.Text = "OK";
@@ -364,7 +364,7 @@ partial class COMConnectionView
         btnCancel.Location = new Point(168, 2);
         btnCancel.Margin = new Padding(2);
         btnCancel.Name = "btnCancel";
-        btnCancel.Size = new Size(96, 23);
+        btnCancel.Size = new Size(96, 27);
         btnCancel.TabIndex = 1;
         btnCancel.Tag = "theme:border=always";
         btnCancel.Text = "キャンセル";
