@@ -110,8 +110,6 @@ public sealed class ParameterMyListView : DockChildBase
         _grid.CellFormatting += Grid_CellFormatting;
         _grid.DataError += (_, e) => e.ThrowException = false;
         _vm.EditableStateChanged += Vm_EditableStateChanged;
-
-        ApplyUiTextCore();
     }
 
     public void InvalidateGrid()
