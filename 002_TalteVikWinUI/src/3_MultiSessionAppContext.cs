@@ -325,7 +325,9 @@ namespace TalteVik.WinUI
 			{
 			}
 
-			_uiCtx.Post(_ => ExitThread(), null);
+			// MainForm still names the closed window; it is cleared first because Mono posts the
+			// quit message to MainForm's window, which no longer exists.
+			_uiCtx.Post(_ => { MainForm = null; ExitThread(); }, null);
 		}
 
 		public Task OpenNewSessionAsync()

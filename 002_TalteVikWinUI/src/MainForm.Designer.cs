@@ -110,19 +110,21 @@ namespace TalteVik.WinUI
             // row1Panel
             //
             this.row1Panel.Controls.Add(this.tlRow1);
+            this.row1Panel.Controls.Add(this.flSysButtons);
             this.row1Panel.Dock = DockStyle.Fill;
             this.row1Panel.Margin = Padding.Empty;
             this.row1Panel.Name = "row1Panel";
             this.row1Panel.TabIndex = 0;
             //
-            // tlRow1: logo | File | Connect | View | About | (fill) | LEDs | 5 title/value pairs | window buttons
+            // tlRow1: logo | File | Connect | View | About | (fill) | LEDs | 5 title/value pairs
+            // (the window buttons are docked right of it, so they stay visible on a narrow window)
             //
-            this.tlRow1.ColumnCount = 18;
+            this.tlRow1.ColumnCount = 17;
             this.tlRow1.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 48F));
             for (int i = 0; i < 4; i++)
                 this.tlRow1.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
             this.tlRow1.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100F));
-            for (int i = 0; i < 12; i++)
+            for (int i = 0; i < 11; i++)
                 this.tlRow1.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
             this.tlRow1.Controls.Add(this.picLogo, 0, 0);
             this.tlRow1.Controls.Add(this.btnFile, 1, 0);
@@ -140,7 +142,6 @@ namespace TalteVik.WinUI
             this.tlRow1.Controls.Add(this.lblDriverValue, 14, 0);
             this.tlRow1.Controls.Add(this.lblVersionTitle, 15, 0);
             this.tlRow1.Controls.Add(this.lblVersionValue, 16, 0);
-            this.tlRow1.Controls.Add(this.flSysButtons, 17, 0);
             this.tlRow1.Dock = DockStyle.Fill;
             this.tlRow1.Margin = Padding.Empty;
             this.tlRow1.Name = "tlRow1";
@@ -159,10 +160,10 @@ namespace TalteVik.WinUI
             //
             // top buttons (File / Connect / View / About)
             //
-            InitHeaderButton(this.btnFile, "btnFile", 72);
-            InitHeaderButton(this.btnCom, "btnCom", 72);
-            InitHeaderButton(this.btnView, "btnView", 72);
-            InitHeaderButton(this.btnAbout, "btnAbout", 72);
+            InitHeaderButton(this.btnFile, "btnFile", 64);
+            InitHeaderButton(this.btnCom, "btnCom", 64);
+            InitHeaderButton(this.btnView, "btnView", 64);
+            InitHeaderButton(this.btnAbout, "btnAbout", 64);
             //
             // ledGroup: connection LED, power-reset LED
             //
@@ -173,7 +174,7 @@ namespace TalteVik.WinUI
             this.ledGroup.Controls.Add(this.plnConChecker, 0, 0);
             this.ledGroup.Controls.Add(this.plnResetChecker, 1, 0);
             this.ledGroup.Anchor = AnchorStyles.None;
-            this.ledGroup.Margin = new Padding(8, 0, 8, 0);
+            this.ledGroup.Margin = new Padding(4, 0, 6, 0);
             this.ledGroup.Name = "ledGroup";
             this.ledGroup.RowCount = 1;
             this.ledGroup.RowStyles.Add(new RowStyle(SizeType.AutoSize));
@@ -212,7 +213,7 @@ namespace TalteVik.WinUI
             this.flSysButtons.Controls.Add(this.btnMin, 0, 0);
             this.flSysButtons.Controls.Add(this.btnMax, 1, 0);
             this.flSysButtons.Controls.Add(this.btnClose, 2, 0);
-            this.flSysButtons.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+            this.flSysButtons.Dock = DockStyle.Right;
             this.flSysButtons.Margin = Padding.Empty;
             this.flSysButtons.Name = "flSysButtons";
             this.flSysButtons.RowCount = 1;
@@ -331,10 +332,9 @@ namespace TalteVik.WinUI
             l.Anchor = AnchorStyles.Left;
             l.AutoSize = true;
             l.BackColor = Color.Transparent;
-            l.Margin = value ? new Padding(0, 0, 14, 0) : new Padding(0, 0, 4, 0);
+            l.Margin = value ? new Padding(0, 0, 10, 0) : new Padding(0, 0, 2, 0);
             l.Name = name;
             l.Text = value ? "-" : "";
-            if (value) l.Font = new Font("Yu Gothic UI", 9.75F, FontStyle.Bold, GraphicsUnit.Point);
         }
 
         private static void InitSysButton(Button b, string name, string glyph)
@@ -354,7 +354,7 @@ namespace TalteVik.WinUI
             b.FlatStyle = FlatStyle.Flat;
             b.Margin = new Padding(2, 3, 2, 3);
             b.Name = name;
-            b.Tag = "theme:border=always";
+            b.Tag = "theme:border=hover";
             b.UseVisualStyleBackColor = false;
         }
     }
