@@ -1824,7 +1824,8 @@ public class ControlView : HighSpeedFocusAwareView
 			return false;
 
 		// キーリピートは無視
-		bool isRepeat = (m.LParam.ToInt64()&0x40000000)!=0;
+		// Mono sets bit 30 on every key down, so there a held key is kept from restarting the jog by _jogKeyDir alone.
+		bool isRepeat = (m.LParam.ToInt64()&0x40000000)!=0 && Type.GetType("Mono.Runtime")==null;
 
 		// isRepeat reads bit 30 of lParam, the previous key state, which is set on auto-repeat.
 		switch(keys)
