@@ -41,7 +41,7 @@ namespace TalteVik.WinUI.Views
         /// Both must be true before a grid SelectionChanged copies the selected command into the
         /// input box.
         /// </summary>
-        private bool _allowCatalogPick;
+        private bool _allowCatalogPick = true;
         /// <summary>
         /// Set by any mouse or key press in the grid and not cleared anywhere in this class.
         /// </summary>
