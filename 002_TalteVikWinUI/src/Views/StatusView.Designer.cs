@@ -997,9 +997,9 @@ namespace TalteVik.WinUI.Views
             tlTopLeft.Margin = new System.Windows.Forms.Padding(0, 0, 6, 0);
             tlTopLeft.Name = "tlTopLeft";
             tlTopLeft.RowCount = 3;
-            tlTopLeft.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 40F));
-            tlTopLeft.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 40F));
-            tlTopLeft.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 40F));
+            tlTopLeft.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 48F));
+            tlTopLeft.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 48F));
+            tlTopLeft.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 48F));
             tlTopLeft.Size = new System.Drawing.Size(392, 120);
             tlTopLeft.TabIndex = 0;
             // 
@@ -1151,9 +1151,9 @@ namespace TalteVik.WinUI.Views
             tlTopRight.Margin = new System.Windows.Forms.Padding(6, 0, 0, 0);
             tlTopRight.Name = "tlTopRight";
             tlTopRight.RowCount = 3;
-            tlTopRight.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 40F));
-            tlTopRight.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 40F));
-            tlTopRight.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 40F));
+            tlTopRight.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 48F));
+            tlTopRight.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 48F));
+            tlTopRight.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 48F));
             tlTopRight.Size = new System.Drawing.Size(392, 120);
             tlTopRight.TabIndex = 1;
             // 
@@ -1343,7 +1343,7 @@ namespace TalteVik.WinUI.Views
             // 
             // DriverStatusGroupBox
             // 
-            DriverStatusGroupBox.AutoSize = true;
+            DriverStatusGroupBox.AutoSize = false;
             DriverStatusGroupBox.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
             DriverStatusGroupBox.BackColor = System.Drawing.Color.FromArgb(245, 245, 245);
             DriverStatusGroupBox.Controls.Add(tlDriverRoot);
@@ -1377,7 +1377,7 @@ namespace TalteVik.WinUI.Views
             // 
             // AlarmOccurrenceGroupBox
             // 
-            AlarmOccurrenceGroupBox.AutoSize = true;
+            AlarmOccurrenceGroupBox.AutoSize = false;
             AlarmOccurrenceGroupBox.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
             AlarmOccurrenceGroupBox.BackColor = System.Drawing.Color.FromArgb(245, 245, 245);
             AlarmOccurrenceGroupBox.Controls.Add(tlAlarmOccurrenceRoot);
