@@ -259,8 +259,9 @@ namespace TalteVik.WinUI
                             var dlg = _powerResetDialog;
                             if (dlg != null && !dlg.Visible)
                             {
-                                var owner = source?.FindForm() ?? this;
-                                try { dlg.Show(owner); } catch { dlg.Show(); }
+                                // Owned by the main window, which outlives the float window of
+                                // the view that reports the apply.
+                                dlg.Show(this);
                             }
                         }
                         break;

@@ -1,7 +1,9 @@
 /*
  * The power-reset wizard shown during a model apply: it asks the operator to switch the driver
- * off and on again, with a running bar while the apply polls the driver for the power cycle. The main window opens, updates and closes it from the apply's progress reports. Closing
- * it by hand raises UserDismissed, unless the close comes from code with SuppressDismissEvent set.
+ * off and on again, with a running bar while the apply polls the driver for the power cycle. The
+ * main window opens and closes it from the apply's progress reports. It is modeless, so the
+ * apply's later reports keep arriving while it is open. Closing it by hand raises UserDismissed,
+ * unless the close comes from code with SuppressDismissEvent set.
  */
 using TalteVik.Domain.Language;
 using TalteVik.WinUI.Themes;
