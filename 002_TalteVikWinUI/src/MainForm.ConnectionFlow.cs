@@ -62,15 +62,19 @@ namespace TalteVik.WinUI
                     _o._modalConnMethodDialog = view;
 
                     // Fixed when the wizard opens: cancel leads to offline only on a startup call,
-                    // while offline, and when `_closeSelfIfComCancelled` is false.
+                    // while offline, and when `_closeSelfIfComCancelled` is false; when it is true
+                    // (a window from File > New connection) cancel closes that window instead.
                     bool cancelToOffline = startupAuto && !_o._isOnline && !_o._closeSelfIfComCancelled;
+                    bool cancelClosesSelf = startupAuto && !_o._isOnline && _o._closeSelfIfComCancelled;
                     bool requestOfflineOnClose = false;
+                    bool requestCloseSelfOnClose = false;
 
                     // Cancel only records the request; offline mode is applied in FormClosed,
                     // after the wizard is gone.
                     view.CancelRequested += (_, __) =>
                     {
                         if (cancelToOffline) requestOfflineOnClose = true;
+                        if (cancelClosesSelf) requestCloseSelfOnClose = true;
                         view.Close();
                     };
 
@@ -116,6 +120,7 @@ namespace TalteVik.WinUI
                         // Checked again at close, so a connection made in the meantime is not
                         // taken offline.
                         if (requestOfflineOnClose && !_o._isOnline) _ = ApplyOfflineSelectionAsync(null);
+                        if (requestCloseSelfOnClose && !_o._isOnline) _o.BeginInvoke(new System.Action(_o.Close));
                     };
 
                     _o.ShowAsFloat(view);
