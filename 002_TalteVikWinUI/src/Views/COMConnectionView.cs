@@ -124,6 +124,9 @@ public sealed partial class COMConnectionView : DockChildBase
         if (chkRemoveThisNext is not null)
             chkRemoveThisNext.Text = UiText.ConnectionDialog_SkipNextTime;
 
+        if (btnOk is not null) btnOk.Text = AppText.Common_Button_OK;
+        if (btnCancel is not null) btnCancel.Text = AppText.Common_Button_Cancel;
+
         ApplyVmToUi();
     }
 
