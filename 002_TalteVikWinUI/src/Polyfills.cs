@@ -75,7 +75,9 @@ namespace TalteVik
                             BackColor = Color.Transparent,
                             ForeColor = SystemColors.GrayText,
                             TextAlign = ContentAlignment.MiddleLeft,
-                            Dock = DockStyle.Fill,
+                            // Inset, so the box's own border (drawn in its client area under Mono) stays visible.
+                            Bounds = Rectangle.Inflate(box.ClientRectangle, -2, -2),
+                            Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right | AnchorStyles.Bottom,
                             Cursor = Cursors.IBeam,
                         };
                         hint.Click += (_, _) => box.Focus();
