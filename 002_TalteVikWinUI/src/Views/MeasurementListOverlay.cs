@@ -471,10 +471,9 @@ namespace TalteVik.WinUI.Views
                 }
 
                 // No 欄填下一個編號（使用者點「量測」按鈕才開始新的量測組）
-                bool addPanelVisible = sets.Count > 0 && session.CurrentState == MeasurementState.AwaitingStart;
-                // The measure row needs at least one existing set and the AwaitingStart state (a
-                // new set begun with the measure button); with three sets it shows 4 as the next
-                // number.
+                bool addPanelVisible = sets.Count > 0 && session.CurrentState == MeasurementState.Idle;
+                // The measure row needs at least one existing set and the Idle state (ready for the
+                // next set; its button begins it); with three sets it shows 4 as the next number.
                 _addPanel.Visible = addPanelVisible;
                 _addRowNo.Text = addPanelVisible ? (sets.Count + 1).ToString(CultureInfo.InvariantCulture) : string.Empty;
 
