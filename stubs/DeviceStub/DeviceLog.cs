@@ -12,6 +12,7 @@ public sealed class DeviceLog : IDisposable
     private readonly object _gate = new();
     private readonly StreamWriter? _file;
     private readonly bool _quiet;
+    private bool _disposed;
 
     public DeviceLog(string? path, bool quiet)
     {
@@ -34,6 +35,7 @@ public sealed class DeviceLog : IDisposable
         string line = DateTime.Now.ToString("HH:mm:ss.fff", CultureInfo.InvariantCulture) + " [" + link + "] " + text;
         lock (_gate)
         {
+            if (_disposed) return;
             if (toStdout) Console.WriteLine(line);
             _file?.WriteLine(line);
         }
@@ -58,6 +60,10 @@ public sealed class DeviceLog : IDisposable
 
     public void Dispose()
     {
-        lock (_gate) _file?.Dispose();
+        lock (_gate)
+        {
+            _disposed = true;
+            _file?.Dispose();
+        }
     }
 }

@@ -1,0 +1,61 @@
+using System.Collections.Concurrent;
+using System.Globalization;
+using TalteVik.Domain.ValueObjects;
+using TalteVik.Domain.ValueObjects.Drivers;
+using TalteVik.Infrastructure.Sessions;
+using TalteVik.Infrastructure.Transports.Serial;
+using Xunit;
+
+namespace TalteVik.Tests.Infrastructure;
+
+public class ConnectionSessionDeviceTests
+{
+    // Over the serial path the app uses here (a socat pty link, Mono SerialPort with the shim the
+    // test run settings preload, SerialCommandTransport receiving without DataReceived): connect
+    // identifies each driver family from $V and its initial reads, then the streaming worker polls
+    // the status the family's way ($$MP frame, 426 text poll, MC110 87) and servo on shows in it.
+    [Theory]
+    [InlineData("3.03.02", DriverKind.MC200, "$$MP")]
+    [InlineData("3.02.01", DriverKind.MC200, "426")]
+    [InlineData("3.01.02", DriverKind.MC200, "426")]
+    [InlineData("3.02.03B", DriverKind.MC200, "$$MP")]
+    [InlineData("4.01", DriverKind.MC300, "426")]
+    [InlineData("2.20", DriverKind.MC110, "87")]
+    public async Task Connect_identifies_driver_and_status_polling_follows_servo(string fw, DriverKind kind, string statusSource)
+    {
+        using var device = new DeviceStandIn(fw);
+        await using var session = new ConnectionSession(new SystemSerialPortDiscovery());
+        var samples = new ConcurrentQueue<DriverSampleRaw>();
+        session.StreamingWorker.SampleReceived += (_, s) => samples.Enqueue(s);
+
+        Assert.True(await session.ConnectAsync(device.SerialLink(), PostConnectReadMode.Minimal));
+        Assert.Equal(fw, session.CurrentFirmwareText);
+        Assert.Equal(kind, session.RoutingDriverKind);
+        Assert.True(await Socat.WaitUntil(() => samples.Any(s => s.Source == statusSource && !ServoOn(s))));
+
+        Assert.Null(await session.SetServoStateAsync(true));
+        Assert.True(await Socat.WaitUntil(() => samples.Any(s => s.Source == statusSource && ServoOn(s))));
+    }
+
+    private static bool ServoOn(DriverSampleRaw s) => s.Source == "$$MP"
+        ? (s.Payload![25] & 1) != 0
+        : (uint.Parse(s.Text, CultureInfo.InvariantCulture) & 1) != 0;
+
+    // Parameter job: a value read after connect, written back changed, read again from the driver.
+    [Fact]
+    public async Task Serial_connect_reads_and_writes_back_a_parameter()
+    {
+        using var device = new DeviceStandIn("3.03.02");
+        await using var session = new ConnectionSession(new SystemSerialPortDiscovery());
+
+        Assert.True(await session.ConnectAsync(device.SerialLink(), PostConnectReadMode.Minimal));
+        Assert.Equal("3.03.02", session.CurrentFirmwareText);
+        await using (await session.EnterIoAndSuppressStreamingAsync())
+        {
+            var port = session.CurrentDriverPort!;
+            Assert.Equal("10", await port.ReadParameterAsync(103, default));
+            Assert.True(await port.WriteParameterAsync(103, "25", default));
+            Assert.Equal("25", await port.ReadParameterAsync(103, default));
+        }
+    }
+}
