@@ -3,21 +3,24 @@
 # bridges it to a serial device with socat, building the stand-in and the serial shim if needed.
 #
 #   stubs/run-device.sh [--fw 3.03.02|3.02.01|3.01.02|3.02.03B|4.01|2.20] [--link /dev/ttyUSB0]
-#                       [--port 10001] [--write-link /dev/ttyUSB1] [--write-port 10002]
-#                       [--fifo /tmp/taltevik-device.cmd] [other DeviceStub options: --state-dir, --log, --quiet]
+#                       [--port 10001] [--write-link /dev/ttyUSB100] [--write-port 11001]
+#                       [--fifo /tmp/taltevik-device-10001.cmd] [--state-dir /tmp/taltevik-device-10001]
+#                       [other DeviceStub options: --log, --quiet]
+# Defaults follow --port (write port = port+1000, fifo and state dir named by port) and --link
+# (/dev/ttyUSB<N> -> write link /dev/ttyUSB<N+100>), so several stand-ins can run side by side.
 #
 # Tester commands (power off|power on|power cycle [ms]|alarm <code> [sub]|status) go to the stand-in's
-# stdin when it is a terminal, otherwise to the fifo:  echo "power off" > /tmp/taltevik-device.cmd
+# stdin when it is a terminal, otherwise to the fifo:  echo "power off" > /tmp/taltevik-device-10001.cmd
 # The app is then started with the shim preloaded (see the README):
 #   LD_PRELOAD=$PWD/stubs/serialshim/libserialshim.so MONO_IOMAP=all mono .../TalteVikWinUI.exe
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 link=/dev/ttyUSB0
 port=10001
-wlink=/dev/ttyUSB1
-wport=10002
-fifo=/tmp/taltevik-device.cmd
-state=/tmp/taltevik-device
+wlink=
+wport=
+fifo=
+state=
 args=()
 while [ $# -gt 0 ]; do
   case "$1" in
@@ -30,6 +33,13 @@ while [ $# -gt 0 ]; do
     *) args+=("$1"); shift ;;
   esac
 done
+
+[ -n "$wport" ] || wport=$((port + 1000))
+[ -n "$fifo" ] || fifo=/tmp/taltevik-device-$port.cmd
+[ -n "$state" ] || state=/tmp/taltevik-device-$port
+if [ -z "$wlink" ]; then
+  if [[ "$link" =~ ^(.*[^0-9])([0-9]+)$ ]]; then wlink=${BASH_REMATCH[1]}$((BASH_REMATCH[2] + 100)); else wlink=$link-write; fi
+fi
 
 [ -f "$here/serialshim/libserialshim.so" ] || "$here/serialshim/build.sh" >/dev/null
 exe="$here/DeviceStub/bin/Debug/net48/DeviceStub.exe"
