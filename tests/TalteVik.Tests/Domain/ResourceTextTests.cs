@@ -1,7 +1,9 @@
 using System.Globalization;
 using System.Linq;
+using System.Resources;
 using TalteVik.Domain.Language;
 using TalteVik.Domain.Logics;
+using TalteVik.WinUI.Language;
 using Xunit;
 
 namespace TalteVik.Tests.Domain;
@@ -9,12 +11,30 @@ namespace TalteVik.Tests.Domain;
 public class ResourceTextTests
 {
     // View > Language switches the text culture between "en" (neutral resources) and "ja"
-    // (satellite assembly); both must be embedded under the designer's base name.
-    [Fact]
-    public void AppText_has_English_and_Japanese_text()
+    // (satellite assembly); each set must be embedded under its designer's base name.
+    public static TheoryData<string, string> TextSets => new()
     {
-        string en = AppText.ResourceManager.GetString(nameof(AppText.Footer_Connected), new CultureInfo("en"));
-        string ja = AppText.ResourceManager.GetString(nameof(AppText.Footer_Connected), new CultureInfo("ja"));
+        { nameof(AppText), nameof(AppText.Footer_Connected) },
+        { nameof(CommandText), nameof(CommandText.CmdCat_DollarA_Name) },
+        { nameof(ParameterInfo_Fw000), nameof(ParameterInfo_Fw000.ParamEditor_AnalogCmdRef109_Opt_2p5VRef) },
+        { nameof(ParameterInfo_Fw300), nameof(ParameterInfo_Fw300.ParamEditor_AbsErrCount_Opt_20) },
+        { nameof(UiText), nameof(UiText.AboutView_WindowTitle) },
+    };
+
+    [Theory]
+    [MemberData(nameof(TextSets))]
+    public void Text_set_has_English_and_Japanese_text(string set, string key)
+    {
+        ResourceManager rm = set switch
+        {
+            nameof(AppText) => AppText.ResourceManager,
+            nameof(CommandText) => CommandText.ResourceManager,
+            nameof(ParameterInfo_Fw000) => ParameterInfo_Fw000.ResourceManager,
+            nameof(ParameterInfo_Fw300) => ParameterInfo_Fw300.ResourceManager,
+            _ => UiText.ResourceManager,
+        };
+        string en = rm.GetString(key, new CultureInfo("en"));
+        string ja = rm.GetString(key, new CultureInfo("ja"));
 
         Assert.False(string.IsNullOrWhiteSpace(en));
         Assert.False(string.IsNullOrWhiteSpace(ja));
