@@ -32,4 +32,39 @@ public class GraphCsvIoTests
         }
         finally { File.Delete(path); }
     }
+
+    // An exported file carries the graph window's metadata after the rows (#COLS, #PANE, #TRIG,
+    // #HIT, #ALARM). Read back under other signal names (the file was saved in the other UI
+    // language, so the header names match nothing), #COLS still maps the columns, the #ALARM rows
+    // come back as alarm events, and the other # lines are not taken as rows.
+    [Fact]
+    public void Metadata_maps_columns_and_alarms_when_header_names_do_not_match()
+    {
+        var saved = new[] { "指令位置", "現在位置", "位置偏差", "指令速度", "現在速度", "指令電流", "現在電流", "S7", "S8", "S9", "S10" };
+        var t0 = DateTime.UtcNow;
+        var samples = Enumerable.Range(0, 3).Select(i =>
+        {
+            var d = new double[11];
+            d[1] = 1000 * i;
+            d[4] = -90;
+            return new GraphSample10(t0, i * TimeSpan.TicksPerMillisecond, d);
+        }).ToArray();
+        var path = Path.Combine(Path.GetTempPath(), "graph_meta_" + Guid.NewGuid().ToString("N") + ".csv");
+        try
+        {
+            GraphCsvIo.WriteCsv(path, samples, new[] { 1, 4 }, saved);
+            File.AppendAllText(path, "\n#TalteVikGraphMeta,1\n#COLS,1,4\n#GRAPHCOUNT,1\n#PANE,0,1,4\n#TRIGGER,1\n"
+                + "#TRIG,1,1,1500,Rising\n#HIT,1,2,1,Center,5\n#ALARM,1,4,0,2,16\n");
+            var res = GraphCsvIo.ReadCsv(path, new[] { "CmdPos", "ActPos", "PosErr", "CmdSpeed", "ActSpeed" });
+
+            Assert.NotNull(res);
+            Assert.Equal(new[] { 1, 4 }, res!.Cols);
+            Assert.Equal(new[] { 0.0, 1000, 2000 }, res.Samples.Select(x => x.Display10![1]).ToArray());
+            Assert.All(res.Samples, x => Assert.Equal(-90.0, x.Display10![4]));
+            var alarm = Assert.Single(res.Alarms);
+            Assert.Equal((1L, 4u, 0u, 2, 16u), (alarm.TimeMs, alarm.AlarmBitsRise, alarm.LimitBitsRise, alarm.AlarmSub, alarm.AlarmValue));
+            Assert.Equal(Path.GetFileNameWithoutExtension(path), res.SuggestedFileName);
+        }
+        finally { File.Delete(path); }
+    }
 }
