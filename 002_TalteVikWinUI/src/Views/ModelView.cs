@@ -585,6 +585,9 @@ namespace TalteVik.WinUI.Views
                     SetApplyUiEnabled(false);
                 });
 
+                // Mono drops a Close while a modal box (the power-reset confirmation shown as the
+                // apply ends) keeps this window disabled, so the close waits for it to go.
+                while (!Enabled && !IsDisposed) await Task.Delay(100);
                 // Close runs synchronously through Invoke when off the UI thread. With the flag
                 // already 1, OnFormClosing lets this close go through instead of rerouting it.
                 UiSync(() => Close());
