@@ -865,6 +865,10 @@ namespace TalteVik.WinUI.Views
                     // Applies tooltips, colours and read-only state from the values just written.
                     ApplyRowRule(i);
                 }
+
+                // An open editor keeps the value it started with under Mono and commits it later;
+                // it is refreshed from the rewritten cell, as .NET does.
+                ContinueMovingDataGridView.RefreshEdit();
             }
             finally
             {
@@ -1286,6 +1290,9 @@ namespace TalteVik.WinUI.Views
 
             try
             {
+                // Mono creates the binding context lazily inside the first combo edit and ends
+                // that edit with an empty value (wiping the line's mode); creating it first keeps it.
+                _ = g.BindingContext;
                 g.BeginEdit(true);
             }
             catch { }
