@@ -22,8 +22,8 @@ public sealed class DeviceOptions
     public string StateDir { get; set; } = "device-state";
     public string? LogPath { get; set; }
     public bool Quiet { get; set; }
-    /// <summary>TCP port of the MC300 write link that the setup program opens.</summary>
-    public int WritePort { get; set; } = 10002;
+    /// <summary>TCP port of the MC300 write link that the setup program opens (0: any free port).</summary>
+    public int WritePort { get; set; }
     /// <summary>When set (e.g. /dev/ttyUSB1), the setup program starts socat to make it appear.</summary>
     public string? WriteLink { get; set; }
 }
@@ -166,7 +166,7 @@ public sealed class DeviceHost : IDisposable
     {
         lock (_gate)
             return (_powered ? "powered" : "OFF") + $", mode={_mode}, link={(_link is { Closed: false } ? "connected" : "none")}"
-                   + (_writeListener != null ? $", write link on tcp {_opt.WritePort}" : "") + "\n  " + Core.Describe();
+                   + (_writeListener != null ? $", write link on tcp {((IPEndPoint)_writeListener.LocalEndpoint).Port}" : "") + "\n  " + Core.Describe();
     }
 
     private TcpListener Listen(int port, string name, Action<TcpClient> onClient)
@@ -370,13 +370,14 @@ public sealed class DeviceHost : IDisposable
         var boot = _boot!;
         _boot = null;
         if (_writeListener != null) return;
-        _log.Event($"MC300 setup program loaded ({boot.Records} records, {boot.DataBytes} bytes, {boot.BadRecords} bad); " +
-                   $"write port on tcp {_opt.Host}:{_opt.WritePort}" + (_opt.WriteLink != null ? " -> " + _opt.WriteLink : ""));
         _flash = new FlashWriteProtocol();
         _writeListener = Listen(_opt.WritePort, "write", OnWriteConnection);
+        int port = ((IPEndPoint)_writeListener.LocalEndpoint).Port;
+        _log.Event($"MC300 setup program loaded ({boot.Records} records, {boot.DataBytes} bytes, {boot.BadRecords} bad); " +
+                   $"write port on tcp {_opt.Host}:{port}" + (_opt.WriteLink != null ? " -> " + _opt.WriteLink : ""));
         if (_opt.WriteLink != null)
         {
-            var psi = new ProcessStartInfo("socat", $"tcp:{_opt.Host}:{_opt.WritePort} pty,raw,echo=0,link={_opt.WriteLink}")
+            var psi = new ProcessStartInfo("socat", $"tcp:{_opt.Host}:{port} pty,raw,echo=0,link={_opt.WriteLink}")
                 { UseShellExecute = false };
             try { _writeSocat = Process.Start(psi); }
             catch (Exception e) { _log.Event("could not start socat for the write link: " + e.Message); }

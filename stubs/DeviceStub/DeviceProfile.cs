@@ -46,8 +46,9 @@ public sealed class DeviceProfile
     public string Id => Family.ToString().ToLowerInvariant() + "-" + VersionText.Replace(".", "");
     public string ModelText => Family switch { DriverFamily.Mc110 => "MC110", DriverFamily.Mc300 => "MC300", _ => "MC200" };
     public int Main => Major * 100 + Minor;
-    /// <summary>Driver firm code as the app decodes it: Main*10000 + Patch*100 + ASCII suffix.</summary>
-    public int FirmCode => Main * 10000 + Patch * 100 + Suffix;
+    /// <summary>Firmware number parameter (427, MC110 96): Major*10000 + Minor*100 + Patch, the
+    /// 5 digits the app's update dialog shows as vM.mm.pp (30302 = v3.03.02).</summary>
+    public int VersionNo => Major * 10000 + Minor * 100 + Patch;
     /// <summary>MC200 3.02.03B and later answer the 150-byte $$MP monitor frame.</summary>
     public bool HasMpFrame => Family == DriverFamily.Mc200 && (Main > 302 || (Main == 302 && (Patch > 3 || (Patch == 3 && Suffix >= 'B'))));
     /// <summary>MC110 before 2.20 sends raw current counts in graph lines; 2.20+ sends float amperes.</summary>
@@ -105,7 +106,7 @@ public sealed class DeviceProfile
         if (Family == DriverFamily.Mc110)
         {
             Set(d, 20, 10); Set(d, 31, 0); Set(d, 34, 0); Set(d, 35, 2500); Set(d, 36, 0); Set(d, 37, 8);
-            Set(d, 38, 0); Set(d, 60, 1); Set(d, 62, 3000); Set(d, 77, 1); Set(d, 96, Main);
+            Set(d, 38, 0); Set(d, 60, 1); Set(d, 62, 3000); Set(d, 77, 1); Set(d, 96, VersionNo);
             Set(d, 100, 2000); Set(d, 101, 6000); Set(d, 102, 1500); Set(d, 103, 3000); Set(d, 121, 1);
             Set(d, 0, 50); Set(d, 1, 20); Set(d, 2, 100); Set(d, 3, 10); Set(d, 5, 1);
             return d;
@@ -125,7 +126,7 @@ public sealed class DeviceProfile
         }
         Set(d, 319, 12);
         for (int i = 0; i < 18; i++) Set(d, 400 + i, 100 + 10 * i);
-        Set(d, FirmNo, FirmCode);
+        Set(d, FirmNo, VersionNo);
         Set(d, GraphPeriodNo, 30); Set(d, GraphMaskNo, 0x5C);
         return d;
     }

@@ -118,13 +118,13 @@ public sealed partial class DriverCore
                 if (!mc110 || !CanMove) return new Reply(Nak);
                 StartJog(cmd == "+" ? 1 : -1, _jogPct);
                 return new Reply(Ack);
+            // MC110 starts its stream with 120=17, but the app also stops and restarts a
+            // high-speed capture with $G* / $G+ on every family when other I/O cuts in.
             case "$G+":
             case "$GGG+":
-                if (mc110) return new Reply(Nak);
                 SetGraph(true);
                 return new Reply(Ack);
             case "$G*":
-                if (mc110) return new Reply(Nak);
                 SetGraph(false);
                 return new Reply(Ack);
             case "$abschk+":

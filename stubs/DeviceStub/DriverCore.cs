@@ -68,7 +68,7 @@ public sealed partial class DriverCore
                         _nvm[n] = v;
                 }
             }
-            _nvm[Profile.FirmNo] = Profile.Family == DriverFamily.Mc110 ? Profile.Main : Profile.FirmCode;
+            _nvm[Profile.FirmNo] = Profile.VersionNo;
             _ram = new Dictionary<int, int>(_nvm);
             _servo = false;
             _alarmWord = 0;
@@ -250,11 +250,14 @@ public sealed partial class DriverCore
         if (Profile.Family == DriverFamily.Mc110)
         {
             double arms = _actCur / 1000.0 / Math.Sqrt(2);
+            float armsF = (float)arms;
+            if (armsF == 0) armsF = 0; // no -0 on the wire
             long curTok = Profile.Mc110FloatCurrent
-                ? BitConverter.ToInt32(BitConverter.GetBytes((float)arms), 0)
+                ? BitConverter.ToInt32(BitConverter.GetBytes(armsF), 0)
                 : (long)Math.Round(arms * 3072.0 * Math.Sqrt(2));
-            long velTok = Profile.Mc110FloatCurrent ? (long)Math.Round(CmdRpm) : -Mc110SpeedRaw(CmdRpm);
-            return string.Join(",", Hex32(CmdPos - ActPos), Hex32(velTok), Hex32(ActPos), Hex32(curTok));
+            // The app puts the 4 tokens in its deviation, command speed, actual speed and actual current slots.
+            long Speed(double rpm) => Profile.Mc110FloatCurrent ? (long)Math.Round(rpm) : -Mc110SpeedRaw(rpm);
+            return string.Join(",", Hex32(CmdPos - ActPos), Hex32(Speed(CmdRpm)), Hex32(Speed(ActRpm)), Hex32(curTok));
         }
 
         int mask = P(Profile.GraphMaskNo) & 0x1FF;

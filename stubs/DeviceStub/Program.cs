@@ -95,6 +95,6 @@ public static class Program
         "DeviceStub (stand-in motor driver)\n" +
         "  --port N (10001)  --host H (127.0.0.1)  --fw 3.03.02|3.02.01|3.01.02|3.02.03B|4.01|2.20\n" +
         "  --state-dir DIR (device-state)  --log FILE (DIR/device.log)  --quiet\n" +
-        "  --write-port N (10002)  --write-link PATH (MC300: socat link made when the setup program runs)\n" +
+        "  --write-port N (any free)  --write-link PATH (MC300: socat link made when the setup program runs)\n" +
         Commands;
 }

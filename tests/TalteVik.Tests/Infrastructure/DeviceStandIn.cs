@@ -15,12 +15,15 @@ internal sealed class DeviceStandIn : IDisposable
 
     public DeviceStandIn(string firmware)
     {
-        Host = new DeviceHost(new DeviceOptions { Port = 0, Firmware = firmware, StateDir = _dir, Quiet = true },
+        Host = new DeviceHost(new DeviceOptions { Port = 0, Firmware = firmware, StateDir = _dir, Quiet = true, WriteLink = WriteLink },
             new DeviceLog(Path.Combine(_dir, "device.log"), quiet: true));
         Host.Start();
     }
 
     public DeviceHost Host { get; }
+
+    /// <summary>The pty the MC300 setup program makes appear for its WriteFlash port.</summary>
+    public string WriteLink => Path.Combine(_dir, "ttyWRITE");
 
     public EndpointOpenConfig.Tcp Tcp => new("127.0.0.1", Host.Port, 300, 300, true);
 
