@@ -87,7 +87,17 @@ namespace TalteVik
                             hint.Font = box.Font;
                             hint.Visible = box.TextLength == 0 && !box.Focused;
                         }
-                        box.Controls.Add(hint);
+                        // Mono leaves a child's old window mapped over the box when the box's handle is
+                        // recreated (the theme sets BorderStyle right after creation), and that window then
+                        // takes the clicks and keys; so the hint joins the box after the creating message.
+                        void Attach()
+                        {
+                            if (box.IsDisposed || hint.Parent != null) return;
+                            box.Controls.Add(hint);
+                            Sync();
+                        }
+                        if (box.IsHandleCreated) box.BeginInvoke((Action)Attach);
+                        box.HandleCreated += (_, _) => box.BeginInvoke((Action)Attach);
                         box.TextChanged += (_, _) => Sync();
                         box.GotFocus += (_, _) => Sync();
                         box.LostFocus += (_, _) => Sync();
