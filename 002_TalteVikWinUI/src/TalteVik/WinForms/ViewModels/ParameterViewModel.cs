@@ -411,7 +411,9 @@ public sealed partial class ParameterViewModel : IDisposable
         var changed = 0;
         // Counts every row that has a cache value, but overwrites only rows whose trimmed text
         // differs, and not as dirty. Example: three rows, two of them cached and one different
-        // gives a return of 2, one update and one grid refresh.
+        // gives a return of 2, one update and one grid refresh. Device values skip the operation
+        // mode cascade, which would otherwise fill row 101 before its own value arrives.
+        _suppressInterfaceCascade = true;
         foreach (var row in _allRows)
         {
             var c = row.CanonicalNo;
@@ -435,6 +437,7 @@ public sealed partial class ParameterViewModel : IDisposable
                 changed++;
             }
         }
+        _suppressInterfaceCascade = false;
 
         if (changed > 0)
         {
