@@ -2,7 +2,7 @@
  * Floating "My list" window of the parameter view: a grid of the view model's shortlist rows
  * (MyRows), which are the same row objects as the main grid's, so an edit here shows there too.
  * A parameter number typed in the top box is added by its display number; the context menu
- * removes a row and Clear empties the list. Values are edited under the main grid's rules
+ * removes a row and Clear empties the list; dragging a row onto another moves it there. Values are edited under the main grid's rules
  * (reserved, read-only, locked key parameters, graph-capture and high-interface locks) and
  * validated by the row; after an edit OnDirtyChanged lets the main view repaint. Sending still
  * happens from the parameter view.
@@ -35,6 +35,7 @@ public sealed class ParameterMyListView : DockChildBase
     private readonly ContextMenuStrip _cms;
     private readonly ToolStripMenuItem _miRemove;
     private Font? _emphasisFont;
+    private int _dragFromRow = -1;
 
     /// <summary>Called after a value edited here was committed to its row.</summary>
     public Action? OnDirtyChanged { get; set; }
@@ -104,6 +105,7 @@ public sealed class ParameterMyListView : DockChildBase
         _txtParamNo.KeyDown += TxtParamNo_KeyDown;
         _miRemove.Click += (_, __) => RemoveCurrent();
         _grid.CellMouseDown += Grid_CellMouseDown;
+        _grid.CellMouseUp += Grid_CellMouseUp;
         _grid.CellBeginEdit += Grid_CellBeginEdit;
         _grid.CellValidating += Grid_CellValidating;
         _grid.CellEndEdit += (_, __) => OnDirtyChanged?.Invoke();
@@ -222,6 +224,7 @@ public sealed class ParameterMyListView : DockChildBase
 
     private void Grid_CellMouseDown(object? sender, DataGridViewCellMouseEventArgs e)
     {
+        _dragFromRow = e.Button == MouseButtons.Left ? e.RowIndex : -1;
         if (e.Button != MouseButtons.Right || e.RowIndex < 0 || e.RowIndex >= _grid.Rows.Count) return;
 
         try
@@ -233,6 +236,15 @@ public sealed class ParameterMyListView : DockChildBase
         }
 
         _cms.Show(_grid, _grid.PointToClient(Cursor.Position));
+    }
+
+    /// <summary>A left button pressed on one row and released on another moves the first row there.</summary>
+    private void Grid_CellMouseUp(object? sender, DataGridViewCellMouseEventArgs e)
+    {
+        var from = _dragFromRow;
+        _dragFromRow = -1;
+        if (e.Button != MouseButtons.Left || from < 0 || e.RowIndex < 0 || e.RowIndex == from) return;
+        if (_vm.MoveMyListRow(from, e.RowIndex)) SelectRow(e.RowIndex);
     }
 
     private void Grid_CellBeginEdit(object? sender, DataGridViewCellCancelEventArgs e)
