@@ -93,6 +93,7 @@ namespace TalteVik
                         void Attach()
                         {
                             if (box.IsDisposed || hint.Parent != null) return;
+                            hint.Bounds = Rectangle.Inflate(box.ClientRectangle, -2, -2);
                             box.Controls.Add(hint);
                             Sync();
                         }
