@@ -591,6 +591,9 @@ namespace TalteVik.WinUI.Views
 
                     tabUpdate.Visible = true;
                     tabUpdate.Dock = DockStyle.Fill;
+                    // Mono sizes the auto-size host from its Fill child's current bounds, not
+                    // the child's preferred size, so the tabs would collapse to nothing.
+                    pnlUpdateHost.MinimumSize = new Size(0, tabUpdate.PreferredSize.Height);
                     // Each time tabs are shown, the User page is selected again.
                     tabUpdate.SelectedTab = tabPageUser;
 
@@ -600,6 +603,7 @@ namespace TalteVik.WinUI.Views
                 else
                 {
                     tabUpdate.Visible = false;
+                    pnlUpdateHost.MinimumSize = Size.Empty;
 
                     if (userLayout.Parent != pnlUpdateHost)
                     {
