@@ -240,9 +240,8 @@ namespace TalteVik.WinUI.Views
                 return;
             }
 
-            // 行を作り直して画面状態と合わせて更新、サイズ・位置を決めてから表す
+            // 行を作り直し、サイズ・位置を決めてから表す（値は表示後に更新）
             BuildAllRows();
-            RefreshRangeDetailValues();
 
             ApplyRangeDetailFormSize();
             UpdateRangeDetailFormPosition();
@@ -263,6 +262,8 @@ namespace TalteVik.WinUI.Views
                 {
                 }
             }
+            // Values are filled in once visible, since the refresh skips a hidden popup.
+            RefreshRangeDetailValues();
 
             // ボタン文言を「とじる」へ
             if (_btnRangeDetailToggle != null)
