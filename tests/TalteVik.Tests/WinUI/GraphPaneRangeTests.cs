@@ -49,6 +49,24 @@ public class GraphPaneRangeTests
         Assert.Equal(applied ? (0.0, 50.0, 5.0) : before, (axisY.Minimum, axisY.Maximum, axisY.Interval));
     }
 
+    // Opening the popup shows the unit area's current Y range in its row, ready to edit.
+    [Fact]
+    public void Opening_shows_the_current_Y_range()
+    {
+        using var host = new Form { Width = 900, Height = 600 };
+        var pane = new GraphPane(() => 1, () => { }, new[] { "Speed", "Torque" }, (sig, raw) => raw);
+        host.Controls.Add(pane);
+        host.Show();
+        pane.SetSelection(new[] { 0 });
+        var axisY = ((Chart)Field(pane, "_chart")).ChartAreas["U0"].AxisY;
+        axisY.Minimum = -20;
+        axisY.Maximum = 80;
+        Call(pane, "OpenRangeDetailPanel");
+
+        var table = (TableLayoutPanel)Field(pane, "_tlpRange");
+        Assert.Equal(("-20", "80"), (table.GetControlFromPosition(2, 1).Text, table.GetControlFromPosition(4, 1).Text));
+    }
+
     static object Field(object o, string name) =>
         o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(o)!;
 
