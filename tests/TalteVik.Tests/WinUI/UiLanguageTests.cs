@@ -25,6 +25,8 @@ public sealed class UiLanguageTests : IDisposable
     {
         UiLanguageHub.Instance.Set(_before);
         SpinWait.SpinUntil(() => UiLanguageHub.Instance.Current == _before, 3000);
+        // The hub writes its own file on the UI context; wait for that write before restoring.
+        SpinWait.SpinUntil(() => Saved() == (_before == UiLanguage.English ? "en" : "ja"), 3000);
         if (_saved != null) File.WriteAllText(_path, _saved); else File.Delete(_path);
     }
 
