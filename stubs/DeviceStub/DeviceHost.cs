@@ -99,6 +99,8 @@ public sealed class DeviceHost : IDisposable
 
     private Mode _mode;
     private bool _updatePending;
+    /// <summary>The boot loader answers 0x74 only after the 0x78 handshake byte.</summary>
+    private bool _got78;
     private readonly StringBuilder _line = new();
     private XmodemReceiver? _xmodem;
     private string _xmodemWhat = "";
@@ -257,10 +259,12 @@ public sealed class DeviceHost : IDisposable
                 if (b == 0x78)
                 {
                     link.Write(new byte[] { 0x78 });
+                    _got78 = true;
                     _log.Exchange(link.Name, "update: 0x78 -> 78");
                 }
-                else if (b == 0x74)
+                else if (b == 0x74 && _got78)
                 {
+                    _got78 = false;
                     link.Write(new byte[] { 0x74, 0x06, 0x43 });
                     _log.Exchange(link.Name, "update: 0x74 -> 74, 06 (flash erased), 43 (C)");
                     StartXmodem(2, "mc200-user-update");
