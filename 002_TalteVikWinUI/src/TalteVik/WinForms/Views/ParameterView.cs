@@ -2805,7 +2805,8 @@ namespace TalteVik.WinForms.Views {
         /// Reapplies the filter from both combos. Under _syncing, the current cell is cleared so
         /// CurrentCellChanged does not sync, the kept canonical number is stored as pending, and
         /// the first-row flag is raised. RestoreSelectionAfterBinding checks that flag before the
-        /// pending number, so the next binding pass outside _syncing selects the first visible row.
+        /// pending number; the binding pass ran under _syncing, so it is called once more after it
+        /// and selects the first visible row, whose description and editor then follow.
         /// </summary>
         private void ApplyFilterFromUi(bool preserveSelection) {
             int? keepCanonical = preserveSelection ? this.Vm.Selected?.CanonicalNo : null;
@@ -2821,6 +2822,8 @@ namespace TalteVik.WinForms.Views {
             } finally {
                 this._syncing = false;
             }
+
+            this.RestoreSelectionAfterBinding();
         }
 
         /// <summary>
