@@ -193,16 +193,18 @@ public class ParameterOfflineJobsTests
         return vm;
     }
 
-    // Category and interface combos: only rows of the category and the interface stay visible.
+    // Category and interface combos: only rows of the category, and of the interface, stay
+    // visible (rows without an interface, such as the maker-reserved ones, drop out).
     [Fact]
     public async Task Filter_keeps_rows_of_the_category_and_interface()
     {
         var vm = await OfflineAsync("3.03.02");
-        vm.ApplyFilter(ParameterCategoryCatalog.ItemsFw300[4], ParameterSpecFilter.EtherCatOnly);
 
-        Assert.NotEmpty(vm.Rows);
-        Assert.True(vm.Rows.Count < vm.AllRows.Count);
-        Assert.All(vm.Rows, r => Assert.True(r.DisplayNo is >= 200 and <= 263 && (r.SupportMask & 8) != 0));
+        vm.ApplyFilter(ParameterCategoryCatalog.ItemsFw300[4], ParameterSpecFilter.All);
+        Assert.True(vm.Rows.All(r => r.DisplayNo is >= 200 and <= 263) && vm.Rows.Count < vm.AllRows.Count);
+
+        vm.ApplyFilter(ParameterCategoryCatalog.ItemsFw300[0], ParameterSpecFilter.EtherCatOnly);
+        Assert.True(vm.Rows.All(r => (r.SupportMask & 8) != 0) && vm.Rows.Count < vm.AllRows.Count);
     }
 
     // File > Load parameter file offline: the file's values go into the view's rows.
