@@ -567,6 +567,8 @@ public sealed class TcpCommandTransport : ICommandTransport, IAsyncDisposable
         // The loop ends on cancellation, any read error, or a zero-byte read (peer closed); after
         // that, pending waits end only by timeout, cancellation or DisposeAsync.
         var buf = new byte[4096];
+        // Mono's NetworkStream.ReadAsync does not end on cancellation; closing the stream ends it.
+        using var closeOnCancel = token.Register(() => { try { _stream.Close(); } catch { } });
         while (!token.IsCancellationRequested)
         {
             int n;
