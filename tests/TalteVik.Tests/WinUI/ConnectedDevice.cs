@@ -33,10 +33,11 @@ internal sealed class ConnectedDevice : IAsyncDisposable
     {
         var dev = new DeviceStandIn("3.03.02");
         var session = new ConnectionSession(new SystemSerialPortDiscovery());
+        var link = dev.SerialLink();
         // The handshake has a 600 ms budget for $V; a loaded test host can miss it once.
         bool connected = false;
         for (int i = 0; i < 3 && !connected; i++)
-            connected = await session.ConnectAsync(dev.Tcp, PostConnectReadMode.Minimal, CancellationToken.None);
+            connected = await session.ConnectAsync(link, PostConnectReadMode.Minimal, CancellationToken.None);
         Assert.True(connected);
         return new ConnectedDevice(dev, session);
     }

@@ -10,7 +10,7 @@ namespace TalteVik.Tests.WinUI;
 
 /// <summary>
 /// The Status, Control, Command and Alarm view models as the main window joins them, against the
-/// device stand-in (MC200 3.03.02) on a TCP link.
+/// device stand-in (MC200 3.03.02) on the serial link (a socat pty), the path the program uses.
 /// </summary>
 public class OperatorViewsDeviceTests
 {
