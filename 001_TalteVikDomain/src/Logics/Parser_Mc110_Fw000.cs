@@ -358,12 +358,12 @@ public sealed class Parser_Mc110_Fw000
         }
 
         /// <summary>
-        /// Only bits 0x0001, 0x0004 and 0x0400 become flags; all other bits survive only in the raw
-        /// value stored on the snapshot.
+        /// Only bits 0x0001 (servo on, as the poller and the session read it), 0x0004 and 0x0400
+        /// become flags; all other bits survive only in the raw value stored on the snapshot.
         /// </summary>
         internal static void ApplyLegacyDriverStsEncoding(int st, DateTime utc, ref DriverSnapshot snap)
         {
-            bool isStopped = (st & 0x0001) != 0;       // 1 = 停止状態
+            bool servoOn = (st & 0x0001) != 0;         // 1 = サーボON
             bool isModeChange = (st & 0x0004) != 0;    // 4 = モード変更
             bool isAlarm = (st & 0x0400) != 0;         // 0x0400 = アラーム
 
@@ -371,7 +371,7 @@ public sealed class Parser_Mc110_Fw000
                 snap,
                 utc,
                 driverStsRaw: st,
-                isStopped: isStopped,
+                servoOn: servoOn,
                 isAlarm: isAlarm,
                 isModeChange: isModeChange);
         }

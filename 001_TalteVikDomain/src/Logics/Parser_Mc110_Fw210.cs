@@ -1,7 +1,8 @@
 /*
  * Turns one raw drive sample at a time into a new snapshot, choosing the branch by the sample's
  * source tag: $X, $E, $R, $Edev and $Espd samples, or numbered parameter lines. Each $-sample
- * snapshot carries only the field it just read and nulls the other sample fields. Parameter lines
+ * sets the field it just read and gives the other sample fields null, which DriverSnapshot takes
+ * as "not read here", so they keep their earlier values within the polling cycle. Parameter lines
  * instead update single fields or cache settings in the parser. The cached direction and encoder
  * settings feed the later position difference and RPM calculations. An $E encoder average is kept
  * until the next $R or $X, so that an $R arriving right after an $E can be paired with it to give
@@ -56,15 +57,13 @@ namespace TalteVik.Domain.Logics
                 // it can never be matched with a later command.
                 _hasPairE = false;
 
-                // Only ServoOn is filled from an $X sample; IgnoreBE is forced to false and every
-                // other status and position field is nulled.
+                // Only Busy is filled from an $X sample (as on Fw000); IgnoreBE is forced to false.
                 next = next with
                 {
                     LastSampleTimeUtc = raw.UtcTime,
 
-                    ServoOn = Parser_Mc110_Fw000.Common.ParseBusyFromX(v),
+                    Busy = Parser_Mc110_Fw000.Common.ParseBusyFromX(v),
                     BusyCode = null,
-                    Busy = null,
                     EmergencyStop = null,
                     IgnoreBE = false,
                     Running = null,
@@ -316,8 +315,7 @@ namespace TalteVik.Domain.Logics
 
                 if (paramNo == 86)
                 {
-                    // A value of -1 is skipped. Unlike the $-samples, this is a partial update, so
-                    // every other field keeps its value from prev.
+                    // A value of -1 is skipped; every other field keeps its value from prev.
                     if (pv != -1) next = next with { LastSampleTimeUtc = raw.UtcTime, CommandPos = pv };
                     return true;
                 }

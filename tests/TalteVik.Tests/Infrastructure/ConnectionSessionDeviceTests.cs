@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System.Globalization;
 using TalteVik.Domain.ValueObjects;
 using TalteVik.Domain.ValueObjects.Drivers;
+using TalteVik.Infrastructure.Feeds;
 using TalteVik.Infrastructure.Sessions;
 using TalteVik.Infrastructure.Transports.Serial;
 using Xunit;
@@ -13,7 +14,8 @@ public class ConnectionSessionDeviceTests
     // Over the serial path the app uses here (a socat pty link, Mono SerialPort with the shim the
     // test run settings preload, SerialCommandTransport receiving without DataReceived): connect
     // identifies each driver family from $V and its initial reads, then the streaming worker polls
-    // the status the family's way ($$MP frame, 426 text poll, MC110 87) and servo on shows in it.
+    // the status the family's way ($$MP frame, 426 text poll, MC110 87) and servo on shows in it
+    // and in the snapshot the status view reads, with both positions and the speed.
     [Theory]
     [InlineData("3.03.02", DriverKind.MC200, "$$MP")]
     [InlineData("3.02.01", DriverKind.MC200, "426")]
@@ -27,6 +29,7 @@ public class ConnectionSessionDeviceTests
         await using var session = new ConnectionSession(new SystemSerialPortDiscovery());
         var samples = new ConcurrentQueue<DriverSampleRaw>();
         session.StreamingWorker.SampleReceived += (_, s) => samples.Enqueue(s);
+        using var feed = new DriverSnapshotFeed(session, session, session.StreamingWorker, new GraphStreamFeed(session, session));
 
         Assert.True(await session.ConnectAsync(device.SerialLink(), PostConnectReadMode.Minimal));
         Assert.Equal(fw, session.CurrentFirmwareText);
@@ -35,6 +38,7 @@ public class ConnectionSessionDeviceTests
 
         Assert.Null(await session.SetServoStateAsync(true));
         Assert.True(await Socat.WaitUntil(() => samples.Any(s => s.Source == statusSource && ServoOn(s))));
+        Assert.True(await Socat.WaitUntil(() => feed.LastSnapshot is { ServoOn: true, CommandPos: not null, CurrentPos: not null, CurrentSpeedRpm: not null }));
     }
 
     private static bool ServoOn(DriverSampleRaw s) => s.Source == "$$MP"

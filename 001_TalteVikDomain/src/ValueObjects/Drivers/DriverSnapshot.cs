@@ -45,9 +45,10 @@ namespace TalteVik.Domain.ValueObjects.Drivers
         public int? DriverSts { get; }
         /// <summary>
         /// Null in any of these nullable fields means no value has been received yet, not false or
-        /// zero; the update constructor keeps the previous value when it is given null.
+        /// zero; the update constructor keeps the previous value when it is given null, and so
+        /// does a with-expression (the MC110 parser's).
         /// </summary>
-        public bool? ServoOn { get; init; }
+        public bool? ServoOn { get; init => field = value ?? field; }
         public bool? InPosition { get; }
         public bool? AlarmOn { get; }
         public bool? WarningOn { get; }
@@ -79,15 +80,16 @@ namespace TalteVik.Domain.ValueObjects.Drivers
         /// Raw values and their Rpm or Arms counterparts are stored side by side; nothing here
         /// converts one into the other.
         /// </summary>
-        public long? CommandPos { get; init; }
-        public long? CurrentPos { get; init; }
-        public long? PositionDelta { get; }
+        public long? CommandPos { get => _commandPos; init => _commandPos = value ?? _commandPos; }
+        public long? CurrentPos { get => _currentPos; init => _currentPos = value ?? _currentPos; }
+        private readonly long? _commandPos, _currentPos;
+        public long? PositionDelta { get; private set; }
         public int? CommandSpeedRaw { get; }
         public int? CurrentSpeedRaw { get; }
         public int? CommandCurrentRaw { get; }
         public int? CurrentCurrentRaw { get; }
         public double? CommandSpeedRpm { get; }
-        public double? CurrentSpeedRpm { get; }
+        public double? CurrentSpeedRpm { get; private set; }
         public double? CommandCurrentArms { get; }
         public double? CurrentCurrentArms { get; }
 
@@ -107,7 +109,8 @@ namespace TalteVik.Domain.ValueObjects.Drivers
 
         // ==========================================================================
         // MC110 legacy samples ($X/$E/$R/$Edev/$Espd and params 85/86/87): set only by the
-        // MC110 parsers and carried forward like the fields above
+        // MC110 parsers. Difference and SpeedRpm are that parser's names for PositionDelta and
+        // CurrentSpeedRpm; like those they keep their value when given null.
         // ==========================================================================
 
         public DateTime LastSampleTimeUtc { get; init; }
@@ -126,18 +129,17 @@ namespace TalteVik.Domain.ValueObjects.Drivers
         public bool? DoorPos { get; init; }
         public bool? DoorPau { get; init; }
         public int? Load { get; init; }
-        public long? Difference { get; init; }
+        public long? Difference { get => PositionDelta; init => PositionDelta = value ?? PositionDelta; }
         public int? PositionFollowingSt { get; init; }
         public int? PositionFollowingHostDecel { get; init; }
         public int? MitsPos { get; init; }
         public int? DeviationCounter { get; init; }
-        public double? SpeedRpm { get; init; }
+        public double? SpeedRpm { get => CurrentSpeedRpm; init => CurrentSpeedRpm = value ?? CurrentSpeedRpm; }
         public int? RawEncoderLatest { get; init; }
         public int? RawEncoderSync { get; init; }
         public uint? Status { get; init; }
         public int? Timer { get; init; }
         public int? DriverStsRaw { get; init; }
-        public bool? IsStopped { get; init; }
         public bool? IsAlarm { get; init; }
         public bool? IsModeChange { get; init; }
 
@@ -362,19 +364,16 @@ namespace TalteVik.Domain.ValueObjects.Drivers
             uint? status = null,
             int? timer = null,
             int? driverStsRaw = null,
-            bool? isStopped = null,
             bool? isAlarm = null,
             bool? isModeChange = null)
             : this(prev) // copies the MC110 legacy fields; the rest is set below
         {
             Busy = busy ?? prev.Busy;
             RawEncoderLatest = rawEncoderLatest ?? prev.RawEncoderLatest;
-            SpeedRpm = motorSpeedRpm ?? prev.SpeedRpm;
             RawEncoderSync = rawEncoderSync ?? prev.RawEncoderSync;
             Status = status ?? prev.Status;
             Timer = timer ?? prev.Timer;
             DriverStsRaw = driverStsRaw ?? prev.DriverStsRaw;
-            IsStopped = isStopped ?? prev.IsStopped;
             IsAlarm = isAlarm ?? prev.IsAlarm;
             IsModeChange = isModeChange ?? prev.IsModeChange;
             // Same UTC normalisation as the full constructor.
@@ -403,8 +402,8 @@ namespace TalteVik.Domain.ValueObjects.Drivers
             AlarmSub = touchAlarmSub ? alarmSub : (alarmSub ?? prev.AlarmSub);
             LimitAlarmStatus = limitAlarmStatus ?? prev.LimitAlarmStatus;
             Din2Digits = din2Digits ?? prev.Din2Digits;
-            CommandPos = touchCommandPos ? commandPos : (commandPos ?? prev.CommandPos);
-            CurrentPos = touchCurrentPos ? currentPos : (currentPos ?? prev.CurrentPos);
+            _commandPos = touchCommandPos ? commandPos : (commandPos ?? prev.CommandPos);
+            _currentPos = touchCurrentPos ? currentPos : (currentPos ?? prev.CurrentPos);
             PositionDelta = touchPositionDelta ? positionDelta : (positionDelta ?? prev.PositionDelta);
             // CommandSpeedRaw and CommandSpeedRpm have no touch flag, so a null here always keeps
             // the previous value. touchCurrentSpeed governs both current-speed fields, and
@@ -421,7 +420,7 @@ namespace TalteVik.Domain.ValueObjects.Drivers
             AlarmHist5 = alarmHist5 ?? prev.AlarmHist5;
             AutoTuning = autoTuning ?? prev.AutoTuning;
             CommandSpeedRpm = commandSpeedRpm ?? prev.CommandSpeedRpm;
-            CurrentSpeedRpm = touchCurrentSpeed ? currentSpeedRpm : (currentSpeedRpm ?? prev.CurrentSpeedRpm);
+            CurrentSpeedRpm = touchCurrentSpeed ? currentSpeedRpm : (currentSpeedRpm ?? motorSpeedRpm ?? prev.CurrentSpeedRpm);
             CommandCurrentArms = touchCommandCurrent ? commandCurrentArms : (commandCurrentArms ?? prev.CommandCurrentArms);
             CurrentCurrentArms = touchCurrentCurrent ? currentCurrentArms : (currentCurrentArms ?? prev.CurrentCurrentArms);
             InposRange = inposRange ?? prev.InposRange;
