@@ -1,9 +1,9 @@
 /*
  * Members that net48 / Mono's framework and Mono's Windows Forms lack, added as C# 14 extension
  * members so the call sites stay as written: the base-library ones of .NET Core, and the control
- * members (DeviceDpi, LogicalToDeviceUnits, PlaceholderText) that Mono's Windows Forms does not
- * have. DeviceDpi is read from the control's Graphics; PlaceholderText is kept per text box and
- * drawn in grey while the box is empty and unfocused.
+ * members (DeviceDpi, PlaceholderText; LogicalToDeviceUnits on the dock panels below) that Mono's
+ * Windows Forms does not have. DeviceDpi is read from the control's Graphics; PlaceholderText is
+ * kept per text box and drawn in grey while the box is empty and unfocused.
  */
 using System.Diagnostics;
 using System.Reflection;
@@ -32,9 +32,6 @@ namespace TalteVik
         {
             /// <summary>The DPI of the display the control is on (96 when it cannot be read).</summary>
             public int DeviceDpi => DpiOf(control);
-
-            /// <summary>Scales a 96-DPI value to the control's DPI.</summary>
-            public int LogicalToDeviceUnits(int value) => ScaleToDpi(control, value);
         }
 
         internal static int DpiOf(Control control)
