@@ -125,7 +125,6 @@ public sealed class DeviceHost : IDisposable
     public DriverCore Core { get; }
     /// <summary>The bound main-link port (the option's, or the one picked for port 0).</summary>
     public int Port => _port;
-    public bool Powered { get { lock (_gate) return _powered; } }
 
     public void Start() => PowerOn();
 
