@@ -309,7 +309,7 @@ namespace TalteVik.WinUI
                 }
             }
 
-            // Applying に入ったらアラーム表示のために解除する
+            // TransferringModel に入ったらアラーム表示のために解除する
             if (progress.Phase == ApplyModelSettingsPhase.TransferringModel)
             {
                 // Once TransferringModel is reported, alarm popups are allowed again, even if a

@@ -195,7 +195,7 @@ namespace TalteVik.WinUI
 
                 var updater = new DriverFirmwareUpdater();
 
-                // vm is declared before it is constructed so that exitUpdateMode can read
+                // vm is declared before it is constructed so that onFirmwareUpdateEndAsync can read
                 // vm.TargetKind; that lambda only runs later, after vm is assigned.
                 FirmUpdateViewModel vm = null!;
                 vm = new FirmUpdateViewModel(
@@ -299,7 +299,7 @@ namespace TalteVik.WinUI
                 };
 
                 // Closing by any route clears the owner field and releases a scope that is still
-                // held. This covers the case where the view goes away before exitUpdateMode runs.
+                // held. This covers a view that goes away before onFirmwareUpdateEndAsync runs.
                 view.FormClosed += async (_, __) =>
                 {
                     _o._firmUpdateView = null;

@@ -793,7 +793,7 @@ namespace TalteVik.WinUI
             }
 
             /// <summary>
-            /// Eligible only when the selected transport is not OffLine and either the worker or
+            /// Eligible only when the selected transport is not Offline and either the worker or
             /// the form reports online.
             /// </summary>
             private bool IsEligibleOnline()

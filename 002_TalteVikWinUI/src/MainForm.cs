@@ -709,7 +709,7 @@ namespace TalteVik.WinUI
                     UpdateChildHeaderConnectionText();
                     return;
                 }
-                // Any endpoint that is neither serial nor TCP maps to Unknown, never Offline.
+                // Any endpoint that is neither serial nor TCP maps to None, never Offline.
                 // After a connected refresh, IsOfflineTransportSelected is therefore always false.
                 _selectedTransport = _conSession.LastEndpoint switch
                 {

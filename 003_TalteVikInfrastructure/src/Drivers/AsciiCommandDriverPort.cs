@@ -562,7 +562,7 @@ public sealed class AsciiCommandDriverPort : IDriverPort
             return;
         }
 
-        // Nak means the driver answered and refused, so it gets the not-accepted message. None or
+        // Nak means the driver answered and refused, so it gets the not-accepted message. NoReply or
         // an unrecognised kind after five attempts is reported as a timeout carrying the command.
         if (kind == DriverCommandReplyPolicy.ReplyKind.Nack)
         {

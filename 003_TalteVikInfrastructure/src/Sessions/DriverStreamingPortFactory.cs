@@ -33,7 +33,7 @@ namespace TalteVik.Infrastructure.Sessions
             switch (routing.Branch)
             {
                 case FirmwareVersion.DriverFirmwareBranch.Mc300_Fw400:
-                    // The FW400 branch and the MC200_302_03B branch below take only the transport.
+                    // This branch and the Mc200_Fw302_03B branch below take only the transport.
                     return new TalteVik.Infrastructure.Drivers.Mc300Streaming_Fw400(transport);
 
                 case FirmwareVersion.DriverFirmwareBranch.Mc110_Fw000:
