@@ -8,28 +8,34 @@ namespace TalteVik.Tests.WinUI;
 
 public class GraphPaneRangeTests
 {
-    // The range popup's Y row: both texts must parse as finite numbers and min < max; then the
-    // unit area's Y axis takes min..max with a tenth of the span as interval. Otherwise a warning
-    // is shown and the axis keeps its range.
+    // The range popup's Y row: opening the popup shows the unit area's current Y range there,
+    // ready to edit. Both texts must parse as finite numbers and min < max; then the unit area's
+    // Y axis takes min..max with a tenth of the span as interval. Otherwise a warning is shown and
+    // the axis keeps its range.
     [Theory]
     [InlineData("0", "50", true)]
     [InlineData("abc", "10", false)]
     [InlineData("NaN", "1", false)]
     [InlineData("5", "5", false)]
-    public void Y_row_applies_only_a_parsed_increasing_range(string min, string max, bool applied)
+    public void Y_row_shows_the_current_range_and_applies_only_a_parsed_increasing_range(string min, string max, bool applied)
     {
         using var host = new Form { Width = 900, Height = 600 };
         var pane = new GraphPane(() => 1, () => { }, new[] { "Speed", "Torque" }, (sig, raw) => raw);
         host.Controls.Add(pane);
         host.Show();
         pane.SetSelection(new[] { 0 });
+        var axisY = ((Chart)Field(pane, "_chart")).ChartAreas["U0"].AxisY;
+        axisY.Minimum = -20;
+        axisY.Maximum = 80;
         Call(pane, "OpenRangeDetailPanel");
 
-        var axisY = ((Chart)Field(pane, "_chart")).ChartAreas["U0"].AxisY;
         var before = (axisY.Minimum, axisY.Maximum, axisY.Interval);
         var table = (TableLayoutPanel)Field(pane, "_tlpRange");
-        ((TextBox)table.GetControlFromPosition(2, 1)).Text = min;
-        ((TextBox)table.GetControlFromPosition(4, 1)).Text = max;
+        var minBox = (TextBox)table.GetControlFromPosition(2, 1);
+        var maxBox = (TextBox)table.GetControlFromPosition(4, 1);
+        Assert.Equal(("-20", "80"), (minBox.Text, maxBox.Text));
+        minBox.Text = min;
+        maxBox.Text = max;
 
         bool warned = false;
         using var closer = new System.Windows.Forms.Timer { Interval = 50 };
@@ -47,24 +53,6 @@ public class GraphPaneRangeTests
 
         Assert.Equal(!applied, warned);
         Assert.Equal(applied ? (0.0, 50.0, 5.0) : before, (axisY.Minimum, axisY.Maximum, axisY.Interval));
-    }
-
-    // Opening the popup shows the unit area's current Y range in its row, ready to edit.
-    [Fact]
-    public void Opening_shows_the_current_Y_range()
-    {
-        using var host = new Form { Width = 900, Height = 600 };
-        var pane = new GraphPane(() => 1, () => { }, new[] { "Speed", "Torque" }, (sig, raw) => raw);
-        host.Controls.Add(pane);
-        host.Show();
-        pane.SetSelection(new[] { 0 });
-        var axisY = ((Chart)Field(pane, "_chart")).ChartAreas["U0"].AxisY;
-        axisY.Minimum = -20;
-        axisY.Maximum = 80;
-        Call(pane, "OpenRangeDetailPanel");
-
-        var table = (TableLayoutPanel)Field(pane, "_tlpRange");
-        Assert.Equal(("-20", "80"), (table.GetControlFromPosition(2, 1).Text, table.GetControlFromPosition(4, 1).Text));
     }
 
     static object Field(object o, string name) =>
