@@ -11,6 +11,7 @@ using TalteVik.WinForms.ViewModels;
 using TalteVik.WinUI.Language;
 using TalteVik.WinUI.Services;
 using Xunit;
+using static TalteVik.Tests.WinUI.ParameterRowTests;
 
 namespace TalteVik.Tests.WinUI;
 
@@ -183,22 +184,12 @@ public class ParameterJobsTests
 // Jobs of the Parameter view that need no driver: offline file load and the MyList file.
 public class ParameterOfflineJobsTests
 {
-    private static async Task<ParameterViewModel> OfflineAsync(string firmware)
-    {
-        var session = new ConnectionSession(new SystemSerialPortDiscovery());
-        session.SetConnectedOnlineForUi(false);
-        session.SetRoutingFirmwareOverride(FirmwareVersion.TryParse(firmware, out var fw) ? fw : null);
-        var vm = new ParameterViewModel(new ParameterEditingService(session, session), session, session, session);
-        await vm.InitializeAsync(CancellationToken.None);
-        return vm;
-    }
-
     // Category and interface combos: only rows of the category, and of the interface, stay
     // visible (rows without an interface, such as the maker-reserved ones, drop out).
     [Fact]
     public async Task Filter_keeps_rows_of_the_category_and_interface()
     {
-        var vm = await OfflineAsync("3.03.02");
+        var vm = await OfflineViewModelAsync("3.03.02");
 
         vm.ApplyFilter(ParameterCategoryCatalog.ItemsFw300[4], ParameterSpecFilter.All);
         Assert.True(vm.Rows.All(r => r.DisplayNo is >= 200 and <= 263) && vm.Rows.Count < vm.AllRows.Count);
@@ -211,7 +202,7 @@ public class ParameterOfflineJobsTests
     [Fact]
     public async Task Parameter_file_load_offline_fills_the_view()
     {
-        var vm = await OfflineAsync("3.03.02");
+        var vm = await OfflineViewModelAsync("3.03.02");
         var path = Path.GetTempFileName();
         try
         {
@@ -233,15 +224,15 @@ public class ParameterOfflineJobsTests
         File.Delete(file);
         try
         {
-            var vm = await OfflineAsync("3.09.01");
+            var vm = await OfflineViewModelAsync("3.09.01");
             Assert.True(vm.TryAddToMyListByDisplayNo(5));
             Assert.True(vm.TryAddToMyListByDisplayNo(202));
             Assert.True(vm.TryAddToMyListByDisplayNo(203));
             Assert.True(vm.MoveMyListRow(2, 0));
             Assert.True(vm.RemoveFromMyList(202));
 
-            Assert.Equal("203,5", string.Join(",", (await OfflineAsync("3.09.01")).MyRows.Select(r => r.DisplayNo)));
-            Assert.Empty((await OfflineAsync("3.08.01")).MyRows);
+            Assert.Equal("203,5", string.Join(",", (await OfflineViewModelAsync("3.09.01")).MyRows.Select(r => r.DisplayNo)));
+            Assert.Empty((await OfflineViewModelAsync("3.08.01")).MyRows);
         }
         finally { File.Delete(file); }
     }

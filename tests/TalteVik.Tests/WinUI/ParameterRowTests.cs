@@ -10,11 +10,13 @@ namespace TalteVik.Tests.WinUI;
 
 public class ParameterRowTests
 {
-    // The parameter view offline on firmware 3.02.05: rows come from the Fw300 catalog.
-    private static async Task<ParameterViewModel> OfflineViewModelAsync()
+    // The parameter view offline (as the main window leaves the session) on a typed firmware,
+    // 3.02.05 unless given: rows come from the Fw300 catalog.
+    internal static async Task<ParameterViewModel> OfflineViewModelAsync(string firmware = "3.02.05")
     {
         var session = new ConnectionSession(new SystemSerialPortDiscovery());
-        Assert.True(FirmwareVersion.TryParse("3.02.05", out var fw));
+        session.SetConnectedOnlineForUi(false);
+        Assert.True(FirmwareVersion.TryParse(firmware, out var fw));
         session.SetRoutingFirmwareOverride(fw);
         var vm = new ParameterViewModel(new ParameterEditingService(session, session), session, session, session);
         await vm.InitializeAsync(CancellationToken.None);
