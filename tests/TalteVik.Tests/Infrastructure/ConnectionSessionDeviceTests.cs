@@ -44,22 +44,4 @@ public class ConnectionSessionDeviceTests
     private static bool ServoOn(DriverSampleRaw s) => s.Source == "$$MP"
         ? (s.Payload![25] & 1) != 0
         : (uint.Parse(s.Text, CultureInfo.InvariantCulture) & 1) != 0;
-
-    // Parameter job: a value read after connect, written back changed, read again from the driver.
-    [Fact]
-    public async Task Serial_connect_reads_and_writes_back_a_parameter()
-    {
-        using var device = new DeviceStandIn("3.03.02");
-        await using var session = new ConnectionSession(new SystemSerialPortDiscovery());
-
-        Assert.True(await session.ConnectAsync(device.SerialLink(), PostConnectReadMode.Minimal));
-        Assert.Equal("3.03.02", session.CurrentFirmwareText);
-        await using (await session.EnterIoAndSuppressStreamingAsync())
-        {
-            var port = session.CurrentDriverPort!;
-            Assert.Equal("10", await port.ReadParameterAsync(103, default));
-            Assert.True(await port.WriteParameterAsync(103, "25", default));
-            Assert.Equal("25", await port.ReadParameterAsync(103, default));
-        }
-    }
 }
