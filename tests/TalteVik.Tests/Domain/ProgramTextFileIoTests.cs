@@ -40,4 +40,15 @@ public class ProgramTextFileIoTests
         Assert.Equal(new ProgramLine(1, ProgramLineMode.I, "500", "20", ProgramFinishMode.Inpos), def.Lines[0]);
         Assert.Equal(new ProgramLine(2, ProgramLineMode.A, "0", "20", ProgramFinishMode.Inpos), def.Lines[1]);
     }
+
+    // Load program file refuses a parameter file: its first non-blank line is a "Created:" header
+    // or a "#"/"＃" parameter line.
+    [Theory]
+    [InlineData("Created: 12/18/2026 04:00:00\n#1,2\n")]
+    [InlineData("\n#5,10000\n")]
+    [InlineData("＃5,10000\n")]
+    public void LooksLikeProgramText_refuses_a_parameter_file(string text)
+    {
+        Assert.False(ProgramTextFileIo.LooksLikeProgramText(text));
+    }
 }

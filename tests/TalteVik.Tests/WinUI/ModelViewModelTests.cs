@@ -1,10 +1,14 @@
 using System.Globalization;
 using TalteVik.Domain.Logics;
+using TalteVik.Domain.Repositories.Sessions;
 using TalteVik.Domain.StaticValues;
 using TalteVik.Domain.ValueObjects;
 using TalteVik.Domain.ValueObjects.Drivers;
+using TalteVik.Domain.ValueObjects.Transports;
+using TalteVik.Domain.ValueObjects.Transports.Serial;
 using TalteVik.Infrastructure.Sessions;
 using TalteVik.Infrastructure.Transports.Serial;
+using TalteVik.Tests.Infrastructure;
 using TalteVik.WinUI.ViewModels;
 using Xunit;
 
@@ -48,5 +52,44 @@ public class ModelViewModelTests
         Assert.Equal(max, req.TargetRotSpeed);
         Assert.Equal(danger, req.TargetDangerSpeed);
         Assert.Equal(vm.PositionProportionalGainText, req.GainP_Kp);
+    }
+
+    // Apply to driver on the serial stand-in: $Z, power reset 1, the model writes, $S, power reset 2
+    // (the power is cut and restored at each request, as the person does), then reconnected; the
+    // driver keeps the chosen motor after its power cycles.
+    [Fact]
+    public async Task Apply_writes_the_chosen_motor_through_two_power_resets()
+    {
+        using var device = new DeviceStandIn("3.03.02");
+        var link = device.SerialLink();
+        // The reconnect waits until the port is listed again; the pty link lives outside /dev.
+        await using var session = new ConnectionSession(new LinkDiscovery(link.PortName));
+        Assert.True(await session.ConnectAsync(link, PostConnectReadMode.Minimal));
+        var vm = new ModelViewModel(session, session, session.StreamingWorker, session.CurrentConnectResult!);
+        Assert.Equal(1, session.CurrentConnectResult!.Connection.MotorModelNo);
+        Assert.True(MotorSpecCatalog.TryGetModelEntry(2, out var entry));
+        vm.SetMotorSeriesFromUi(entry!.Series);
+        vm.SetMotorSizeFromUi(entry.Size);
+        vm.UpdateMotorSpecFromSelection();
+
+        int resets = 0;
+        var progress = new Progress<ApplyModelSettingsProgress>(p =>
+        {
+            if (p.PopupKind != ApplyModelPopupKind.PowerResetRequest) return;
+            Interlocked.Increment(ref resets);
+            _ = Task.Run(async () => { device.Host.PowerOff(); await Task.Delay(800); device.Host.PowerOn(); device.SerialLink(); });
+        });
+        var (ok, error) = await vm.RunApplyAsync(doInit: true, progress, default);
+
+        Assert.True(ok, error);
+        Assert.Equal(2, resets);
+        Assert.Equal(entry.ModelNo.ToString(CultureInfo.InvariantCulture), device.Host.Core.Handle("1").Text);
+        Assert.Equal(entry.ModelNo, session.CurrentConnectResult!.Connection.MotorModelNo);
+    }
+
+    private sealed class LinkDiscovery(string path) : IEndpointDiscovery
+    {
+        public IReadOnlyList<SerialPortInfo> FindAll(EndpointKind kind) =>
+            File.Exists(path) ? new[] { new SerialPortInfo(path, path) } : Array.Empty<SerialPortInfo>();
     }
 }
