@@ -2784,7 +2784,7 @@ namespace TalteVik.WinUI.Views
             btnRemoveLines.Location = new Point(0, 0);
             btnRemoveLines.Margin = new Padding(0, 0, 8, 0);
             btnRemoveLines.Name = "btnRemoveLines";
-            btnRemoveLines.Size = new Size(40, 24);
+            btnRemoveLines.Size = new Size(40, 28);
             btnRemoveLines.TabIndex = 0;
             btnRemoveLines.Tag = "role:cmd-xxx theme:border=always";
             btnRemoveLines.Text = "－";
@@ -2802,7 +2802,7 @@ namespace TalteVik.WinUI.Views
             btnAddLines.Location = new Point(48, 0);
             btnAddLines.Margin = new Padding(0);
             btnAddLines.Name = "btnAddLines";
-            btnAddLines.Size = new Size(40, 24);
+            btnAddLines.Size = new Size(40, 28);
             btnAddLines.TabIndex = 1;
             btnAddLines.Tag = "role:cmd-xxx theme:border=always";
             btnAddLines.Text = "＋";
@@ -3309,8 +3309,8 @@ namespace TalteVik.WinUI.Views
             DriverStatusTableLayoutPanel.Margin = new Padding(0);
             DriverStatusTableLayoutPanel.Name = "DriverStatusTableLayoutPanel";
             DriverStatusTableLayoutPanel.RowCount = 2;
-            DriverStatusTableLayoutPanel.RowStyles.Add(new RowStyle(SizeType.Percent, 22.5F));
-            DriverStatusTableLayoutPanel.RowStyles.Add(new RowStyle(SizeType.Percent, 77.5F));
+            DriverStatusTableLayoutPanel.RowStyles.Add(new RowStyle(SizeType.Percent, 27.5F));
+            DriverStatusTableLayoutPanel.RowStyles.Add(new RowStyle(SizeType.Percent, 72.5F));
             DriverStatusTableLayoutPanel.Size = new Size(263, 82);
             DriverStatusTableLayoutPanel.TabIndex = 0;
             DriverStatusTableLayoutPanel.Tag = "role:status";
