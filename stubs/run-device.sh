@@ -2,7 +2,7 @@
 # Starts the stand-in motor driver (stubs/DeviceStub: stands in for the servo driver, a device) and
 # bridges it to a serial device with socat, building the stand-in and the serial shim if needed.
 #
-#   stubs/run-device.sh [--fw 3.03.02|3.02.01|3.01.02|3.02.03B|4.01|2.20] [--link /dev/ttyUSB0]
+#   stubs/run-device.sh [--fw 3.03.02|3.02.01|3.01.02|3.02.03B|4.01|2.20|5.00] [--link /dev/ttyUSB0]
 #                       [--port 10001] [--write-link /dev/ttyUSB100] [--write-port 11001]
 #                       [--fifo /tmp/taltevik-device-10001.cmd] [--state-dir /tmp/taltevik-device-10001]
 #                       [other DeviceStub options: --log, --quiet]

@@ -31,15 +31,16 @@ public sealed class DeviceProfile
         Patch = p.Length > 2 ? int.Parse(p[2], CultureInfo.InvariantCulture) : 0;
     }
 
-    /// <summary>Profiles the --fw option accepts; MC200 3.03.02 is the default.</summary>
-    public static readonly string[] Known = { "3.03.02", "3.02.01", "3.01.02", "3.02.03B", "4.01", "2.20" };
+    /// <summary>Profiles the --fw option accepts; MC200 3.03.02 is the default; 5.00 (an MC300 newer than the
+    /// program supports) is for the firmware compatibility check.</summary>
+    public static readonly string[] Known = { "3.03.02", "3.02.01", "3.01.02", "3.02.03B", "4.01", "2.20", "5.00" };
 
     public static DeviceProfile Resolve(string fw)
     {
         fw = (fw ?? "").Trim();
         if (Array.IndexOf(Known, fw) < 0)
             throw new ArgumentException($"unknown firmware '{fw}' (known: {string.Join(", ", Known)})");
-        var family = fw[0] == '2' ? DriverFamily.Mc110 : fw[0] == '4' ? DriverFamily.Mc300 : DriverFamily.Mc200;
+        var family = fw[0] == '2' ? DriverFamily.Mc110 : fw[0] >= '4' ? DriverFamily.Mc300 : DriverFamily.Mc200;
         return new DeviceProfile(fw, family);
     }
 
