@@ -24,20 +24,42 @@ public class ParameterRowTests
     }
 
     // The grid and the Enter-to-send path commit a value only when the row accepts it: an
-    // integer inside the catalog range of the parameter (No.0 SENSOR_TYPE: 0..63).
+    // integer inside the catalog range of the parameter (No.0 SENSOR_TYPE: 0..63). Text the user
+    // left unchanged is no edit: a blank row (offline, before a read) passes when the grid
+    // validates it on focus.
     [Theory]
-    [InlineData(" 5 ", true)]
-    [InlineData("63", true)]
-    [InlineData("64", false)]
-    [InlineData("-1", false)]
-    [InlineData("", false)]
-    [InlineData("1.5", false)]
-    public async Task Row_validates_candidate_against_catalog_range(string text, bool ok)
+    [InlineData("1", " 5 ", true)]
+    [InlineData("1", "63", true)]
+    [InlineData("1", "64", false)]
+    [InlineData("1", "-1", false)]
+    [InlineData("1", "", false)]
+    [InlineData("1", "1.5", false)]
+    [InlineData("", "", true)]
+    public async Task Row_validates_candidate_against_catalog_range(string current, string text, bool ok)
     {
         var row = (await OfflineViewModelAsync()).FindRow(0)!;
+        row.SetFromDevice(current, markDirty: false);
 
         Assert.Equal(ok, row.TryValidateCandidateText(text, out var message));
         Assert.Equal(ok, message.Length == 0);
+    }
+
+    // A disconnect or a language switch updates each row in place: the grid's binding list gets
+    // item changes, not a whole-list reset per row (700 resets kept the UI thread too busy to
+    // start a firmware update).
+    [Fact]
+    public async Task Row_reset_and_language_refresh_change_the_item_not_the_list()
+    {
+        var row = (await OfflineViewModelAsync()).FindRow(0)!;
+        var list = new System.ComponentModel.BindingList<ParameterRowVm> { row };
+        var changes = new List<System.ComponentModel.ListChangedType>();
+        list.ListChanged += (_, e) => changes.Add(e.ListChangedType);
+
+        row.ResetForDisconnect(false);
+        row.RefreshLanguage();
+
+        Assert.NotEmpty(changes);
+        Assert.All(changes, c => Assert.Equal(System.ComponentModel.ListChangedType.ItemChanged, c));
     }
 
     // Alarm history 420-428 is reported by the driver and never sent; ordinary settings are

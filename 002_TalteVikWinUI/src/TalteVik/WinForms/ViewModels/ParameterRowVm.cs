@@ -109,7 +109,9 @@ public sealed class ParameterRowVm : INotifyPropertyChanged
         _value = v;
         IsDirty = false;
         Error = null;
-        OnPropertyChanged(null);
+        OnPropertyChanged(nameof(Value));
+        OnPropertyChanged(nameof(IsDirty));
+        OnPropertyChanged(nameof(Error));
     }
 
     /// <summary>Re-reads the catalog texts in the current UI language.</summary>
@@ -117,7 +119,8 @@ public sealed class ParameterRowVm : INotifyPropertyChanged
     {
         ApplyInfo(_resolveInfo(CanonicalNo));
         Error = Validate(_value, out var message) ? null : message;
-        OnPropertyChanged(null);
+        foreach (var name in new[] { nameof(Name), nameof(Description), nameof(Range), nameof(Default), nameof(Error) })
+            OnPropertyChanged(name);
     }
 
     /// <summary>
@@ -137,11 +140,12 @@ public sealed class ParameterRowVm : INotifyPropertyChanged
 
     /// <summary>
     /// Checks text the user is about to commit: it must be an integer and, when the catalog gives
-    /// a range, inside it. The message is empty on success.
+    /// a range, inside it. Text equal to the current value was not changed and passes. The message
+    /// is empty on success.
     /// </summary>
     public bool TryValidateCandidateText(string? candidate, out string message)
     {
-        if (Validate(candidate, out message))
+        if (string.Equals((candidate ?? "").Trim(), (_value ?? "").Trim(), StringComparison.Ordinal) || Validate(candidate, out message))
         {
             message = "";
             return true;
