@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using TalteVik.Domain.Language;
+using TalteVik.Domain.Runtime;
 using TalteVik.Domain.ValueObjects;
 
 namespace TalteVik.Domain.StaticValues;
@@ -122,8 +123,8 @@ public static class DriverInterfaceProfileCatalog
 
     /// <summary>
     /// Developers get the cached full list. Normal users get a list built fresh in a fixed order:
-    /// three USB entries, three DIO entries, the firmware-gated short SPI entries, then code 200.
-    /// At most 13 entries are added, which fits the capacity of 16.
+    /// three USB entries, three DIO entries, the firmware-gated short SPI entries, code 200, then
+    /// ABC Core (100). At most 14 entries are added, which fits the capacity of 16.
     /// </summary>
     private static IReadOnlyList<InterfaceProfile> GetVisibleProfiles(bool isDeveloper, int driverFirmCode)
     {
@@ -164,6 +165,13 @@ public static class DriverInterfaceProfileCatalog
         if (driverFirmCode >= 3030100)
         {
             Add(result, 200);
+        }
+
+        // ABC Core only with its marker beside the exe, and like the bus entries from 301L on
+        // (3010000 or 3010078 up), where its code is 100.
+        if (AbcCoreInterfaceContext.IsEnabled && IsShortSpiBusVisible(driverFirmCode))
+        {
+            Add(result, 100);
         }
 
         return result;

@@ -6,7 +6,7 @@ using Xunit;
 namespace TalteVik.Tests.Domain;
 
 // The check on connect warns (OK/Cancel, Cancel disconnects) only for firmware newer than 4.99.99;
-// the suffix does not count. The device stand-in has no firmware that new, so the rule is run here.
+// the suffix does not count. The rule's edges are run here (the stand-in's 5.00 shows the warning itself).
 public class FirmwareCompatibilityPolicyTests
 {
     [Theory]
