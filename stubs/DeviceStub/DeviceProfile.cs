@@ -2,7 +2,8 @@
  * Stands in for the servo motor driver (a device that cannot be attached here): the firmware
  * profiles. Each profile fixes what $V answers, the parameter numbering of its family (MC110 old
  * numbering, MC200 0-999, MC300 bands with 900-909 at 50-59), the status/alarm numbers and the
- * factory defaults that $Z restores. Numbers follow shared/device_protocol.md (taken from the app).
+ * factory defaults that $Z restores. Firmware from 5.00 on also holds 47, which the program writes
+ * after its newer-firmware warning. Numbers follow shared/device_protocol.md (taken from the app).
  */
 using System.Globalization;
 
@@ -80,16 +81,19 @@ public sealed class DeviceProfile
                 return n <= (Main < 210 ? 149 : Main < 220 ? 150 : 199);
             case DriverFamily.Mc300:
                 return n <= 24 || (n >= 50 && n <= 59) || (n >= 100 && n <= 119) || (n >= 200 && n <= 284)
-                    || (n >= 300 && n <= 324) || (n >= 400 && n <= 434);
+                    || (n >= 300 && n <= 324) || (n >= 400 && n <= 434) || (n == 47 && Main >= 500);
             default:
                 return n <= 999;
         }
     }
 
-    /// <summary>Status, alarm and identity numbers are written by the driver only.</summary>
+    /// <summary>Written by the driver only: the numbers the program itself treats as read-only
+    /// (MC110: history, status, alarm, identity and the like; MC200/MC300: 420-428).</summary>
     public bool IsReadOnly(int n) => Family == DriverFamily.Mc110
-        ? n == 85 || n == 86 || n == 87 || n == 96
-        : n >= 425 && n <= 430;
+        ? Mc110ReadOnly.Contains(n)
+        : n >= 420 && n <= 428;
+
+    private static readonly HashSet<int> Mc110ReadOnly = new() { 79, 80, 81, 82, 83, 84, 85, 86, 87, 88, 89, 91, 92, 94, 95, 96, 99, 111, 112, 135, 149 };
 
     public int PulsesPerRev(Func<int, int> p)
     {
