@@ -163,7 +163,8 @@ public sealed class HelpViewStaHost : IDisposable
                 // have bumped the counter during warm-up.
                 if (req != Volatile.Read(ref _startupReqId)) return;
 
-                v.ShowAtScreenPoint(screenPoint, ownerHandle);
+                // Mono may resume the await on the main UI thread; show on this thread.
+                PostOrQueue(() => v.ShowAtScreenPoint(screenPoint, ownerHandle));
             }
         });
     }
@@ -243,7 +244,8 @@ public sealed class HelpViewStaHost : IDisposable
 
                 if (req != Volatile.Read(ref _helpReqId)) return;
 
-                v.ShowCenteredIn(ownerBounds, ownerHandle);
+                // Mono may resume the await on the main UI thread; show on this thread.
+                PostOrQueue(() => v.ShowCenteredIn(ownerBounds, ownerHandle));
             }
         });
     }
