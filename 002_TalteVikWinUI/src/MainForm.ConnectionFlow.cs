@@ -56,7 +56,7 @@ namespace TalteVik.WinUI
                     // Holding Shift skips the auto-connect and forces the wizard.
                     bool forceDialog = (ModifierKeys & Keys.Shift) == Keys.Shift;
                     // A true result means a connection attempt has started, so no wizard is shown.
-                    if (startupAuto && TryAutoConnectFromLastEndpoint(forceDialog, _o._autoConnectGoToModel)) return;
+                    if (TryAutoConnectFromLastEndpoint(forceDialog, _o._autoConnectGoToModel)) return;
 
                     var view = new ConnectionMethodSelectView { HideOnClose = false };
                     _o._modalConnMethodDialog = view;
@@ -177,7 +177,7 @@ namespace TalteVik.WinUI
 
             private void FinishWizardOnConnected(ConnectionMethodSelectView? parentWizard, bool skipNextTime, bool goToModel)
             {
-                // Saved for the next startup: the skip flag enables
+                // Kept in memory for the next Connect press: the skip flag enables
                 // TryAutoConnectFromLastEndpoint, and goToModel chooses its read mode.
                 _o._skipComDialogNextTime = skipNextTime;
                 _o._autoConnectGoToModel = goToModel;
