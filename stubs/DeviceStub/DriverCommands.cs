@@ -76,7 +76,7 @@ public sealed partial class DriverCore
             case "$Z":
                 var defaults = Profile.Defaults();
                 foreach (int n in _ram.Keys.ToList())
-                    if (!Profile.IsReadOnly(n) && (n < Profile.HistoryNo || n > Profile.HistoryNo + 4))
+                    if (!Profile.IsReadOnly(n))
                         _ram[n] = defaults.TryGetValue(n, out int dv) ? dv : 0;
                 foreach (var kv in defaults) if (!_ram.ContainsKey(kv.Key)) _ram[kv.Key] = kv.Value;
                 return new Reply(Ack);
