@@ -384,7 +384,9 @@ namespace TalteVik.WinUI
 
                     onConnected();
                     // onConnected runs before Close, so FormClosed already sees ConnectedOnline
-                    // true.
+                    // true. A modal box shown during the connect may have disabled the dialog,
+                    // and a disabled form ignores Close.
+                    dialog.Enabled = true;
                     dialog.Close();
                 }
                 finally

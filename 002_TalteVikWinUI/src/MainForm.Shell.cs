@@ -97,7 +97,8 @@ namespace TalteVik.WinUI
         {
             if (content == null || content.IsDisposed) return;
             try { content.HideOnClose = false; } catch { }
-            try { content.Close(); } catch { }
+            // The connection lock may have disabled the content, and a disabled form ignores Close.
+            try { content.Enabled = true; content.Close(); } catch { }
         }
 
         private void Header_MouseDown(object? sender, MouseEventArgs e)

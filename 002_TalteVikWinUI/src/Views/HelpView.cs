@@ -921,8 +921,15 @@ namespace TalteVik.WinUI.Views
             if (e.Button != MouseButtons.Left)
                 return;
 
-            NativeMethods.ReleaseCapture();
-            NativeMethods.SendMessage(Handle, NativeMethods.WM_NCLBUTTONDOWN, NativeMethods.HTCAPTION, 0);
+            try
+            {
+                NativeMethods.ReleaseCapture();
+                NativeMethods.SendMessage(Handle, NativeMethods.WM_NCLBUTTONDOWN, NativeMethods.HTCAPTION, 0);
+            }
+            catch (Exception ex) when (ex is EntryPointNotFoundException || ex is DllNotFoundException)
+            {
+                // No user32 (Mono): the window cannot be dragged by its header.
+            }
         }
 
         /// <summary>

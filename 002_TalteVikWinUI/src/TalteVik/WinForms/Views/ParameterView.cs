@@ -1872,7 +1872,7 @@ namespace TalteVik.WinForms.Views {
                     // With a row selected, the number and description labels are rewritten from
                     // it; with none, they keep what SyncSelected set.
                     if (this._vm?.Selected != null) {
-                        this.lblNoComment.Text = this._vm.Selected.DisplayNo.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                        this.lblNoComment.Text = $"#{this._vm.Selected.DisplayNo}";
                         this.lblComment.Text = this._vm.Selected.Description ?? "";
                     }
                 }
