@@ -256,6 +256,7 @@ namespace TalteVik.WinUI
             ApplyThemeCore(ThemeHub.Instance.Palette);
             
             WireTopButtons();
+            _helpFlow.WireDismissByHeaderButtonsOnce();
 
             // The form starts online only when the driver port, streaming port and connect result
             // are all non-null.

@@ -208,6 +208,8 @@ namespace TalteVik.WinUI
                     }
                     catch { }
                 }
+                else
+                    _o._helpFlow.RequestShowStartupGuideIfNeeded();
             }
 
             private void ShowWizardChildDialog(
@@ -414,6 +416,7 @@ namespace TalteVik.WinUI
                     _o.RequestEnsureFullReadWhenModelViewClosed();
                     await _o.ShowModelViewAsync(false);
                 }
+                _o._helpFlow.RequestShowStartupGuideIfNeeded();
                 return true;
             }
 

@@ -561,6 +561,8 @@ namespace TalteVik.WinUI
                 try { EnsureDriverSnapshotFeed(); } catch { }
                 Ui(() => CheckFirmwareSupportOnConnectedOnce());
                 RebuildOpenChildViewsForConnectionContext();
+                _helpFlow.ResetForNewOnlineSession();
+                _helpFlow.IgnoreAutoDismissJustAfterConnect();
                 await Task.CompletedTask;
             };
 
@@ -611,6 +613,7 @@ namespace TalteVik.WinUI
         private async Task RunModelViewClosedCleanupAsync()
         {
             SetInitialModelDecisionPending(false);
+            _helpFlow.RequestShowStartupGuideIfNeeded();
 
             if (!IsPowerResetUiActiveNow())
                 ResetPowerResetUi(applyToDriver: null, suppressMessage: false);
