@@ -386,10 +386,15 @@ namespace TalteVik.WinUI
 
                     onConnected();
                     // onConnected runs before Close, so FormClosed already sees ConnectedOnline
-                    // true. A modal box shown during the connect may have disabled the dialog,
-                    // and a disabled form ignores Close.
-                    dialog.Enabled = true;
+                    // true. A form ignores Close while another modal form is up, such as the
+                    // firmware warning shown during the connect, so Close is tried again until the
+                    // dialog has closed.
                     dialog.Close();
+                    while (!dialog.IsDisposed)
+                    {
+                        await Task.Delay(100).ConfigureAwait(true);
+                        dialog.Close();
+                    }
                 }
                 finally
                 {
