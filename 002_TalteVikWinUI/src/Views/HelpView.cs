@@ -856,11 +856,7 @@ namespace TalteVik.WinUI.Views
         /// </summary>
         private void StartupGuideView_KeyDown(object? sender, KeyEventArgs e)
         {
-            // Mono can hand a key of this window to another UI thread (the main window's); the
-            // close then runs on this window's own thread, or Hide waits there for ever.
-            if (e.KeyCode == Keys.Escape && InvokeRequired)
-                BeginInvoke(new Action(RequestClose));
-            else if (e.KeyCode == Keys.Escape)
+            if (e.KeyCode == Keys.Escape)
                 RequestClose();
         }
 

@@ -5,7 +5,8 @@
  * issued before the invoker's handle exists are queued and drained once it is ready. Each Show
  * call takes a new request id, and a later Show or Hide makes an earlier request that is still
  * warming up give up. The two views are created lazily, reused while undisposed and forgotten when
- * disposed, and Dispose closes them and ends the message loop exactly once.
+ * disposed, and Dispose closes them and ends the message loop exactly once. Under Mono the
+ * invoker and views live on the calling UI thread instead, with no second message loop.
  */
 #nullable enable
 
@@ -163,8 +164,7 @@ public sealed class HelpViewStaHost : IDisposable
                 // have bumped the counter during warm-up.
                 if (req != Volatile.Read(ref _startupReqId)) return;
 
-                // Mono may resume the await on the main UI thread; show on this thread.
-                PostOrQueue(() => v.ShowAtScreenPoint(screenPoint, ownerHandle));
+                v.ShowAtScreenPoint(screenPoint, ownerHandle);
             }
         });
     }
@@ -244,8 +244,7 @@ public sealed class HelpViewStaHost : IDisposable
 
                 if (req != Volatile.Read(ref _helpReqId)) return;
 
-                // Mono may resume the await on the main UI thread; show on this thread.
-                PostOrQueue(() => v.ShowCenteredIn(ownerBounds, ownerHandle));
+                v.ShowCenteredIn(ownerBounds, ownerHandle);
             }
         });
     }
@@ -291,6 +290,16 @@ public sealed class HelpViewStaHost : IDisposable
             if (_thread is not null) return;
             if (IsDisposedCore()) return;
 
+            // Mono's X11 driver serves every UI thread through one connection, and a second
+            // message loop takes the replies a scroll on the main thread waits for; there the
+            // views live on the calling UI thread.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                _thread = Thread.CurrentThread;
+                CreateInvoker();
+                return;
+            }
+
             // As a background thread it does not keep the process alive.
             _thread = new Thread(ThreadMain)
             {
@@ -308,25 +317,7 @@ public sealed class HelpViewStaHost : IDisposable
     {
         try
         {
-            // Messageループ用の不可視フォーム（表示しない）
-            _invoker = new Form
-            {
-                ShowInTaskbar = false,
-                FormBorderStyle = FormBorderStyle.None,
-                StartPosition = FormStartPosition.Manual,
-                Location = new Point(-32000, -32000),
-                Size = new Size(1, 1),
-                Opacity = 0
-            };
-
-            // handle を作る（Invokeを受け取れるように）
-            _invoker.CreateControl();
-            // Reading Handle forces its creation, and PostOrQueue and DrainPending check
-            // IsHandleCreated before using the invoker.
-            _ = _invoker.Handle;
-
-            // 初回キューを流す（起動直後に積まれても処理できるように）
-            try { _invoker.BeginInvoke(new Action(DrainPending)); } catch { }
+            CreateInvoker();
 
             // Runs the message loop with no main form until Application.ExitThread is called on
             // this thread.
@@ -336,6 +327,29 @@ public sealed class HelpViewStaHost : IDisposable
         {
             // 最小MVP: 落とさない（HelpはUX補助なので握る）
         }
+    }
+
+    private void CreateInvoker()
+    {
+        // Messageループ用の不可視フォーム（表示しない）
+        _invoker = new Form
+        {
+            ShowInTaskbar = false,
+            FormBorderStyle = FormBorderStyle.None,
+            StartPosition = FormStartPosition.Manual,
+            Location = new Point(-32000, -32000),
+            Size = new Size(1, 1),
+            Opacity = 0
+        };
+
+        // handle を作る（Invokeを受け取れるように）
+        _invoker.CreateControl();
+        // Reading Handle forces its creation, and PostOrQueue and DrainPending check
+        // IsHandleCreated before using the invoker.
+        _ = _invoker.Handle;
+
+        // 初回キューを流す（起動直後に積まれても処理できるように）
+        try { _invoker.BeginInvoke(new Action(DrainPending)); } catch { }
     }
 
     private void PostOrQueue(Action action)
