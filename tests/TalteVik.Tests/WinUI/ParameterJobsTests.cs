@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Reflection;
 using TalteVik.Domain.Language;
 using TalteVik.Domain.Logics;
 using TalteVik.Domain.StaticValues;
@@ -8,6 +9,7 @@ using TalteVik.Infrastructure.Sessions;
 using TalteVik.Infrastructure.Transports.Serial;
 using TalteVik.Tests.Infrastructure;
 using TalteVik.WinForms.ViewModels;
+using TalteVik.WinForms.Views;
 using TalteVik.WinUI.Language;
 using TalteVik.WinUI.Services;
 using Xunit;
@@ -178,6 +180,57 @@ public class ParameterJobsTests
             Assert.Equal("1500", Value(device, 203));
         }
         finally { File.Delete(path); }
+    }
+
+    // A view opened offline stays through a connect to the same target: its Read, Transfer, Save
+    // and Init buttons follow the session on, and off again at the disconnect.
+    [Fact]
+    public void Kept_view_turns_its_actions_on_and_off_with_the_session()
+    {
+        using var device = new DeviceStandIn("3.03.02");
+        var session = new ConnectionSession(new SystemSerialPortDiscovery());
+        session.SetConnectedOnlineForUi(false);
+        session.SetRoutingFirmwareOverride(FirmwareVersion.TryParse("3.03.02", out var fw) ? fw : null);
+        // The view model and the view's load post to this thread, as to the main window's UI thread.
+        var ui = new ThisThreadContext();
+        SynchronizationContext.SetSynchronizationContext(ui);
+        var vm = new ParameterViewModel(new ParameterEditingService(session, session), session, session, session);
+        using var view = new ParameterView(vm);
+        SynchronizationContext.SetSynchronizationContext(ui);
+        view.Show();
+        var read = (System.Windows.Forms.Button)view.GetType().GetField("btnUpdate", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(view)!;
+        Assert.True(Pump(() => (bool)view.GetType().GetField("_viewReadyForParamCtrl", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(view)!));
+        Assert.False(read.Enabled);
+
+        var connect = Task.Run(() => session.ConnectAsync(device.SerialLink(), PostConnectReadMode.Minimal));
+        Assert.True(Pump(() => connect.IsCompleted, 20000) && connect.Result);
+        Assert.True(Pump(() => read.Enabled));
+
+        var disconnect = Task.Run(() => session.DisconnectAsync());
+        Assert.True(Pump(() => disconnect.IsCompleted && !read.Enabled));
+        Task.Run(() => session.DisposeAsync().AsTask()).Wait();
+    }
+
+    // Mono's WindowsFormsSynchronizationContext, installed by each new control, posts to the
+    // thread that first made one, under parallel tests another test's; this one posts here.
+    private sealed class ThisThreadContext : SynchronizationContext
+    {
+        private readonly System.Windows.Forms.Control _control = new();
+
+        public ThisThreadContext() => _ = _control.Handle;
+
+        public override void Post(SendOrPostCallback d, object? state) => _control.BeginInvoke(d, state);
+    }
+
+    private static bool Pump(Func<bool> condition, int timeoutMs = 5000)
+    {
+        var until = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+        while (!condition() && DateTime.UtcNow < until)
+        {
+            System.Windows.Forms.Application.DoEvents();
+            Thread.Sleep(10);
+        }
+        return condition();
     }
 }
 

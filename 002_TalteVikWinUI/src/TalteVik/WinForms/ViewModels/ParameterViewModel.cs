@@ -281,6 +281,7 @@ public sealed partial class ParameterViewModel : IDisposable
         {
             _pendingSaveLines.Clear();
             _pendingPowerResetCanonicals.Clear();
+            RaiseEditableStateChanged();
         });
     }
 
@@ -293,6 +294,7 @@ public sealed partial class ParameterViewModel : IDisposable
         {
             _pendingSaveLines.Clear();
             _pendingPowerResetCanonicals.Clear();
+            RaiseEditableStateChanged();
             var appliedToGrid = false;
             foreach (var row in _allRows)
             {

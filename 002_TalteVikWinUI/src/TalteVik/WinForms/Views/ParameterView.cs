@@ -3327,6 +3327,14 @@ namespace TalteVik.WinForms.Views {
                 } catch {
                 }
 
+                // HasIo follows the session, so the action buttons follow it too once loaded.
+                try {
+                    if (this._viewReadyForParamCtrl) {
+                        this.SetBusy(this._busy);
+                    }
+                } catch {
+                }
+
                 try {
                     this._myListView?.InvalidateGrid();
                 } catch {
