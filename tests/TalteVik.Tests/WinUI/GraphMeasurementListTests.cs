@@ -6,6 +6,7 @@ using Xunit;
 
 namespace TalteVik.Tests.WinUI;
 
+[Collection(nameof(WinFormsCollection))]
 public class GraphMeasurementListTests
 {
     // Measurements on a pane: once a start/end pair is complete, the list shows its row and the

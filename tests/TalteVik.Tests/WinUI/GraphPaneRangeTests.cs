@@ -6,6 +6,7 @@ using Xunit;
 
 namespace TalteVik.Tests.WinUI;
 
+[Collection(nameof(WinFormsCollection))]
 public class GraphPaneRangeTests
 {
     // The range popup's Y row: opening the popup shows the unit area's current Y range there,

@@ -181,7 +181,17 @@ public class ParameterJobsTests
         }
         finally { File.Delete(path); }
     }
+}
 
+// Tests that make WinForms controls run alone: Mono's X11 driver serves every UI thread, and the
+// test host crashed when two of them started at once.
+[CollectionDefinition(nameof(WinFormsCollection), DisableParallelization = true)]
+public sealed class WinFormsCollection { }
+
+// The Parameter view itself, on the serial stand-in.
+[Collection(nameof(WinFormsCollection))]
+public class ParameterViewSessionTests
+{
     // A view opened offline stays through a connect to the same target: its Read, Transfer, Save
     // and Init buttons follow the session on, and off again at the disconnect.
     [Fact]
