@@ -93,12 +93,19 @@ namespace TalteVik.WinUI
         /// Closes a panel that a rebuild replaces: HideOnClose is cleared so the panel is really
         /// closed and disposed rather than hidden.
         /// </summary>
-        private void CloseDockContentNoopFromRebuild(DockContent content)
+        private async void CloseDockContentNoopFromRebuild(DockContent content)
         {
             if (content == null || content.IsDisposed) return;
             try { content.HideOnClose = false; } catch { }
             // The connection lock may have disabled the content, and a disabled form ignores Close.
             try { content.Enabled = true; content.Close(); } catch { }
+            // A modal form, such as the firmware warning shown during a connect, keeps the window
+            // that holds the content disabled until it closes, so Close is tried again until then.
+            while (!content.IsDisposed && !content.Enabled)
+            {
+                await Task.Delay(100);
+                try { content.Enabled = true; content.Close(); } catch { }
+            }
         }
 
         private void Header_MouseDown(object? sender, MouseEventArgs e)
