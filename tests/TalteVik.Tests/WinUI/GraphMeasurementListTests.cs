@@ -40,6 +40,15 @@ public class GraphMeasurementListTests
         Application.DoEvents();
         Assert.Equal(0, pane.MeasurementSessionRef.Count);
         Assert.Equal(0, grid.Rows.Count);
+
+        // Deleting a done set while the next one waits for its end point leaves that one open.
+        var session = pane.MeasurementSessionRef;
+        session.AddPoint(new MeasurePoint(0, 100, 1));
+        session.AddPoint(new MeasurePoint(0, 350, 2));
+        session.BeginNewSet();
+        session.AddPoint(new MeasurePoint(0, 400, 3));
+        Assert.True(session.RemoveSet(session.Sets[0].Id));
+        Assert.Equal(500, session.AddPoint(new MeasurePoint(0, 500, 4))?.End?.TimeMs);
     }
 
     static object Field(object o, string name) =>

@@ -113,10 +113,12 @@ public sealed class MeasurementSession
         int index = IndexOfId(setId);
         if (index < 0)
             return false;
+        bool removesOpenSet = index == _sets.Count - 1;
         _sets.RemoveAt(index);
-        // The state becomes Idle whichever set was removed, so the next AddPoint needs BeginNewSet
-        // unless the list is now empty.
-        CurrentState = MeasurementState.Idle;
+        // The state becomes Idle unless an earlier set was removed while the last set still waits
+        // for its end point, so the next AddPoint then needs BeginNewSet unless the list is now empty.
+        if (CurrentState != MeasurementState.AwaitingEnd || removesOpenSet)
+            CurrentState = MeasurementState.Idle;
         return true;
     }
 
