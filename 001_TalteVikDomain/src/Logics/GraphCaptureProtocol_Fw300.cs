@@ -134,14 +134,16 @@ namespace TalteVik.Domain.Logics
             int effective902 = mask902 & 0x1FF;
 
             Exception? last = null;
+            // The fallback of 30 stays if no attempt reaches the cache read. The value is read
+            // once, before any attempt can update the cache.
+            var originalSampleMs = 30;
+            var originalSampleMsRead = false;
             for (var attempt = 1; attempt <= 5; attempt++)
             {
                 ct.ThrowIfCancellationRequested();
                 // The lease belongs to one attempt. Every failure path disposes it and sets it to
                 // null, so the next attempt starts without one.
                 IAsyncDisposable? lease = null;
-                // The fallback of 30 stays if the attempt fails before the cache is read.
-                var originalSampleMs = 30;
                 try
                 {
                     await using (await commands.EnterIoAndSuppressStreamingAsync(ct).ConfigureAwait(false))
@@ -165,7 +167,11 @@ namespace TalteVik.Domain.Logics
                             ParameterSkipCatalog.ScanContext ctx = CreateGraphScanContext(info, s);
                             // The cache is read before 901 is overwritten, so the stop path can
                             // restore the value cached before this capture.
-                            originalSampleMs = ReadOriginalSampleMsFromCache(info);
+                            if (!originalSampleMsRead)
+                            {
+                                originalSampleMs = ReadOriginalSampleMsFromCache(info);
+                                originalSampleMsRead = true;
+                            }
                             await WriteCanonicalOnPortAsync(port, ctx, 901, sampleMs, ct).ConfigureAwait(false);
                             await WriteCanonicalOnPortAsync(port, ctx, 902, effective902, ct).ConfigureAwait(false);
 
@@ -189,7 +195,7 @@ namespace TalteVik.Domain.Logics
                     }
 
                     // The stop delegate captures this value, so stopping restores the sample time
-                    // read in this attempt.
+                    // read before the first write of this begin.
                     var capturedOriginalSampleMs = originalSampleMs;
                     Func<IConnectionInfoSource, IConnectionCommandService, IAsyncDisposable, CancellationToken, Task> stopFn =
                         (i, c, l, stopCt) => StopHighSpeedCoreAsync(i, c, l, capturedOriginalSampleMs, stopCt);
