@@ -331,7 +331,7 @@ public static class GraphCsvIo
     /// <summary>
     /// The first header field (time) is skipped. Each name is matched case-insensitively against
     /// the trimmed sigNames, and the first match is used. Names that don't match, match an index of
-    /// 11 or more, or repeat a signal already used are dropped.
+    /// 11 or more, or repeat a signal already used are kept as -1 so later columns keep their position.
     /// </summary>
     private static int[] BuildFileColToSigFromHeader(string headerLine, string[] sigNames)
     {
@@ -348,6 +348,10 @@ public static class GraphCsvIo
             {
                 used[si] = true;
                 list.Add(si);
+            }
+            else
+            {
+                list.Add(-1);
             }
         }
         return list.ToArray();

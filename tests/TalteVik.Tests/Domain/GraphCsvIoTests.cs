@@ -29,6 +29,13 @@ public class GraphCsvIoTests
             Assert.Equal(new long[] { 0, 30 }, res.Samples.Select(s => s.TimeMs).ToArray());
             Assert.Equal(new[] { 10.0, -5, 1.5 }, cols.Select(c => res.Samples[0].Display10[c]).ToArray());
             Assert.Equal(new[] { 20.0, 7, -3.125 }, cols.Select(c => res.Samples[1].Display10[c]).ToArray());
+
+            // A header name that matches no signal drops only its own column.
+            var other = (string[])names.Clone();
+            other[2] = "PosErr";
+            var partial = GraphCsvIo.ReadCsv(path, other);
+            Assert.Equal(new[] { 1, 3 }, partial!.Cols);
+            Assert.Equal(1.5, partial.Samples[0].Display10[3]);
         }
         finally { File.Delete(path); }
     }
