@@ -442,7 +442,7 @@ internal static class MotorSpecCatalogGenerator
     {
         if (modelCode.StartsWith("GHR_SLP", StringComparison.Ordinal))
         {
-            int underscore = modelCode.IndexOf('_', 8);
+            int underscore = modelCode.IndexOf('_', Math.Min(8, modelCode.Length));
             if (underscore >= 0)
             {
                 string seriesSource = modelCode[..underscore];
