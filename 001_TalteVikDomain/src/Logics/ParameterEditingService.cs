@@ -549,14 +549,16 @@ public sealed class ParameterReader
         // 「番号=値」形式なら右辺を読む。
         var eq = t.LastIndexOf('=');
         // Uses the text after the last '=', so "12=-345" gives -345. When nothing follows, or the
-        // right side holds no integer, the first integer of the whole line is taken, so "12="
-        // gives 12.
-        if (eq >= 0 && eq + 1 < t.Length)
+        // right side holds no integer, the response counts as unreadable, so "12="
+        // fails.
+        if (eq >= 0)
         {
             if (TryPickFirstInt(t.Substring(eq + 1).Trim(), out value))
             {
                 return true;
             }
+
+            return false;
         }
 
         // A bare "?" has no digits and fails here.
