@@ -27,6 +27,10 @@ public sealed class Parser_Mc110_Fw000
     /// </summary>
     private bool _hasPairE;
 
+    // 直近で対になった R と E 平均（パラメータ31で位置を再算出する元）
+    private int? _lastPairR;
+    private int? _lastPairE;
+
     // 旧プログラム変数同等
     private int? _Dir;
     /// <summary>
@@ -105,6 +109,12 @@ public sealed class Parser_Mc110_Fw000
 
             next = new DriverSnapshot(next, raw.UtcTime, rawEncoderSync: vR);
 
+            if (_hasPairE)
+            {
+                _lastPairR = vR;
+                _lastPairE = _pairEAvg;
+            }
+
             // PAIR_E がある時だけ現在位置を確定
             if (_hasPairE && _Dir is int dir)
             {
@@ -148,15 +158,15 @@ public sealed class Parser_Mc110_Fw000
                     next = new DriverSnapshot(next, raw.UtcTime, timer: dataVal);
                 return true;
 
-            // Position is recomputed from the snapshot's own command and current positions using
-            // the stored direction, even when this parameter carries -1.
+            // Position is recomputed from the last paired R and averaged E using the stored
+            // direction, even when this parameter carries -1.
             case 31:
                 if (dataVal != -1)
                     _Dir = dataVal;
 
-                // CommandPos/CurrentPos から差分を算出
-                var cmd = next.CommandPos;
-                var cur = next.CurrentPos;
+                // 直前の R/E ペアから差分を算出
+                var cmd = _lastPairR;
+                var cur = _lastPairE;
 
                 if (cmd.HasValue && cur.HasValue && _Dir.HasValue)
                 {
