@@ -297,7 +297,7 @@ namespace TalteVik.Domain.Logics
                         CommandPos = null,
                         Difference = null,
                         PositionFollowingSt = null,
-                        PositionFollowingHostDecel = null,
+                        PositionFollowingHostDecel = espd,
                         MitsPos = null,
                         DeviationCounter = null
                     };
