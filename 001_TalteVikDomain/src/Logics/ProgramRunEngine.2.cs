@@ -51,19 +51,21 @@ public sealed partial class ProgramRunEngine
     private static void ResetIntervalAfterSend(RunState state)
     {
         state.LastTickMs = GetClockMs();
+        state.LastClockMs = state.LastTickMs;
         state.MinuteWrapCount = 0;
         state.IntervalArmed = false;
         state.FinalPrevCurrentPos = null;
     }
 
     /// <summary>
-    /// A reading below LastTickMs increments MinuteWrapCount, and each count adds 60 000. For
+    /// A reading below the previous reading increments MinuteWrapCount, and each count adds 60 000. For
     /// example, last tick 58 000 and a first such reading of 1 000 give 61 000 - 58 000 = 3 000.
     /// </summary>
     private static int AdvanceElapsedMs(RunState state, int nowMs)
     {
-        if (nowMs < state.LastTickMs)
+        if (nowMs < state.LastClockMs)
             state.MinuteWrapCount++;
+        state.LastClockMs = nowMs;
 
         var cycleOffset = 60000 * state.MinuteWrapCount;
         return (nowMs + cycleOffset) - state.LastTickMs;
@@ -87,6 +89,7 @@ public sealed partial class ProgramRunEngine
             if (!state.IntervalArmed)
             {
                 state.LastTickMs = nowMs;
+                state.LastClockMs = nowMs;
                 state.MinuteWrapCount = 0;
                 state.IntervalArmed = true;
                 return 0;
@@ -98,6 +101,7 @@ public sealed partial class ProgramRunEngine
         if (!finishOk)
         {
             state.LastTickMs = nowMs;
+            state.LastClockMs = nowMs;
             state.MinuteWrapCount = 0;
             return 0;
         }
@@ -407,9 +411,11 @@ public sealed partial class ProgramRunEngine
             }
 
             // RotSpeedWrote marks the parameter for restore as soon as the write call returns.
-            await dp.WriteParameterAsync(scope.RotSpeedPhys, rotSpeedRpm.Value.ToString(CultureInfo.InvariantCulture), ct)
+            var rotOk = await dp.WriteParameterAsync(scope.RotSpeedPhys, rotSpeedRpm.Value.ToString(CultureInfo.InvariantCulture), ct)
                     .ConfigureAwait(false);
             scope.RotSpeedWrote = true;
+            if (!rotOk)
+                return false;
         }
 
         var response = await dp.SendRawCommandAsync(cmd, ct).ConfigureAwait(false);

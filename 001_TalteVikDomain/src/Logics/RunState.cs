@@ -15,6 +15,7 @@ public sealed partial class ProgramRunEngine
         public int PrevStep;
         public int CycleIndex;
         public int LastTickMs;
+        public int LastClockMs;
         public int MinuteWrapCount;
         public bool IntervalArmed;
         public long? FinalPrevCurrentPos;
