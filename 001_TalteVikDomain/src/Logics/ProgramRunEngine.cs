@@ -159,21 +159,39 @@ public sealed partial class ProgramRunEngine
             {
                 // Restore does nothing unless a write succeeded, so every failure path calls it
                 // without checking first.
-                await RestoreExecutionScopeAsync(scope).ConfigureAwait(false);
-                ClearStartState();
+                try
+                {
+                    await RestoreExecutionScopeAsync(scope).ConfigureAwait(false);
+                }
+                finally
+                {
+                    ClearStartState();
+                }
                 return prepErr;
             }
         }
         catch (OperationCanceledException)
         {
-            await RestoreExecutionScopeAsync(scope).ConfigureAwait(false);
-            ClearStartState();
+            try
+            {
+                await RestoreExecutionScopeAsync(scope).ConfigureAwait(false);
+            }
+            finally
+            {
+                ClearStartState();
+            }
             return AppText.Msg_Canceled;
         }
         catch (Exception ex)
         {
-            await RestoreExecutionScopeAsync(scope).ConfigureAwait(false);
-            ClearStartState();
+            try
+            {
+                await RestoreExecutionScopeAsync(scope).ConfigureAwait(false);
+            }
+            finally
+            {
+                ClearStartState();
+            }
             return ex.Message;
         }
 
