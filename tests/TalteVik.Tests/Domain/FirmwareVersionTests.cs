@@ -29,6 +29,7 @@ public class FirmwareVersionTests
     [InlineData("0")]
     [InlineData("12")]
     [InlineData("3.x")]
+    [InlineData("3.02.")]
     public void TryParse_rejects_text_that_is_no_version(string text)
     {
         Assert.False(FirmwareVersion.TryParse(text, out var fw));

@@ -188,7 +188,7 @@ public sealed record FirmwareVersion(int Major, int Minor, int Patch, char Suffi
             int mi = 0, pt = 0;
             if (!TryParseUIntDecimal(minSpan, out mi))
                 return false;
-            if (!patSpan.IsEmpty)
+            if (dot2 >= 0)
             {
                 if (patSpan.Length == 0)
                     return false;
