@@ -425,6 +425,9 @@ namespace TalteVik.WinUI
                 {
                     HandleCreated += (_, __) => FlushUiDeferred();
                 }
+
+                // The handle may have been created between the check above and the enqueue.
+                if (IsHandleCreated) FlushUiDeferred();
             }
         }
 
