@@ -124,7 +124,8 @@ public class ParameterJobsTests
         Assert.False(vm.AllRows.Any(r => r.IsDirty));
     }
 
-    // [Save] sends what is still unsent, then $S: the value survives the driver's power cycle.
+    // [Save] sends what is still unsent, then $S: the value survives the driver's power cycle. A
+    // blank row stops the send, and then the save too, with the abort message left standing.
     [Fact]
     public async Task Save_stores_the_parameters_in_the_driver()
     {
@@ -133,6 +134,11 @@ public class ParameterJobsTests
         var vm = await OpenAsync(device, session);
 
         vm.FindRow(205)!.Value = "90";
+        var kept204 = vm.FindRow(204)!.Value;
+        vm.FindRow(204)!.Value = "";
+        await vm.SaveParametersAsync(CancellationToken.None);
+        Assert.Equal(string.Format(CultureInfo.InvariantCulture, UiText.Parameter_Status_TransferAborted_Error_Format, 204, AppText.Err_Parameter_NotNumeric), vm.StatusText);
+        vm.FindRow(204)!.Value = kept204;
 
         await vm.SaveParametersAsync(CancellationToken.None);
         device.Host.Core.PowerOn();
@@ -296,6 +302,13 @@ public class ParameterOfflineJobsTests
 
             Assert.Equal("203,5", string.Join(",", (await OfflineViewModelAsync("3.09.01")).MyRows.Select(r => r.DisplayNo)));
             Assert.Empty((await OfflineViewModelAsync("3.08.01")).MyRows);
+
+            // A saved number with no row is dropped from the order too, so moves follow the rows.
+            File.WriteAllText(file, "99999\n5\n");
+            vm = await OfflineViewModelAsync("3.09.01");
+            Assert.True(vm.TryAddToMyListByDisplayNo(202));
+            Assert.True(vm.MoveMyListRow(0, 1));
+            Assert.Equal("202,5", string.Join(",", (await OfflineViewModelAsync("3.09.01")).MyRows.Select(r => r.DisplayNo)));
         }
         finally { File.Delete(file); }
     }

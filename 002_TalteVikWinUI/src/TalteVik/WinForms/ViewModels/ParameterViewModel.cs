@@ -1166,6 +1166,8 @@ public sealed partial class ParameterViewModel : IDisposable
                 else
                 {
                     _mySet.Remove(c);
+                    _myOrder.RemoveAt(i);
+                    i--;
                 }
             }
         }
@@ -1443,6 +1445,12 @@ public sealed partial class ParameterViewModel : IDisposable
         if (HasUnsentDirtyTargets())
         {
             await WriteAllAsync(null, ct).ConfigureAwait(false);
+            // WriteAllAsync sends nothing while a writable row is blank and leaves its abort
+            // status; saving then would report completion for edits that never reached the drive.
+            if (_allRows.Any(r => !r.IsReadOnly && !r.IsReservedByMaker && (r.Value ?? "").Trim().Length == 0))
+            {
+                return;
+            }
         }
 
         await using var _ = await _commands.EnterStatusScopeAsync(new ConnectionSessionStatus(
