@@ -460,6 +460,10 @@ internal sealed partial class ParameterUiEditorHost : UserControl
         // Row.Value が変更された場合のみ UI を更新
         if (e.PropertyName == nameof(ParameterRowVm.Value))
         {
+            // A partner row change does not alter the selected row's value, so the next refresh
+            // must reload regardless of the last loaded value.
+            if (_linkedObservedRow is not null && ReferenceEquals(sender, _linkedObservedRow))
+                _lastLoadedValue = null;
             PostRefreshFromRowValue();
         }
     }
@@ -1183,7 +1187,7 @@ internal sealed partial class ParameterUiEditorHost : UserControl
     {
         var dev = root = CreateBodyRoot();
 
-        bool showBit = canonicalNo is 34 or 35 or (>= 66 and <= 69);
+        bool showBit = canonicalNo is >= 66 and <= 69;
 
         if (!showBit)
         {
@@ -2687,7 +2691,10 @@ internal sealed partial class ParameterUiEditorHost : UserControl
         {
             // The body always holds a single root, which UpdateCenteredLayout reads as
             // Controls[0].
+            var oldRoots = _pnlBody.Controls.Cast<Control>().ToArray();
             _pnlBody.Controls.Clear();
+            foreach (var oldRoot in oldRoots)
+                oldRoot.Dispose();
 
             // 右ペイン配下で整列ドリフトしないように、ルートを左上に固定する。
             root.Font = Font;
