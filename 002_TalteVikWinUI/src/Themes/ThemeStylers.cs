@@ -385,9 +385,9 @@ public static class ThemeStylers
             b.SizeChanged += (_, __) => ApplyStyle();
 
         // Hover-only borders show a 1px border while the cursor is inside and remove it on leave.
-        // They are skipped when always or darkonly is also present, because ApplyStyle owns the
-        // border size in those cases.
-        if (borderHover && !borderAlways && !borderDarkOnly)
+        // They are skipped when always, palette or darkonly is also present, because ApplyStyle
+        // owns the border size in those cases.
+        if (borderHover && !borderAlways && !borderPalette && !borderDarkOnly)
         {
             b.MouseEnter += (_, __) =>
             {
@@ -739,9 +739,11 @@ public static class ThemeStylers
             var p = theme.Palette;
             bool isDark = theme.Current == UiTheme.Dark;
             bool borderAlways = HasToken(b, "theme:border=always");
+            bool borderPalette = HasToken(b, "theme:border=palette");
 
             var border = p.All_BtnHoverBorder;
             if (borderAlways && !isDark) border = p.Disabled_Fore;
+            if (borderPalette) border = p.All_BtnHoverBorder;
 
             // Paints over the whole button with the workspace colour, a 1px border and centred
             // text, so hover and pressed colours never show and the button reads as a display.
