@@ -956,7 +956,7 @@ namespace TalteVik.WinUI.ViewModels
 			if (NowRows.Count > 0)
 			{
 				var r = NowRows[0];
-				if (!string.IsNullOrWhiteSpace(r.No))
+				if (!string.IsNullOrWhiteSpace(r.No) && r.No != "-")
 				{
 					string typeLabel = (r.Type == ROWTYPE_LIMIT)
 						? UiText.AlarmView_Type_Limit
