@@ -645,12 +645,14 @@ namespace TalteVik.WinUI.ViewModels
                 if (loaded.Cols.Length == 0) return "CSV_COLS_EMPTY";
 
                 ClearPendingQueues();
+                string oldTemp;
                 lock (_sync)
                 {
                     _session.Clear();
                     _session.AddRange(loaded.Samples);
                     _csvCols = loaded.Cols;
                     // A loaded file has no temporary copy, so a later DiscardTemp deletes nothing.
+                    oldTemp = _tempCsvPath ?? "";
                     _tempCsvPath = "";
                     _suggestedExportFileName = loaded.SuggestedFileName;
                     ResetRunClockLocked();
@@ -668,6 +670,19 @@ namespace TalteVik.WinUI.ViewModels
                     }
                 }
                 HasUnsaved = false;
+                if (!string.IsNullOrWhiteSpace(oldTemp))
+                {
+                    try
+                    {
+                        if (File.Exists(oldTemp)) File.Delete(oldTemp);
+                        string? dir = Path.GetDirectoryName(oldTemp);
+                        if (!string.IsNullOrWhiteSpace(dir) && Directory.Exists(dir))
+                        {
+                            try { Directory.Delete(dir, recursive: false); } catch { }
+                        }
+                    }
+                    catch { }
+                }
                 RaiseChanged();
                 return "OK";
             }
