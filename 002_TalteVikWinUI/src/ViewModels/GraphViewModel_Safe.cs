@@ -315,13 +315,13 @@ namespace TalteVik.WinUI.ViewModels
 
             try
             {
-                await _protocol.TrySetDriverGraphStatusAsync(Info, _commands, false, ct).ConfigureAwait(false);
+                await _protocol.TrySetDriverGraphStatusAsync(Info, _commands, false, CancellationToken.None).ConfigureAwait(false);
             }
             catch { }
 
             try
             {
-                await _worker.StopStreamingAsync(ct).ConfigureAwait(false);
+                await _worker.StopStreamingAsync(CancellationToken.None).ConfigureAwait(false);
             }
             catch { }
 
