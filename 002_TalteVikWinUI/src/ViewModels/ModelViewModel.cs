@@ -368,9 +368,9 @@ public sealed class ModelViewModel
             HighInterface101 = p.HighInterface;
 
             var mode = p.DefaultMode;
-            // For a locking profile, the UI's command source and control method are encoded unless
-            // forceUnlock23 is set; in every other case the profile's default mode is used.
-            if (p.LockCommandAndMethod && !forceUnlock23)
+            // A locking profile keeps its default mode unless forceUnlock23 is set; in every other
+            // case the UI's command source and control method are encoded.
+            if (!p.LockCommandAndMethod || forceUnlock23)
             {
                 mode = new OperationModeSetting((CommandSource)if2Index, (ControlMethod)if3Index);
             }

@@ -1,4 +1,5 @@
 using System.Globalization;
+using TalteVik.Domain.Language;
 using TalteVik.Domain.Logics;
 using TalteVik.Domain.Repositories.Sessions;
 using TalteVik.Domain.StaticValues;
@@ -52,6 +53,13 @@ public class ModelViewModelTests
         Assert.Equal(max, req.TargetRotSpeed);
         Assert.Equal(danger, req.TargetDangerSpeed);
         Assert.Equal(vm.PositionProportionalGainText, req.GainP_Kp);
+
+        // The interface combo: a profile that locks command and method keeps its own mode, and
+        // one that does not takes the control method chosen beside it (the view passes External).
+        vm.SetDriverInterfaceFromUi(AppText.DriverIf_Profile_Usb_Speed, 3, 0, false);
+        Assert.Equal(OperationModeCodec.Encode(new OperationModeSetting(CommandSource.InternalCommand, ControlMethod.Speed)), vm.OperationMode100);
+        vm.SetDriverInterfaceFromUi(AppText.DriverIf_Profile_EtherCat, 3, 1, false);
+        Assert.Equal(OperationModeCodec.Encode(new OperationModeSetting(CommandSource.ExternalCommand, ControlMethod.Speed)), vm.OperationMode100);
     }
 
     // Apply to driver on the serial stand-in: $Z, power reset 1, the model writes, $S, power reset 2
