@@ -662,8 +662,10 @@ public sealed class ProgramViewModel : IAsyncDisposable
             // The definition is built from the current text fields before busy is set. Later edits
             // do not affect the running program.
             ProgramDefinition def = SnapshotProgramDefinition();
+            _running = true;
             SetBusy(true);
             string? err;
+            bool started = false;
             try
             {
                 // The engine reports through UpdateRunProgressCore and OnRunFinished, which may be
@@ -673,9 +675,15 @@ public sealed class ProgramViewModel : IAsyncDisposable
                     UpdateRunProgressCore,
                     OnRunFinished,
                     ct).ConfigureAwait(false);
+                started = err == null;
             }
             finally
             {
+                if (!started)
+                {
+                    _running = false;
+                }
+
                 SetBusy(false);
             }
 
@@ -684,9 +692,8 @@ public sealed class ProgramViewModel : IAsyncDisposable
                 return err;
             }
 
-            // Running is set only after StartAsync returns without an error. A start failure
-            // leaves the view in the stopped state.
-            _running = true;
+            // Running is set before StartAsync so an early finish callback can clear it. A start
+            // failure leaves the view in the stopped state.
             RaiseUi();
             return null;
         }
