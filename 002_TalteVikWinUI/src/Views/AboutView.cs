@@ -222,6 +222,7 @@ namespace TalteVik.WinUI.Views
                         try
                         {
                             components?.Dispose();
+                            picIcon?.Image?.Dispose();
                             base.Dispose(true);
                         }
                         catch
@@ -240,6 +241,7 @@ namespace TalteVik.WinUI.Views
             // UI スレッドでの破棄処理
             // ------------------------------------------------
             components?.Dispose();
+            picIcon?.Image?.Dispose();
             base.Dispose(true);
         }
         private System.ComponentModel.IContainer components;
