@@ -213,9 +213,11 @@ namespace TalteVik.WinUI.Views
                 // Each selected signal gets a line series in the area of its unit slot; a signal
                 // whose unit key has no slot, whose slot lies outside 0..unitCount-1, or whose
                 // area is absent is not plotted.
-                for (int i = 0; i < _sel.Count; i++)
+                for (int i = 0; _sel != null && i < _sel.Count; i++)
                 {
                     int sig = _sel[i];
+                    if ((uint)sig >= (uint)_sigNames.Length || _seriesBySig.ContainsKey(sig))
+                        continue;
                     string key = UnitKeyOf(sig);
                     int slot;
                     if (!_unitSlotByKey.TryGetValue(key, out slot) || slot < 0 || slot >= unitCount)
