@@ -611,6 +611,7 @@ namespace TalteVik.WinUI.Views
                 try { _rangeDetailForm?.Dispose(); } catch { }
                 // The field is cleared so no later call can reach the closed form.
                 _rangeDetailForm = null;
+                try { _tip.Dispose(); } catch { }
             }
 
             base.Dispose(disposing);
