@@ -444,10 +444,9 @@ namespace TalteVik.WinUI.Views
                 // row keeps its checkbox.
                 bool chk = _clb.GetItemChecked(from);
                 _clb.Items.RemoveAt(from);
-                // After RemoveAt, rows below from shift up by one, so a downward target is
-                // decremented. Example: A B C D E with from 1 and to 4 gives A C D E, then insert
-                // at 3 gives A C D B E, so the row lands above the drop target.
-                if (to > from) to--;
+                // After RemoveAt, rows below from shift up by one, so inserting at the original
+                // target index puts a downward-moved row just below the drop target. Example:
+                // A B C D E with from 1 and to 4 gives A C D E, then insert at 4 gives A C D E B.
                 _clb.Items.Insert(to, it);
                 _clb.SetItemChecked(to, chk);
                 _clb.SelectedIndex = to;
@@ -521,15 +520,17 @@ namespace TalteVik.WinUI.Views
 
         private RectangleF GetInnerPlotRect(ChartArea area, ref AxisPaintContext a)
         {
-            // Converts the percentage values of InnerPlotPosition to pixels by scaling them with
-            // the chart's client size.
+            // InnerPlotPosition is in percent of the area, and Position is in percent of the
+            // chart; both are combined and scaled with the chart's client size.
             float w = _chart.ClientSize.Width;
             float h = _chart.ClientSize.Height;
+            var pos = area.Position;
+            var ip = area.InnerPlotPosition;
             return new RectangleF(
-                w * area.InnerPlotPosition.X / 100f,
-                h * area.InnerPlotPosition.Y / 100f,
-                w * area.InnerPlotPosition.Width / 100f,
-                h * area.InnerPlotPosition.Height / 100f);
+                w * (pos.X + pos.Width * ip.X / 100f) / 100f,
+                h * (pos.Y + pos.Height * ip.Y / 100f) / 100f,
+                w * (pos.Width * ip.Width / 100f) / 100f,
+                h * (pos.Height * ip.Height / 100f) / 100f);
         }
 
         internal static float ClampToRange(float v, float lo, float hi) { if (v < lo) return lo; if (v > hi) return hi; return v; }
