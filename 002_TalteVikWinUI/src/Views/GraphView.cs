@@ -1600,9 +1600,10 @@ namespace TalteVik.WinUI.Views
                 _vm.ExportCsvTo(sfd.FileName);
                 AppendGraphCsvMeta(sfd.FileName);
             }
-            catch
+            catch (Exception ex)
             {
-                // 失敗は無視する
+                // 失敗はメッセージで通知する
+                MessageBox.Show(this, ex.Message, AppText.Dialog_Title_Graph, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
             UpdateUiState();
@@ -2513,8 +2514,8 @@ namespace TalteVik.WinUI.Views
             btnStop.Text = UiText.GraphView_Button_Stop;
             btnExport.Text = UiText.GraphView_Button_Export;
 
-            // state は canExport/capturing に依存するが、表示中はこの文字列で再同期
-            lblState.Text = UiText.GraphView_State_Ready;
+            // state は canExport/capturing に依存するため、現在の状態から再同期
+            try { UpdateUiState(); } catch { }
 
             // ペインのシグナル名を更新する
             ApplyUiTextToPanes();
