@@ -109,6 +109,7 @@ namespace TalteVik.WinUI.Views
         private Font? _subtitleFont;
         private Font? _tabFont;
         private Font? _closeFont;
+        private Font? _closeXFont;
 
         /// <summary>
         /// Colours used by OnPaintBackground, OnPaint and Tabs_DrawItem. They start as system
@@ -367,6 +368,7 @@ namespace TalteVik.WinUI.Views
                 _subtitleFont?.Dispose();
                 _tabFont?.Dispose();
                 _closeFont?.Dispose();
+                _closeXFont?.Dispose();
             }
 
             base.Dispose(disposing);
@@ -536,10 +538,18 @@ namespace TalteVik.WinUI.Views
 
             // Point sizes are offsets from the base font. For a 9 pt base, the close glyph is 27
             // pt, the title 21 pt, the subtitle 13 pt, the tabs 11 pt and the bottom button 12 pt.
-            _closeX.Font = SafeCreateFont(baseFont, baseFont.SizeInPoints + 18f, FontStyle.Bold);
+            var oldCloseXFont = _closeXFont;
+            _closeXFont = SafeCreateFont(baseFont, baseFont.SizeInPoints + 18f, FontStyle.Bold);
+            _closeX.Font = _closeXFont;
+            oldCloseXFont?.Dispose();
             // Turns off visual-style background and auto-size so the themed BackColor shows and
             // the 72x72 button does not grow with the large glyph font.
             ApplyCloseXLayout();
+
+            var oldTitleFont = _titleFont;
+            var oldSubtitleFont = _subtitleFont;
+            var oldTabFont = _tabFont;
+            var oldCloseFont = _closeFont;
 
             _titleFont = SafeCreateFont(baseFont, baseFont.SizeInPoints + 12f, FontStyle.Bold);
             _subtitleFont = SafeCreateFont(baseFont, baseFont.SizeInPoints + 4f, FontStyle.Regular);
@@ -550,6 +560,11 @@ namespace TalteVik.WinUI.Views
             _subtitle.Font = _subtitleFont;
             _tabs.Font = _tabFont;
             _closeBottom.Font = _closeFont;
+
+            oldTitleFont?.Dispose();
+            oldSubtitleFont?.Dispose();
+            oldTabFont?.Dispose();
+            oldCloseFont?.Dispose();
 
             // The 56-pixel badge is centred inside the 64x64 picture box, because the box uses
             // CenterImage.
@@ -1265,7 +1280,7 @@ namespace TalteVik.WinUI.Views
 
             public void SetPdf(string path)
             {
-                _pdf.SetPdf(path);
+                _pdf.SetPdf(path, userRequested: true);
             }
 
             public void AdjustZoomToA4Landscape()
@@ -1386,6 +1401,7 @@ namespace TalteVik.WinUI.Views
             /// counts as loaded.
             /// </summary>
             private int _loaded;
+            private bool _userPdf;
 
             public event EventHandler<string>? PdfDropped;
 
@@ -1434,7 +1450,7 @@ namespace TalteVik.WinUI.Views
 
                     PostTo(_pdf, () =>
                     {
-                        if (_pdf.IsDisposed)
+                        if (_pdf.IsDisposed || _userPdf)
                             return;
 
                         _pdf.SetPdf(after);
@@ -1453,6 +1469,9 @@ namespace TalteVik.WinUI.Views
                     return;
 
                 if (string.IsNullOrWhiteSpace(_defaultFileName))
+                    return;
+
+                if (_userPdf)
                     return;
 
                 if (!TryResolvePdfPath(_defaultFileName!, out var preferred) || !File.Exists(preferred))
@@ -1516,7 +1535,8 @@ namespace TalteVik.WinUI.Views
             public void SetPdf(string path)
             {
                 Interlocked.Exchange(ref _loaded, 1);
-                _pdf.SetPdf(path);
+                _userPdf = true;
+                _pdf.SetPdf(path, userRequested: true);
             }
 
             public void AdjustZoomToA4Landscape()
@@ -1575,6 +1595,7 @@ namespace TalteVik.WinUI.Views
             /// in the current language.
             /// </summary>
             private Func<string>? _lastMessageFactory;
+            private string? _externalOpenedPath;
 
             // 管理者権限起動時は WebView2 が利用できないため、
             // 一度だけプロセスの昇格状態を確認する。
@@ -1715,7 +1736,7 @@ namespace TalteVik.WinUI.Views
             /// path is then ignored without feedback. A valid path becomes the pending file;
             /// without a viewer, one of three repair messages explains why.
             /// </summary>
-            public void SetPdf(string path)
+            public void SetPdf(string path, bool userRequested = false)
             {
                 EnsureViewer();
 
@@ -1746,13 +1767,18 @@ namespace TalteVik.WinUI.Views
                 }
                 else
                 {
-                    // Under elevation, the file is opened in the system's default PDF app on every
-                    // SetPdf call, and the panel offers only the external button.
+                    // Under elevation, the file is opened in the system's default PDF app once per
+                    // distinct path, or again when the user drops or pastes it, and the panel offers
+                    // only the external button.
                     if (IsProcessElevated)
                     {
                         // 管理者権限起動では内蔵ビューアを使えないため、
                         // Windows 既定の PDF アプリで開き、修復ボタンは出さない。
-                        TryOpenExternal(path);
+                        if (userRequested || !string.Equals(_externalOpenedPath, path, StringComparison.OrdinalIgnoreCase))
+                        {
+                            _externalOpenedPath = path;
+                            TryOpenExternal(path);
+                        }
                         ShowRepairPanel(path,
                             () => UiText.HelpPdfRepair_AdminElevated_Text
                                 ?? "管理者権限で起動されているため、内蔵 PDF ビューア (WebView2) は利用できません。\r\n"
