@@ -117,6 +117,7 @@ namespace TalteVik.WinUI.Views
         /// </summary>
         private Point _resizeStartScreen;
         private Size  _resizeStartSize;
+        private Control? _resizeParent;
 
         // -------------------------------------------------------
         // 「量測」按鈕閃爍：
@@ -774,6 +775,8 @@ namespace TalteVik.WinUI.Views
         protected override void OnParentChanged(EventArgs e)
         {
             base.OnParentChanged(e);
+            if (_resizeParent != null) _resizeParent.Resize -= OnParentResize;
+            _resizeParent = Parent;
             if (Parent != null)
             {
                 // The new parent's Resize re-clamps the position, so shrinking the graph does not
