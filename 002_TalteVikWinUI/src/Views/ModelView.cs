@@ -58,7 +58,8 @@ namespace TalteVik.WinUI.Views
         private ConnectDriverSessionSnapshot _pendingSnap;
 
         /// <summary>
-        /// Only read here, through Interlocked.CompareExchange(ref _applyRunning, 0, 0) as an
+        /// Set with Interlocked.Exchange while ExecuteApplyAsync runs, and read through
+        /// Interlocked.CompareExchange(ref _applyRunning, 0, 0) as an
         /// atomic read. While it is 1, snapshot updates are dropped, closing is cancelled and
         /// PreventConnectionRebuild is true.
         /// </summary>
@@ -488,6 +489,8 @@ namespace TalteVik.WinUI.Views
 
             try
             {
+                Interlocked.Exchange(ref _applyRunning, 1);
+
                 // Progress<T> captures the synchronization context current at construction, the UI
                 // thread when this starts from a click. Its callback therefore runs on the UI
                 // thread and Ui executes inline.
@@ -542,6 +545,8 @@ namespace TalteVik.WinUI.Views
                 // close did not happen avoids doing it twice.
                 if (!closed)
                     await _vm.ResumeStreamingAsync();
+
+                Interlocked.Exchange(ref _applyRunning, 0);
 
                 // This re-enables the buttons and clears the busy state on every exit path. Ui
                 // skips it once the view is disposed.
@@ -789,8 +794,7 @@ namespace TalteVik.WinUI.Views
 
             RequestUiWork(() =>
             {
-                var snapLocal = _pendingSnap;
-                _pendingSnap = null;
+                var snapLocal = Interlocked.Exchange(ref _pendingSnap, null);
 
                 if (snapLocal == null || IsDisposed || Disposing || !Visible)
                     return;
