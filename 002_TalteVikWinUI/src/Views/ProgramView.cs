@@ -1572,14 +1572,15 @@ namespace TalteVik.WinUI.Views
         }
 
         /// <summary>
-        /// Writes an empty string into every selected cell. Changes to Mode, Position and Speed are
-        /// passed to the view model by CellValueChanged.
+        /// Writes an empty string into every selected Mode, Position and Speed cell. These changes
+        /// are passed to the view model by CellValueChanged.
         /// </summary>
         private void DeleteSelectedCells()
         {
             foreach (DataGridViewCell cell in ContinueMovingDataGridView.SelectedCells)
             {
-                if (cell.RowIndex >= 0 && cell.ColumnIndex >= 0)
+                if (cell.RowIndex >= 0 && cell.ColumnIndex >= 0
+                    && cell.ColumnIndex != (int)ProgCol.No && cell.ColumnIndex != (int)ProgCol.Finish)
                 {
                     cell.Value = "";
                 }
