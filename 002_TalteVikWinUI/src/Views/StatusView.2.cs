@@ -197,7 +197,8 @@ namespace TalteVik.WinUI.Views
             SetVisibleIfChanged(LimitAlarmGroupBox, !suppressed && _detailVisible);
             SetVisibleIfChanged(Driver7Checker, !suppressed);
             SetVisibleIfChanged(Driver7Label, !suppressed);
-            SetVisibleIfChanged(tlDriverChips, !suppressed);
+            SetVisibleIfChanged(tlDriverChips, !suppressed
+                && !(_vm.Branch is DriverFirmwareBranch.MR_CC4151 or DriverFirmwareBranch.MR_CC415P));
 
             // If pnlBody is missing, the notice label stays null and the block below is skipped.
             EnsureAlarmSuspendedOverlayBuilt();
@@ -332,14 +333,16 @@ namespace TalteVik.WinUI.Views
             {
                 await _vm.StartAbsChkAsync();
             }
-            catch
+            catch (Exception ex)
             {
+                if (!IsDisposed)
+                    MessageBox.Show(this, ex.Message, UiText.StatusView_Title, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
         /// <summary>
-        /// Uses the same guards as the start button, and likewise discards exceptions from the
-        /// cancel call.
+        /// Uses the same guards as the start button, and likewise reports exceptions from the
+        /// cancel call to the user.
         /// </summary>
         private async void btnAbsChkCancel_Click(object sender, EventArgs e)
         {
@@ -349,8 +352,10 @@ namespace TalteVik.WinUI.Views
             {
                 await _vm.CancelAbsChkAsync();
             }
-            catch
+            catch (Exception ex)
             {
+                if (!IsDisposed)
+                    MessageBox.Show(this, ex.Message, UiText.StatusView_Title, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
