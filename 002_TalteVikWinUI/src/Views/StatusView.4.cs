@@ -32,13 +32,25 @@ namespace TalteVik.WinUI.Views
         private void TearDownDetailUi()
         {
             foreach (var c in _alarmChk)
+            {
                 c?.Parent?.Controls.Remove(c);
+                c?.Dispose();
+            }
             foreach (var t in _alarmTxt)
+            {
                 t?.Parent?.Controls.Remove(t);
+                t?.Dispose();
+            }
             foreach (var c in _limitChk)
+            {
                 c?.Parent?.Controls.Remove(c);
+                c?.Dispose();
+            }
             foreach (var t in _limitTxt)
+            {
                 t?.Parent?.Controls.Remove(t);
+                t?.Dispose();
+            }
 
             _alarmChk = Array.Empty<System.Windows.Forms.Label>();
             _alarmTxt = Array.Empty<System.Windows.Forms.Label>();
