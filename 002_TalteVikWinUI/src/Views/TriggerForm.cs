@@ -491,8 +491,9 @@ namespace TalteVik.WinUI.Views
                     row.Cells[colEn.Index].Value = (s.Enabled && avail);
                     row.Cells[colName.Index].Value = (sig < _sigNames.Length) ? _sigNames[sig] : string.Format(System.Globalization.CultureInfo.CurrentCulture, UiText.TriggerForm_SigFallback_Format, sig);
                     // Levels show up to three decimals, so 1.23456 shows as 1.235 and 2 shows as
-                    // 2.
-                    row.Cells[colLevel.Index].Value = isInPosSlot ? UiText.Common_DashWide : s.Level.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture);
+                    // 2. A level cell being typed in keeps its text, so a decimal mark survives.
+                    if (!(dgvTrigger.IsCurrentCellInEditMode && dgvTrigger.CurrentCell == row.Cells[colLevel.Index]))
+                        row.Cells[colLevel.Index].Value = isInPosSlot ? UiText.Common_DashWide : s.Level.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture);
                     row.Cells[colSlope.Index].Value = SlopeToText(s.Slope);
 
                     // 編集制御：Available=false は両方無効（表示は残す）
