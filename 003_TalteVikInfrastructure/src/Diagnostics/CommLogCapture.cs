@@ -119,7 +119,10 @@ public static class CommLogCapture
         }
 
         lock (_lock)
-            _buffer.Clear();
+        {
+            if (!_active)
+                _buffer.Clear();
+        }
 
         try
         {
