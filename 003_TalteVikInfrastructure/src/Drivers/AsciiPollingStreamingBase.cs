@@ -2,7 +2,8 @@
  * Sends a text command, keeps the first non-blank reply line and raises it as a timestamped sample
  * event for polling drivers. Streaming here is only a flag: Ensure and Stop flip it, and derived
  * classes read it through On while each poll is driven from KickStreamingAsync. Transport failures
- * become null and subscriber exceptions are swallowed, so neither reaches the caller.
+ * other than cancellation become null and subscriber exceptions are swallowed, so neither reaches
+ * the caller.
  */
 using System;
 using System.Collections.Generic;
@@ -71,6 +72,10 @@ public abstract class AsciiPollingStreamingBase : IDriverStreamingPort, IAsyncDi
         try
         {
             raw = await _transport.SendAsync(cmd, timeoutMs: 0, ct).ConfigureAwait(false);
+        }
+        catch (OperationCanceledException) when (ct.IsCancellationRequested)
+        {
+            throw;
         }
         catch
         {
