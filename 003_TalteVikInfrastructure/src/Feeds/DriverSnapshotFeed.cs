@@ -958,16 +958,16 @@ public sealed class DriverSnapshotFeed : IDriverSnapshotFeed
     }
 
     /// <summary>
-    /// Returns, in order, the raw word and the states of bits 0, 10, 2, 3 and 8.
+    /// Returns, in order, the raw word and the states of bits 0, 10, 10, 3 and 8.
     /// </summary>
     private static (int, bool, bool, bool, bool, bool) DecodeStatusBits_Old(int st)
     {
         var svMp1 = (st & 0x0001) != 0;
-        var n1Mp1 = (st & 0x0004) != 0;
         var n2Mp1 = (st & 0x0008) != 0;
         var onMp1 = (st & 0x0100) != 0;
+        // 0x0400 = alarm, as Parser_Mc110_Fw000 reads the same status word.
         var stillMp1 = (st & 0x0400) != 0;
-        return (st, svMp1, stillMp1, n1Mp1, n2Mp1, onMp1);
+        return (st, svMp1, stillMp1, stillMp1, n2Mp1, onMp1);
     }
 
     /// <summary>

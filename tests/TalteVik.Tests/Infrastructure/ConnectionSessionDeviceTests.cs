@@ -41,6 +41,20 @@ public class ConnectionSessionDeviceTests
         Assert.True(await Socat.WaitUntil(() => feed.LastSnapshot is { ServoOn: true, CommandPos: not null, CurrentPos: not null, CurrentSpeedRpm: not null }));
     }
 
+    // An MC110 alarm (status 87, bit 0x400) read with the parameters shows as an alarm in the
+    // snapshot the status and alarm views read.
+    [Fact]
+    public async Task Mc110_alarm_in_the_read_status_word_shows_in_the_snapshot()
+    {
+        using var device = new DeviceStandIn("2.20");
+        device.Host.RaiseAlarm(1, 0);
+        await using var session = new ConnectionSession(new SystemSerialPortDiscovery());
+        using var feed = new DriverSnapshotFeed(session, session, session.StreamingWorker, new GraphStreamFeed(session, session));
+
+        Assert.True(await session.ConnectAsync(device.SerialLink(), PostConnectReadMode.Full));
+        Assert.True(await Socat.WaitUntil(() => feed.LastSnapshot is { AlarmOn: true }, 20000));
+    }
+
     private static bool ServoOn(DriverSampleRaw s) => s.Source == "$$MP"
         ? (s.Payload![25] & 1) != 0
         : (uint.Parse(s.Text, CultureInfo.InvariantCulture) & 1) != 0;
