@@ -272,17 +272,25 @@ namespace TalteVik.Infrastructure.Feeds
         {
             // With two holders, the first release takes the count from 2 to 1 and returns here;
             // only the release that reaches 0 unbinds.
-            if (Interlocked.Decrement(ref _refCount) > 0)
+            int remaining = Interlocked.Decrement(ref _refCount);
+            if (remaining > 0)
             {
                 return;
             }
 
             // 과도한 Release가 카운터를 음수로 두지 않도록 0으로 고정한다.
-            Interlocked.Exchange(ref _refCount, 0);
+            if (remaining < 0)
+            {
+                Interlocked.CompareExchange(ref _refCount, 0, remaining);
+            }
 
             ICommandTransport oldTransport;
             lock (_sync)
             {
+                if (Volatile.Read(ref _refCount) > 0)
+                {
+                    return;
+                }
                 oldTransport = _transport;
                 _transport = null;
             }
@@ -311,12 +319,15 @@ namespace TalteVik.Infrastructure.Feeds
             // never uses stale settings.
             lock (_sync)
             {
-                _assembler000 = new GraphStreamFrameAssembler_Fw000();
-                _assembler300 = new GraphStreamFrameAssembler(GraphStreamTokenFormat.Legacy7Byte, false);
-                _assembler400 = new GraphStreamFrameAssembler(GraphStreamTokenFormat.Udp10Byte, true);
-                _assembler000.Configure(mask902, inposRange, getServoOn);
-                _assembler300.Configure(mask902, inposRange, getServoOn);
-                _assembler400.Configure(mask902, inposRange, getServoOn);
+                GraphStreamFrameAssembler_Fw000 a000 = new GraphStreamFrameAssembler_Fw000();
+                GraphStreamFrameAssembler a300 = new GraphStreamFrameAssembler(GraphStreamTokenFormat.Legacy7Byte, false);
+                GraphStreamFrameAssembler a400 = new GraphStreamFrameAssembler(GraphStreamTokenFormat.Udp10Byte, true);
+                a000.Configure(mask902, inposRange, getServoOn);
+                a300.Configure(mask902, inposRange, getServoOn);
+                a400.Configure(mask902, inposRange, getServoOn);
+                _assembler000 = a000;
+                _assembler300 = a300;
+                _assembler400 = a400;
             }
         }
 
