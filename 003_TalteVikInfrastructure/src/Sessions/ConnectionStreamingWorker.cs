@@ -768,8 +768,9 @@ namespace TalteVik.Infrastructure.Sessions
         /// <summary>(호출자 측) 워커를 정리한다: lease를 비우고, 스트리밍을 끄고, 루프를 중지하고, 타이머와 이벤트 연결을 해제한다.</summary>
         public async ValueTask DisposeAsync()
         {
-            // The lease count is cleared before the stop. The baseline flag is left as it is, and
+            // The lease count is cleared before the stop. The baseline flag is cleared too, and
             // the stop runs while the loop may still be live.
+            _baselineStreamingEnabled = false;
             try { Interlocked.Exchange(ref _streamingLeaseCount, 0); } catch { }
 
             try { await StopStreamingCoreAsync(CancellationToken.None).ConfigureAwait(false); } catch { }
