@@ -227,11 +227,12 @@ internal sealed class SessionIoGate
         }
         catch
         {
-            // Undoes this call's increment. If no holders remain, the count is cleared and the end
-            // of suppression is announced here, since no guard exists to do it later.
-            if (System.Threading.Interlocked.Decrement(ref _suppressDepth) <= 0)
+            // Undoes this call's increment. If no holders remain, a count below zero is brought back
+            // to zero and the end of suppression is announced here, since no guard exists to do it later.
+            var remaining = System.Threading.Interlocked.Decrement(ref _suppressDepth);
+            if (remaining <= 0)
             {
-                _suppressDepth = 0;
+                if (remaining < 0) System.Threading.Interlocked.CompareExchange(ref _suppressDepth, 0, remaining);
                 _raiseStreamingSuppressionChanged(false);
             }
             throw;
@@ -324,10 +325,11 @@ internal sealed class SessionIoGate
             if (o == null) return;
             // Example: with depth 2, the first dispose lowers it to 1 and returns. The second
             // lowers it to 0, resets it, notifies false and resumes streaming.
-            if (System.Threading.Interlocked.Decrement(ref o._suppressDepth) > 0) return;
-            // Forces the count to exactly zero before notifying, even if the decrement went below
-            // it.
-            o._suppressDepth = 0;
+            var remaining = System.Threading.Interlocked.Decrement(ref o._suppressDepth);
+            if (remaining > 0) return;
+            // Brings the count back to zero before notifying if the decrement went below it,
+            // without overwriting a count raised meanwhile by another caller.
+            if (remaining < 0) System.Threading.Interlocked.CompareExchange(ref o._suppressDepth, 0, remaining);
             o._raiseStreamingSuppressionChanged(false);
             await o.ResumeAfterSuppressionAsync(_restoreHighSpeedGraph).ConfigureAwait(false);
         }
