@@ -19,6 +19,7 @@ internal sealed class SessionLeaseState
     private int _highSpeedLeaseDepth;
     private int _programRunningLeaseCount;
     private int _lowSpeedGraphLeaseCount;
+    private readonly object _highSpeedLeaseGate = new object();
     /// <summary>
     /// Checked only at acquisition. A lease taken before disposal started is still counted down
     /// normally when its guard is disposed.
@@ -26,7 +27,8 @@ internal sealed class SessionLeaseState
     private readonly System.Func<bool> _isDisposing;
     /// <summary>
     /// Each callback receives true when its count goes from zero to one and false when the count
-    /// returns to zero. Callbacks run on the thread that acquires or releases, outside any lock.
+    /// returns to zero. Callbacks run on the thread that acquires or releases; the high-speed
+    /// callback runs under that lease's gate so its true/false notifications stay in order.
     /// </summary>
     private readonly System.Action<bool> _raiseProgramRunningLeaseChanged;
     private readonly System.Action<bool> _raiseHighSpeedStreamingLeaseChanged;
@@ -66,9 +68,12 @@ internal sealed class SessionLeaseState
         if (_isDisposing()) return new System.Threading.Tasks.ValueTask<System.IAsyncDisposable>(NoopAsyncDisposable.Instance);
         // Only the caller that moves the count from 0 to 1 notifies. Example: two acquisitions
         // give counts 1 and 2 but a single true notification.
-        if (System.Threading.Interlocked.Increment(ref _highSpeedLeaseDepth) == 1)
+        lock (_highSpeedLeaseGate)
         {
-            _raiseHighSpeedStreamingLeaseChanged(true);
+            if (System.Threading.Interlocked.Increment(ref _highSpeedLeaseDepth) == 1)
+            {
+                _raiseHighSpeedStreamingLeaseChanged(true);
+            }
         }
         // The guard is wrapped in an already-completed ValueTask, so awaiting it never yields.
         return new System.Threading.Tasks.ValueTask<System.IAsyncDisposable>(new LeaseGuard(this, LeaseKind.HighSpeedStreaming));
@@ -148,13 +153,16 @@ internal sealed class SessionLeaseState
                 {
                     // Example: with a count of 2, one dispose gives 1 and no callback; disposing
                     // the last guard gives 0 and raises false once.
-                    var remaining = System.Threading.Interlocked.Decrement(ref o._highSpeedLeaseDepth);
-                    if (remaining <= 0)
+                    lock (o._highSpeedLeaseGate)
                     {
-                        // A count that went below zero is pushed back to zero, and the false
-                        // notification is still raised.
-                        if (remaining < 0) System.Threading.Interlocked.Exchange(ref o._highSpeedLeaseDepth, 0);
-                        o._raiseHighSpeedStreamingLeaseChanged(false);
+                        var remaining = System.Threading.Interlocked.Decrement(ref o._highSpeedLeaseDepth);
+                        if (remaining <= 0)
+                        {
+                            // A count that went below zero is pushed back to zero, and the false
+                            // notification is still raised.
+                            if (remaining < 0) System.Threading.Interlocked.Exchange(ref o._highSpeedLeaseDepth, 0);
+                            o._raiseHighSpeedStreamingLeaseChanged(false);
+                        }
                     }
                     break;
                 }
