@@ -17,6 +17,7 @@ public class SerialCommandTransportTests
     [InlineData("103", ".\r1,2,3\r12\r", "12")]
     [InlineData("$O", "0000000A,00000001,FFFFFFF6\r.\r", ".")]
     [InlineData("$X", "", "")]
+    [InlineData("120=32", "00000001,00000002,00000003,00000004.\r", ".")]
     public async Task Reply_rules(string command, string deviceSends, string expected)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);

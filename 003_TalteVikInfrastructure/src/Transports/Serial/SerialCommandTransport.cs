@@ -127,7 +127,18 @@ namespace TalteVik.Infrastructure.Transports.Serial
             // it is already waiting when the first line arrives.
             _lineDispatchLoop = Task.Run(LineDispatchLoopAsync);
             _port.DataReceived += OnDataReceived;
-            _port.Open();
+            try
+            {
+                _port.Open();
+            }
+            catch
+            {
+                // A port that fails to open ends the dispatch loop and is released here, since no
+                // caller gets an instance to dispose.
+                _rxCts.Cancel();
+                _port.Dispose();
+                throw;
+            }
             // Mono never raises DataReceived: there a read loop calls the same handler.
             if (Type.GetType("Mono.Runtime") != null)
                 _ = Task.Run(PollDataReceivedAsync);
@@ -499,7 +510,7 @@ namespace TalteVik.Infrastructure.Transports.Serial
         /// <summary>
         /// Passes the command through CommandLineFormatter.NormalizeToCr, encodes it as ASCII and
         /// writes it synchronously. Returns false rather than throwing when disposing, when the
-        /// port is closed, or on InvalidOperationException or IOException.
+        /// port is closed, or on InvalidOperationException, IOException or TimeoutException.
         /// </summary>
         private bool TryWriteLine(string cmd)
         {
@@ -522,6 +533,10 @@ namespace TalteVik.Infrastructure.Transports.Serial
                 return false;
             }
             catch (IOException)
+            {
+                return false;
+            }
+            catch (TimeoutException)
             {
                 return false;
             }
@@ -955,8 +970,14 @@ namespace TalteVik.Infrastructure.Transports.Serial
             {
                 // E.g. "100" is a read returning Text, while "100=5" and "-3=1" are AckOnly
                 // writes.
-                if (cmd.IndexOf('=') >= 0)
+                int eqDigit = cmd.IndexOf('=');
+                if (eqDigit >= 0)
+                {
+                    if (eqDigit > 0 && int.TryParse(cmd.AsSpan(0, eqDigit), NumberStyles.Integer, CultureInfo.InvariantCulture, out int da) && da == 120)
+                        return PendingCommandReplyKind.AckOnlyWithEmbeddedTail;
+
                     return PendingCommandReplyKind.AckOnly;
+                }
 
                 return PendingCommandReplyKind.Text;
             }
@@ -1168,6 +1189,16 @@ namespace TalteVik.Infrastructure.Transports.Serial
             try
             {
                 _port.Dispose();
+            }
+            catch
+            {
+            }
+
+            try
+            {
+                // Senders already holding or waiting for the gate finish first; with the port
+                // closed their writes fail at once.
+                await _sendGate.WaitAsync().ConfigureAwait(false);
             }
             catch
             {
