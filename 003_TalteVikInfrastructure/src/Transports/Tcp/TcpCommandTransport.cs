@@ -161,7 +161,15 @@ public sealed class TcpCommandTransport : ICommandTransport, IAsyncDisposable
         using var linked = CancellationTokenSource.CreateLinkedTokenSource(ct, ctsTimeout.Token);
 
         // Ends early if either the caller's token or the connect timeout fires.
-        await client.ConnectAsync(host, cfg.Port, linked.Token).ConfigureAwait(false);
+        try
+        {
+            await client.ConnectAsync(host, cfg.Port, linked.Token).ConfigureAwait(false);
+        }
+        catch
+        {
+            client.Dispose();
+            throw;
+        }
 
         var stream = client.GetStream();
         try
@@ -316,7 +324,10 @@ public sealed class TcpCommandTransport : ICommandTransport, IAsyncDisposable
         {
             acquired = await TryEnterSendGateAsync(ct).ConfigureAwait(false);
             if (!acquired)
+            {
+                if (ct.IsCancellationRequested || Volatile.Read(ref _disposing) != 0) return "";
                 throw new TimeoutException("SEND_GATE_BUSY: " + line);
+            }
 
             // Cancellation after taking the gate returns before anything is sent or installed.
             if (ct.IsCancellationRequested) return "";
