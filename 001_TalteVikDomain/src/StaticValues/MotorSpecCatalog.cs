@@ -2,7 +2,7 @@
  * Builds read-only lookups over one fixed list of motor specs and one list of models: specs by
  * model and feedback key, models by number and by manufacturer, feedback kinds per model, and
  * selectable models grouped by manufacturer. Each derived table reads fields built before it in the
- * static constructor (MotorSpecCatalog.2.cs), so that order must be kept.
+ * static constructor (MotorSpecCatalog.Init.cs), so that order must be kept.
  */
 using System.Runtime.CompilerServices;
 using TalteVik.Domain;

@@ -15,7 +15,7 @@ public class GraphCaptureTests
     private static readonly string[] Names =
         { "CmdPos", "ActPos", "PosErr", "CmdSpeed", "ActSpeed", "CmdCur", "ActCur", "AbsCmdCur", "AbsActCur", "Alarm" };
 
-    // Graph capture as the graph window builds it (MainForm.5 OpenGraphMc200), on the serial
+    // Graph capture as the graph window builds it (MainForm.Flows OpenGraphMc200), on the serial
     // stand-in: with the motor moving at 3 %, high-speed ($G+ stream frames) and safe (polled
     // snapshots) capture both give an actual-position trace that rises and an actual speed of
     // 90 rpm; Stop leaves an exportable session. While capturing, an import is refused as BUSY.
