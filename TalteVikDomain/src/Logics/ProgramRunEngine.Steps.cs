@@ -331,12 +331,12 @@ public sealed partial class ProgramRunEngine
         var list = _info.CurrentParameterList;
         if (list == null || list.Count == 0)
             return false;
-        var fScaleIndex = FirmwareVersion.IsMc110(_info.RoutingFirmwareBranch) ? 38 : 0;
-        if ((uint)fScaleIndex >= (uint)list.Count)
+        var sensorTypeIndex = FirmwareVersion.IsMc110(_info.RoutingFirmwareBranch) ? 38 : 0;
+        if ((uint)sensorTypeIndex >= (uint)list.Count)
             return false;
-        if (!int.TryParse((list[fScaleIndex] ?? "").Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out var fScale))
+        if (!int.TryParse((list[sensorTypeIndex] ?? "").Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out var sensorType))
             return false;
-        return (fScale & (1 << 6)) != 0;
+        return (sensorType & (1 << 6)) != 0;
     }
 
     private async Task<bool> TrySendPreFw302CounterClearSequenceAsync(ExecutionScope scope, CancellationToken ct)
