@@ -368,20 +368,20 @@ public sealed class ParameterReader
         {
             // The percent is current*100/total in long arithmetic, so 100 of 250 gives 40; a zero
             // total reports 100, and the result is clamped to 0..100.
-            var yuk = totalToRead <= 0
+            var percent = totalToRead <= 0
                 ? 100
                 : (int)((long)current * 100 / totalToRead);
-            if (yuk < 0)
+            if (percent < 0)
             {
-                yuk = 0;
+                percent = 0;
             }
 
-            if (yuk > 100)
+            if (percent > 100)
             {
-                yuk = 100;
+                percent = 100;
             }
 
-            progress?.Report(yuk);
+            progress?.Report(percent);
         }
     }
 

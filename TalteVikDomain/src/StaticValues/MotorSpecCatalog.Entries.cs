@@ -35,12 +35,12 @@ public static partial class MotorSpecCatalog
         /// <summary>
         /// This property is init-only, so it can be set only in an object initializer or a with
         /// expression and cannot be changed afterwards through this property. Its value is kept in
-        /// my.
+        /// _at678VsearchIgainMin.
         /// </summary>
         public int AT_678_Vsearch_IgainMin
         {
-            get => my;
-            init => my = value;
+            get => _at678VsearchIgainMin;
+            init => _at678VsearchIgainMin = value;
         }
     }
 

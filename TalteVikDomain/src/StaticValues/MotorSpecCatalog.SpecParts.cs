@@ -123,7 +123,7 @@ namespace TalteVik.Domain.StaticValues
             int AT_677_Vsearch_PgainMin,
             int AT_678_Vsearch_IgainMin)
         {
-            private int my = AT_678_Vsearch_IgainMin;
+            private int _at678VsearchIgainMin = AT_678_Vsearch_IgainMin;
         }
         #endregion
     }

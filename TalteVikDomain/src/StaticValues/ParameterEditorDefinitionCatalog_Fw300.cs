@@ -687,7 +687,7 @@ namespace TalteVik.Domain.StaticValues
                             || (v.Main >= 301);
             // Same form as supportsV3 but starting at 'B', so 300.03 with 'A' enables the speed
             // entry but not the position entry.
-            bool supportsDption = (v.Main == 300 && ((v.Sub == 3 && (v.SubChar0 == '@' || v.SubChar0 >= 'B')) || v.Sub >= 4))
+            bool supportsPosition = (v.Main == 300 && ((v.Sub == 3 && (v.SubChar0 == '@' || v.SubChar0 >= 'B')) || v.Sub >= 4))
                                 || (v.Main >= 301);
             // Met from 301.01 with '@' or 'A' onward, from 301.02, and from Main 302. Whenever it
             // holds, atLeast301L holds too, so the fixed 200 used below matches what the developer
@@ -708,7 +708,7 @@ namespace TalteVik.Domain.StaticValues
                     new(ParameterInfo_Fw300.ParamEditor_HighInterface_Opt_UsbOther,             0,  0),
                     new(ParameterInfo_Fw300.ParamEditor_HighInterface_Opt_DigitalIo,            1,  1),
                 };
-                if (supportsDption)
+                if (supportsPosition)
                 {
                     // The position entry keeps ValueSingle 5 and takes ValueMulti 15 once
                     // atLeast301L holds.

@@ -157,7 +157,7 @@ public static partial class ParameterInfoCatalog_Fw300
 	public sealed record ParameterInfo(
 		int CanonicalNo,
 		ParamRange? NumericRange,
-		string? RangeDisplayey,
+		string? RangeDisplayKey,
 		string? DefaultDisplayKey,
 		UiHint Hint,
 		string NameKey,

@@ -190,7 +190,7 @@ namespace TalteVik.Domain.StaticValues
             return new ParameterInfo(
                 CanonicalNo: no,
                 NumericRange: numericRange,
-                RangeDisplayey: rangeKey ?? "",
+                RangeDisplayKey: rangeKey ?? "",
                 DefaultDisplayKey: defKey ?? "",
                 Hint: hint,
                 NameKey: nameKey ?? "",
@@ -278,7 +278,7 @@ namespace TalteVik.Domain.StaticValues
             return new ParameterInfo(
                 CanonicalNo: canonicalNo,
                 NumericRange: null,
-                RangeDisplayey: "",
+                RangeDisplayKey: "",
                 DefaultDisplayKey: "",
                 Hint: UiHint.Hidden,
                 NameKey: "",

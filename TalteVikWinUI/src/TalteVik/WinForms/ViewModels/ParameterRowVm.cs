@@ -178,7 +178,7 @@ public sealed class ParameterRowVm : INotifyPropertyChanged
     {
         Name = info.NameKey ?? "";
         Description = info.DescriptionKey;
-        Range = info.RangeDisplayey ?? "";
+        Range = info.RangeDisplayKey ?? "";
         Default = info.DefaultDisplayKey ?? "";
         IsReservedByMaker = info.IsReservedByMaker;
         IsKeyParameter = info.IsKeyParameter;
