@@ -67,6 +67,6 @@ public static partial class MotorSpecCatalog
         string Size,
         string FullName,
         int DisplayOrder,
-        // #3: Structure 태그 추가 — 신규 모델 등록 시 모델명 키워드 매칭 금지.
+        // Structure 태그 추가 — 신규 모델 등록 시 모델명 키워드 매칭 금지.
         MotorStructureType Structure);
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace TalteVik.Domain.ValueObjects;
 
 /// <summary>
-/// Phase D writer が行う書き込みリクエスト。
+/// writer が行う書き込みリクエスト。
 /// </summary>
 /// <param name="CanonicalParamValues">
 /// PNo → value lookup table。

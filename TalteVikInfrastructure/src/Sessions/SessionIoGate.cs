@@ -13,7 +13,7 @@ using TalteVik.Domain.Repositories.Transports;
 
 namespace TalteVik.Infrastructure.Sessions;
 
-/// <summary>i-1.1.2.3 阶段R R.2.2：IO 栅栏 + suppression 引用计数，从 <see cref="Connect"/> 巨型 partial 中抽出。
+/// <summary>IO 栅栏 + suppression 引用计数，从 <see cref="Connect"/> 巨型 partial 中抽出。
 /// 三层组合：① <see cref="EnterIoAsync"/>（应用层 IO_Mutex，支持异步重入）；② <see cref="SuppressStreamingAsync"/>
 /// （低速抑制引用计数 + 深度首 1&lt;-&gt;首 0 时驱动 <see cref="StateChanged.StreamingSuppressionChanged"/>）；
 /// ③ <see cref="EnterIoAndSuppressStreamingAsync"/>（应用层批量操作一把锁组合）。</summary>
@@ -29,7 +29,7 @@ internal sealed class SessionIoGate
     /// its return to 0 stop or resume streaming and raise the suppression callback.
     /// </summary>
     private int _suppressDepth;
-    // 阶段T T.3.1：应用层 IO_Mutex 重入深度计数。
+    // 应用层 IO_Mutex 重入深度计数。
     // EnterIoAsync 递归持锁（ConnectDriverSession.SendSimpleCommand 等路径），
     // 此计数区分首次 Wait（真正加锁）和后续重入（仅深度 +1），
     // 避免 SemaphoreSlim 真 WaitAsync 在重入时死锁。
@@ -73,10 +73,10 @@ internal sealed class SessionIoGate
     /// <summary>当前低速抑制引用计数是否 &gt;0（Volatile 语义，对齐原 <c>Connect._suppressDepth &gt; 0</c>）。担保：无副作用。</summary>
     public bool IsStreamingSuppressed => System.Threading.Volatile.Read(ref _suppressDepth) > 0;
 
-    /// <summary>阶段U U.2.2：应用层 IO_Mutex 获取器（异步版），支持异步重入。
+    /// <summary>应用层 IO_Mutex 获取器（异步版），支持异步重入。
     /// 首次进入真正 <c>SemaphoreSlim.WaitAsync</c> 加锁并把内层深度置 1；重入仅递增深度，配合 [外层等内层] 消除交叉争用死锁。
     /// 以 <c>using var g = await _io.EnterIoAsync(ct)</c> 使用，<c>DisposeAsync</c> 中先递减深度、归零才真正释放。
-    /// 构造/序列化/IO 无副作用；本类内不写行为成员用作 using 的 wrapper（阶段Q Legion #2）。
+    /// 构造/序列化/IO 无副作用；本类内不写行为成员用作 using 的 wrapper。
     /// 契约：
     ///   持锁范围 = [首次进入, DisposeAsync]，重入不额外加/解锁；前置 ct 可取消（首次 WaitAsync 抛 OperationCanceledException）；
     ///   重入仅深度 +1，不等锁，不会死锁；异常传播点 = 首次 WaitAsync 取消或锁已释放再 Dispose（本方法不吞异常）；
@@ -105,9 +105,9 @@ internal sealed class SessionIoGate
         return new IoGateGuard(this, acquiredRoot: true);
     }
 
-    /// <summary>阶段T T.3.2：Dispose 专用带超时的 IO 栅栏获取。
+    /// <summary>Dispose 专用带超时的 IO 栅栏获取。
     /// 与 EnterIoAsync 行为一致（重入深度计数），但用 WaitAsync(int) 真正超时：
-    /// 超时返回 null，调用方据此跳过盘点而非永久阻塞 Dispose（Legion「Dispose 停在 driver 操作超时」）。
+    /// 超时返回 null，调用方据此跳过盘点而非永久阻塞 Dispose（Dispose 停在 driver 操作超时）。
     /// 无超时版 EntIoAsync 的 using 块内语句仍受本次持锁保护，不会被 Dispose 插队。</summary>
     public async System.Threading.Tasks.Task<System.IAsyncDisposable?> TryEnterForDisposeAsync(int timeoutMs)
     {
@@ -130,11 +130,11 @@ internal sealed class SessionIoGate
         return new IoGateGuard(this, acquiredRoot: true);
     }
 
-    /// <summary>i-1.1.2.3 阶段R R.1.3（3.10 批量持锁）：应用层操作的一把锁获取器。
+    /// <summary>应用层操作的一把锁获取器。
     /// 在 IO 栅栏（IO_Mutex）内进入一次，**组合** <see cref="SuppressStreamingAsync"/> 的低速抑制引用计数，
     /// 使「读全部参数 / 保存参数 / 写各参数」整段操作逻辑上互斥、无交叉争用死锁，并仍保持「进入时挂高速图 ⇒ 恢复时原样恢复高速图」。
     /// 契约同上：构造为零副作用；幂等 Dispose（内 EnterIoAsync + SuppressStreamingAsync 的 DisposeAsync 各自幂等）；
-    /// <paramref name="ct"/> 可取消 StopGraphStreaming / Drain；异常传播（本方法不吞），调用方 `catch`+`logger.LogError` 抑制（R.1.1）。</summary>
+    /// <paramref name="ct"/> 可取消 StopGraphStreaming / Drain；异常传播（本方法不吞），调用方 `catch`+`logger.LogError` 抑制。</summary>
     public async System.Threading.Tasks.ValueTask<System.IAsyncDisposable> EnterIoAndSuppressStreamingAsync(
         System.Threading.CancellationToken ct = default)
     {
@@ -206,7 +206,7 @@ internal sealed class SessionIoGate
             // through the retry helper, which swallows failures.
             if (restoreHighSpeedGraph)
             {
-                // 在途安全降级：显式停止高速图推送外设任务（阶段F F.1.1 原语优先，旧实现优先使用驱动 StreamingPort）。
+                // 在途安全降级：显式停止高速图推送外设任务（原语优先，旧实现优先使用驱动 StreamingPort）。
                 var stopGraphPort = _getDriverPort();
                 if (stopGraphPort != null) await stopGraphPort.StopGraphStreamingAsync(ct).ConfigureAwait(false);
             }
@@ -264,7 +264,7 @@ internal sealed class SessionIoGate
         catch { /* 析构期忽略 */ }
     }
 
-    /// <summary>IO 栅栏守卫（阶段Q Q.11.1 修复：origin-correctness）。
+    /// <summary>IO 栅栏守卫（origin-correctness）。
     /// 自持 <c>owner</c> 引用，DisposeAsync 走 Interlocked.Exchange 把 owner 置 null，递减深度，首次加锁者再调 <c>owner._ioMutex.Release()</c>，
     /// 杜绝原 <c>Action releaseIo</c> 闭包悬挂到已释放的 <see cref="System.Threading.SemaphoreSlim"/> 上。
     /// </summary>
@@ -288,7 +288,7 @@ internal sealed class SessionIoGate
 
         public System.Threading.Tasks.ValueTask DisposeAsync()
         {
-            // 原子交换拿走 owner；已被外部置空时静默返回（哨兵守卫），对齐阶段Q MapSliceGuard 模式。
+            // 原子交换拿走 owner；已被外部置空时静默返回（哨兵守卫）。
             var o = System.Threading.Interlocked.Exchange(ref _owner, null);
             if (o == null) return System.Threading.Tasks.ValueTask.CompletedTask;
             try
@@ -335,7 +335,7 @@ internal sealed class SessionIoGate
         }
     }
 
-    /// <summary>组合守卫（阶段Q Q.11.1 修复 + 阶段V V.3.2 源头消除）。
+    /// <summary>组合守卫。
     /// 自持 <c>_io</c>/<c>_sup</c> 底层 guard 引用，DisposeAsync 用 <c>Interlocked.Exchange</c> 逐个取走，并按"先内后外"顺序（先 <c>_sup</c> 后 <c>_io</c>）dispose 底层 guard，底层异常忽略。
     /// V.3.2：owner 引用由 IoGateGuard/StreamingGuard 各自处理。
     /// </summary>
@@ -352,7 +352,7 @@ internal sealed class SessionIoGate
 
         public async System.Threading.Tasks.ValueTask DisposeAsync()
         {
-            // 阶段V V.3.2：owner 引用由底层 guard 自行处理。
+            // owner 引用由底层 guard 自行处理。
             var s = System.Threading.Interlocked.Exchange(ref _sup, null);
             if (s != null) { try { await s.DisposeAsync().ConfigureAwait(false); } catch { } }
             var io = System.Threading.Interlocked.Exchange(ref _io, null);

@@ -8,7 +8,7 @@
  */
 namespace TalteVik.Infrastructure.Sessions;
 
-/// <summary>i-1.1.2.3 阶段R R.2.3：三路使用权租约引用计数，从 <see cref="Connect"/> 巨型 partial 中抽出。
+/// <summary>三路使用权租约引用计数，从 <see cref="Connect"/> 巨型 partial 中抽出。
 /// 三租约 + 首 1<->首 0 触发对应 StateChanged 事件：
 /// ① HighSpeedStreamingLease（高速图 / 报文流写发送方使用权，驱动 <see cref="StateChanged.HighSpeedStreamingLeaseChanged"/>）；
 /// ② ProgramRunningLease（编程在途，驱动 <see cref="StateChanged.ProgramRunningLeaseChanged"/>）；
@@ -115,10 +115,10 @@ internal sealed class SessionLeaseState
     /// </summary>
     private enum LeaseKind { HighSpeedStreaming, ProgramRunning, LowSpeedGraph }
 
-    /// <summary>租约使用权守卫（阶段Q Q.11.1 修复：lease DisposeAsync 用 Interlocked.Exchange 守卫，防多次 Dispose 重入）。
+    /// <summary>租约使用权守卫（lease DisposeAsync 用 Interlocked.Exchange 守卫，防多次 Dispose 重入）。
     /// 自持 <c>owner</c> 引用与租约种类，DisposeAsync 走 Interlocked.Exchange 把 owner 置 null 后再递减 depth + 触发 <see cref="StateChanged"/>，
     /// 杜绝多次 Dispose 重入时 <see cref="SessionLeaseState"/> 反复通知 UI 的退化。同 <c>_disposed</c> 哨兵的原子防重入设计。
-    /// DisposeAsync 不用 `using var`/`using await` wrapper 镜像 Dispose（阶段Q Legion #2 守卫：同步 inline DisposeAsync，anti-pattern 已检）。
+    /// DisposeAsync 不用 `using var`/`using await` wrapper 镜像 Dispose（同步 inline DisposeAsync）。
     /// 担保：种类单调
     ///   HighSpeedStreaming / ProgramRunning / LowSpeedGraph 三种租约各自独立引用计数，与连接生命周期一一对应；
     /// 担保：重入幂等

@@ -13,7 +13,7 @@ using TalteVik.Domain.ValueObjects.Drivers;
 namespace TalteVik.Infrastructure.Sessions;
 
 /// <summary>全参数缓存 + 跳号 slot 与「全读/缓存同步」发布标志。
-/// 原位于 <c>Connect</c> partial thread.05.cs，零语义变更下沉（阶段T T.1.1 / 阶段P P.3 / 阶段U）。</summary>
+/// 原位于 <c>Connect</c> partial，零语义变更下沉。</summary>
 internal sealed class SessionParameterCache
 {
     /// <summary>
