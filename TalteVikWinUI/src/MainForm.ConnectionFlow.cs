@@ -302,7 +302,7 @@ namespace TalteVik.WinUI
                         {
                             // ConnectedOnline is the flag the close handler reads to choose
                             // between finishing and restoring the wizard.
-                            await RunDialogConnectAsync(view, config, view.GoToModelOnConnected, (Action<bool>)view.SetUiEnabled, onConnected: () => view.ConnectedOnline = true, onFailed: () => view.ConnectedOnline = false);
+                            await RunDialogConnectAsync(view, config, view.GoToModelOnConnected, view.SetUiEnabled, onConnected: () => view.ConnectedOnline = true, onFailed: () => view.ConnectedOnline = false);
                         };
                         return view;
                     },
@@ -334,7 +334,7 @@ namespace TalteVik.WinUI
                         {
                             // Only a successful serial connection is remembered by the view model,
                             // before the online flag is set.
-                            await RunDialogConnectAsync(view, config, view.GoToModelOnConnected, (Action<bool>)view.SetUiEnabled, onConnected: () => { vm.RememberSuccessfulConnection(config); view.ConnectedOnline = true; }, onFailed: () => view.ConnectedOnline = false);
+                            await RunDialogConnectAsync(view, config, view.GoToModelOnConnected, view.SetUiEnabled, onConnected: () => { vm.RememberSuccessfulConnection(config); view.ConnectedOnline = true; }, onFailed: () => view.ConnectedOnline = false);
                         };
                         return view;
                     },

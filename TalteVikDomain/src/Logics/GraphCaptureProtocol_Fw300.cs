@@ -391,8 +391,7 @@ namespace TalteVik.Domain.Logics
         {
             int main = fw.Main;
             int sub = fw.Sub;
-            var fch0 = fw.SubChar0;
-            int suffixRank = FirmwareVersion.SuffixRank(fch0);
+            int suffixRank = FirmwareVersion.SuffixRank(fw.SubChar0);
 
             // FW 301.1x: no suffix, or a suffix ranked at or above 'M'
             if (main == 301 && sub == 1 &&

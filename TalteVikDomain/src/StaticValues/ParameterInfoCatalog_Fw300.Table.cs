@@ -171,11 +171,10 @@ public static partial class ParameterInfoCatalog_Fw300
 			{
 				var key = (ParamContents_Fw300)((uint)first + (uint)k);
 				var item = k;
-				var set = setNo;
 				// 263 lies past the 200-262 band of InferGroup, so the group is given.
 				Add(key, ctx => HasGain(ctx, item)
 					? Make((int)key, new ParamRange(0, gainMax[item]), "", "0", UiHint.None,
-						string.Format(ParamInfo_Gain_Name_Format, gainNames[item](), set),
+						string.Format(ParamInfo_Gain_Name_Format, gainNames[item](), setNo),
 						gainDescs[item](), allIf, ParameterGroup.ControlGain)
 					: MakeReservedInfo((int)key, ctx));
 			}

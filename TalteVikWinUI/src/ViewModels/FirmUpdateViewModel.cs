@@ -680,7 +680,6 @@ public sealed class FirmUpdateViewModel : INotifyPropertyChanged
         res ??= new FirmwareUpdateResult(false, "", TargetKind, null, null);
 
         var compare = BuildFw427CompareLine(res);
-        var brief = compare;
         var compareWithBreak = string.IsNullOrWhiteSpace(compare) ? "" : compare + "\r\n";
 
         // MC200 success uses the compare line without a trailing break; MC300 success and failure
@@ -693,7 +692,7 @@ public sealed class FirmUpdateViewModel : INotifyPropertyChanged
                     string.Format(
                         CultureInfo.CurrentUICulture,
                         AppText.Dialog_FwResult_Success_Mc200_Format,
-                        brief),
+                        compare),
                     true);
             }
 

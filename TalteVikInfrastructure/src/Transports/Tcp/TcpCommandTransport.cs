@@ -185,8 +185,7 @@ public sealed class TcpCommandTransport : ICommandTransport, IAsyncDisposable
         }
 
         // ReadTimeoutMs also becomes the default per-command timeout, floored at 1.
-        var t = new TcpCommandTransport(client, stream, endpointText, Math.Max(1, cfg.ReadTimeoutMs));
-        return t;
+        return new TcpCommandTransport(client, stream, endpointText, Math.Max(1, cfg.ReadTimeoutMs));
     }
 
     /// <summary>
