@@ -28,6 +28,7 @@ using System.Drawing;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using TalteVik.Domain.StaticValues;
 
 #pragma warning disable WFO1000
 
@@ -373,9 +374,9 @@ namespace TalteVik.WinUI
             {
                 Active = true,
                 ShowAlways = true,
-                AutoPopDelay = 20000,
-                InitialDelay = 300,
-                ReshowDelay = 100
+                AutoPopDelay = AppRuntimeConfig.UiToolTip.ExtendedVisibleMs,
+                InitialDelay = AppRuntimeConfig.UiToolTip.InitialShowDelayMs,
+                ReshowDelay = AppRuntimeConfig.UiToolTip.ReshowDelayMs
             };
         }
 

@@ -571,7 +571,7 @@ namespace TalteVik.WinUI
             /// </summary>
             private static ProgramDefinition CreateFallbackProgram()
             {
-                var lines = new ProgramLine[200];
+                var lines = new ProgramLine[ProgramDefinition.MaxLines];
                 for (int i = 0; i < lines.Length; i++)
                     lines[i] = new ProgramLine(i + 1, default(ProgramLineMode), "", "", default(ProgramFinishMode));
 

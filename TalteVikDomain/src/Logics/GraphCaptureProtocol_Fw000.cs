@@ -8,6 +8,7 @@
 using TalteVik.Domain.Language;
 using TalteVik.Domain.Repositories.Drivers;
 using TalteVik.Domain.Repositories.Sessions;
+using TalteVik.Domain.StaticValues;
 
 namespace TalteVik.Domain.Logics;
 
@@ -59,7 +60,7 @@ public sealed class GraphCaptureProtocol_Fw000 : IGraphCaptureProtocol
         // high-speed start, which throws in that case.
         if (port == null) return;
         await using var _ = await commands.EnterIoAsync(ct).ConfigureAwait(false);
-        await Write120WithRetryAsync(commands, port, 17, ct).ConfigureAwait(false);
+        await Write120WithRetryAsync(commands, port, AppRuntimeConfig.GraphProtocolFw000.StartRealtimeValue, ct).ConfigureAwait(false);
     }
 
     /// <summary>
@@ -73,8 +74,8 @@ public sealed class GraphCaptureProtocol_Fw000 : IGraphCaptureProtocol
         if (port == null) return;
         await using var _ = await commands.EnterIoAsync(ct).ConfigureAwait(false);
         // If clearing (32) still fails after its retries, the stop (2) is never sent.
-        await Write120WithRetryAsync(commands, port, 32, ct).ConfigureAwait(false); // データクリア
-        await Write120WithRetryAsync(commands, port, 2, ct).ConfigureAwait(false);  // 停止
+        await Write120WithRetryAsync(commands, port, AppRuntimeConfig.GraphProtocolFw000.StopRealtimeValue1, ct).ConfigureAwait(false); // データクリア
+        await Write120WithRetryAsync(commands, port, AppRuntimeConfig.GraphProtocolFw000.StopRealtimeValue2, ct).ConfigureAwait(false);  // 停止
     }
 
     private async Task<IAsyncDisposable> BeginHighSpeedCoreAsync(
@@ -103,7 +104,7 @@ public sealed class GraphCaptureProtocol_Fw000 : IGraphCaptureProtocol
                         // to retry.
                         var port = info.CurrentDriverPort
                             ?? throw new InvalidOperationException(AppText.Err_DriverPortNotAvailable);
-                        await Write120WithRetryAsync(commands, port, 17, ct).ConfigureAwait(false);
+                        await Write120WithRetryAsync(commands, port, AppRuntimeConfig.GraphProtocolFw000.StartRealtimeValue, ct).ConfigureAwait(false);
                     }
                     catch
                     {
@@ -160,8 +161,8 @@ public sealed class GraphCaptureProtocol_Fw000 : IGraphCaptureProtocol
                     // With no port, nothing is written, but the lease is still released.
                     if (port != null)
                     {
-                        await Write120WithRetryAsync(commands, port, 32, ct).ConfigureAwait(false); // データクリア
-                        await Write120WithRetryAsync(commands, port, 2, ct).ConfigureAwait(false);  // 停止
+                        await Write120WithRetryAsync(commands, port, AppRuntimeConfig.GraphProtocolFw000.StopRealtimeValue1, ct).ConfigureAwait(false); // データクリア
+                        await Write120WithRetryAsync(commands, port, AppRuntimeConfig.GraphProtocolFw000.StopRealtimeValue2, ct).ConfigureAwait(false);  // 停止
                     }
                 }
                 finally

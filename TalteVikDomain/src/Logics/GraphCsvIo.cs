@@ -126,7 +126,7 @@ public static class GraphCsvIo
                     sb.Append(',');
                     // The cell stays empty when the sample has no display array, the array has
                     // fewer than 9 values, or the signal is outside 0..10 or beyond the array.
-                    if (d == null || d.Length < 9 || (uint)sig >= 11 || sig >= d.Length) continue;
+                    if (d == null || d.Length < 9 || (uint)sig >= SIG_COUNT || sig >= d.Length) continue;
                     sb.Append(FormatCsvDisplayValue(sig, d[sig]));
                 }
                 sw.WriteLine(sb.ToString());

@@ -41,7 +41,7 @@ public abstract class Mc200PollingParserBase
     /// <summary>
     /// This evaluates to 5; the Math.Max keeps the averager window at one or more.
     /// </summary>
-    private static readonly int PositionAverageWindow = Math.Max(1, 5);
+    private static readonly int PositionAverageWindow = Math.Max(1, ParameterSkipCatalog.DefaultPositionAverageWindow);
 
     // $E の生値に移動平均を適用する。
     private readonly PositionAverager _posAvg = new(PositionAverageWindow);

@@ -25,7 +25,7 @@ public sealed class Parser_Mc300_Fw400
     /// Window size handed to PositionAverager at construction; it stays fixed for the life of the
     /// instance.
     /// </summary>
-    private const int PositionAverageWindow = 5;
+    private const int PositionAverageWindow = ParameterSkipCatalog.DefaultPositionAverageWindow;
     private readonly PositionAverager _posAvg;
 
     public Parser_Mc300_Fw400()

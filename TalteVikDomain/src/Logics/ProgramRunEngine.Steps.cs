@@ -699,8 +699,8 @@ public sealed partial class ProgramRunEngine
         if (p.Lines == null || p.Lines.Count == 0)
             return AppText.Err_Program_Empty;
 
-        var start = Math.Clamp(p.StartNo, 1, 200);
-        var end = Math.Clamp(p.EndNo, 1, 200);
+        var start = Math.Clamp(p.StartNo, 1, ProgramDefinition.MaxLines);
+        var end = Math.Clamp(p.EndNo, 1, ProgramDefinition.MaxLines);
         if (end < start)
             (start, end) = (end, start);
 

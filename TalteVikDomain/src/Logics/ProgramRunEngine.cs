@@ -356,13 +356,13 @@ public sealed partial class ProgramRunEngine
         // The range is clamped to 1..200 and swapped if reversed, the same way RunLoopAsync and
         // ValidateProgram bound it. For example, StartNo 250 with EndNo 0 gives 200 and 1, swapped
         // to 1..200.
-        var start = Math.Max(1, Math.Min(200, p.StartNo));
-        var end   = Math.Max(1, Math.Min(200, p.EndNo));
+        var start = Math.Max(1, Math.Min(ProgramDefinition.MaxLines, p.StartNo));
+        var end   = Math.Max(1, Math.Min(ProgramDefinition.MaxLines, p.EndNo));
         if (end < start)
             (start, end) = (end, start);
 
         var lines = p.Lines;
-        var max   = Math.Min(lines.Count, 200);
+        var max   = Math.Min(lines.Count, ProgramDefinition.MaxLines);
         // Indexes past the end of the list are not visited, so a short list simply ends the scan.
         for (var i = start - 1; i <= end - 1 && i < max; i++)
         {
@@ -383,8 +383,8 @@ public sealed partial class ProgramRunEngine
         ExecutionScope scope,
         CancellationToken ct)
     {
-        var start = Math.Max(1, Math.Min(200, req.Program.StartNo));
-        var end = Math.Max(1, Math.Min(200, req.Program.EndNo));
+        var start = Math.Max(1, Math.Min(ProgramDefinition.MaxLines, req.Program.StartNo));
+        var end = Math.Max(1, Math.Min(ProgramDefinition.MaxLines, req.Program.EndNo));
         if (end < start)
             (start, end) = (end, start);
 

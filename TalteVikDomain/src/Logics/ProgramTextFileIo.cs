@@ -67,7 +67,7 @@ public static class ProgramTextFileIo
 
         var h = ParseHeader(lines[0]);
         var ls = CreateBlankLines();
-        for (int line = 1, dataSlot = 0; line < lines.Count && dataSlot < 200; line++, dataSlot++)
+        for (int line = 1, dataSlot = 0; line < lines.Count && dataSlot < ProgramDefinition.MaxLines; line++, dataSlot++)
         {
             var raw = lines[line];
             if (string.IsNullOrWhiteSpace(raw))
@@ -133,7 +133,7 @@ public static class ProgramTextFileIo
         var ls = CreateBlankLines();
         // The loop runs while a held-over number is pending or lines remain, and a partial final
         // group yields a step with empty fields.
-        for (int i = 0; (speedMerged is not null || p < lines.Count) && i < 200; i++)
+        for (int i = 0; (speedMerged is not null || p < lines.Count) && i < ProgramDefinition.MaxLines; i++)
         {
             string noS;
             if (speedMerged is not null)
@@ -191,7 +191,7 @@ public static class ProgramTextFileIo
             .Append(u)
             .AppendLine();
         var ls = def.Lines;
-        for (int i = 0; i < 200; i++)
+        for (int i = 0; i < ProgramDefinition.MaxLines; i++)
         {
             ProgramLine row = ls is not null && i < ls.Count
                 ? ls[i]
@@ -231,7 +231,7 @@ public static class ProgramTextFileIo
 
     private static ProgramLine[] CreateBlankLines()
     {
-        var a = new ProgramLine[200];
+        var a = new ProgramLine[ProgramDefinition.MaxLines];
         for (int i = 0; i < a.Length; i++)
         {
             a[i] = new ProgramLine(i + 1, ProgramLineMode.None, "", "", ProgramFinishMode.Inpos);
@@ -256,14 +256,14 @@ public static class ProgramTextFileIo
             end = 1;
         }
 
-        if (start > 200)
+        if (start > ProgramDefinition.MaxLines)
         {
-            start = 200;
+            start = ProgramDefinition.MaxLines;
         }
 
-        if (end > 200)
+        if (end > ProgramDefinition.MaxLines)
         {
-            end = 200;
+            end = ProgramDefinition.MaxLines;
         }
     }
 

@@ -465,7 +465,7 @@ public sealed class AsciiCommandDriverPort : IDriverPort
 
             if (attempt < AppRuntimeConfig.GraphStop.AttemptMax)
             {
-                await Task.Delay(20, ct).ConfigureAwait(false);
+                await Task.Delay(AppRuntimeConfig.GraphStop.AttemptDelayMs, ct).ConfigureAwait(false);
             }
         }
 
@@ -534,17 +534,17 @@ public sealed class AsciiCommandDriverPort : IDriverPort
             cmd.Equals("$G+", StringComparison.OrdinalIgnoreCase) ||
             cmd.Equals("$G*", StringComparison.OrdinalIgnoreCase))
         {
-            return 1000;
+            return AppRuntimeConfig.DriverCommand.MiddleReplyTimeoutMs;
         }
 
         if (cmd.Equals("$Z", StringComparison.OrdinalIgnoreCase) ||
             cmd.Equals("$S", StringComparison.OrdinalIgnoreCase) ||
             cmd.Equals("$r", StringComparison.OrdinalIgnoreCase))
         {
-            return 8000;
+            return AppRuntimeConfig.DriverCommand.SlowReplyTimeoutMs;
         }
 
-        return 300;
+        return AppRuntimeConfig.DriverCommand.NormalReplyTimeoutMs;
     }
 
     private async Task SendAckOrThrowAsync(string cmd, CancellationToken ct)

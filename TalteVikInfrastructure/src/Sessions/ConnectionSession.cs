@@ -1688,7 +1688,7 @@ namespace TalteVik.Infrastructure.Sessions {
             }
 
             try {
-                IAsyncDisposable? io = await _io.TryEnterForDisposeAsync(1500).ConfigureAwait(false);
+                IAsyncDisposable? io = await _io.TryEnterForDisposeAsync(AppRuntimeConfig.Session.DisposeWaitTimeoutMs).ConfigureAwait(false);
                 if (io != null) {
                     await using (io.ConfigureAwait(false)) {
                         if (HasLiveHandles()) {
@@ -1840,7 +1840,7 @@ namespace TalteVik.Infrastructure.Sessions {
             if (dp == null || snap == null)
                 return;
 
-            var cts = new CancellationTokenSource(millisecondsDelay: 800);
+            var cts = new CancellationTokenSource(millisecondsDelay: AppRuntimeConfig.GraphRestore.TimeoutMs);
             CancellationToken ct = cts.Token;
             ParameterSkipCatalog.ScanContext scanCtx = BuildScanContext(snap);
 

@@ -15,6 +15,7 @@ using TalteVik.Domain.Repositories.Transports;
 using TalteVik.Domain.ValueObjects.Drivers;
 using TalteVik.Infrastructure.Diagnostics;
 using System.Threading.Channels;
+using TalteVik.Domain.StaticValues;
 
 namespace TalteVik.Infrastructure.Sessions
 {
@@ -235,8 +236,8 @@ namespace TalteVik.Infrastructure.Sessions
             // The fast 10 ms cadence applies only while a transport exists, streaming is not
             // suppressed and a capture is active; otherwise the cadence is 100 ms.
             if (_runtime.CommandTransport == null || _runtime.IsStreamingSuppressed || !IsGraphCaptureActive())
-                return 100;
-            return 10;
+                return AppRuntimeConfig.StreamingWorker.IdlePollIntervalMs;
+            return AppRuntimeConfig.StreamingWorker.ActiveGraphPollIntervalMs;
         }
 
         /// <summary>ms 단위의 지연값을 타이머가 받아들일 수 있는 안전한 범위(1~int.Max)로 좁히거나 "예약 없음"(-1)으로 보낸다.</summary>
@@ -303,19 +304,19 @@ namespace TalteVik.Infrastructure.Sessions
                 if (!connected)
                 {
                     // 연결 끊김: 마지막 재연결 시도 시각부터 재연결 간격만큼 대기.
-                    long due = ComputeRetryDueMs(now, Interlocked.Read(ref _lastReconnectAttemptTickMs), 2500);
+                    long due = ComputeRetryDueMs(now, Interlocked.Read(ref _lastReconnectAttemptTickMs), AppRuntimeConfig.StreamingWorker.ReconnectAttemptIntervalMs);
                     soonest = Math.Min(soonest, due);
                 }
-                else if (rxAgeMs > 2500L)
+                else if (rxAgeMs > AppRuntimeConfig.StreamingWorker.ReconnectThresholdMs)
                 {
                     // 무활동(스트리밍 샘플, 폴링 응답 무관): 다음 재연결 시도 시각까지 대기.
-                    long due = ComputeRetryDueMs(now, Interlocked.Read(ref _lastReconnectAttemptTickMs), 2500);
+                    long due = ComputeRetryDueMs(now, Interlocked.Read(ref _lastReconnectAttemptTickMs), AppRuntimeConfig.StreamingWorker.ReconnectAttemptIntervalMs);
                     soonest = Math.Min(soonest, due);
                 }
                 else
                 {
                     // 무활동 판정 시각까지 대기.
-                    long toStaleThreshold = 2500L - rxAgeMs;
+                    long toStaleThreshold = AppRuntimeConfig.StreamingWorker.ReconnectThresholdMs - rxAgeMs;
                     soonest = Math.Min(soonest, toStaleThreshold <= 0 ? 1 : toStaleThreshold);
                 }
             }
@@ -504,8 +505,8 @@ namespace TalteVik.Infrastructure.Sessions
             long rx = RxAgeMs();
             // Examples: an age of 300 is online; 1200 is offline but not stale, so no reconnect
             // yet; 3000 is stale.
-            bool alive = rx <= 500;
-            bool stale = rx > 2500;
+            bool alive = rx <= AppRuntimeConfig.StreamingWorker.OfflineThresholdMs;
+            bool stale = rx > AppRuntimeConfig.StreamingWorker.ReconnectThresholdMs;
             SetOnline(alive);
 
             // ShouldAttemptReconnectNow is tested last because it stamps the attempt time when it
@@ -535,14 +536,14 @@ namespace TalteVik.Infrastructure.Sessions
                 if (_streamingOn)
                     await StopStreamingCoreAsync(CancellationToken.None).ConfigureAwait(false);
                 // RX age is read again because the stop above awaited I/O.
-                SetOnline(RxAgeMs() <= 500);
+                SetOnline(RxAgeMs() <= AppRuntimeConfig.StreamingWorker.OfflineThresholdMs);
                 ArmDeadline(ComputeNextDueMs(true, false, wantsRecovery, false, RxAgeMs()));
                 return;
             }
 
             // EnsureAndKickAsync checks its conditions again under the I/O scope.
             await EnsureAndKickAsync(token).ConfigureAwait(false);
-            SetOnline(RxAgeMs() <= 500);
+            SetOnline(RxAgeMs() <= AppRuntimeConfig.StreamingWorker.OfflineThresholdMs);
             ArmDeadline(ComputeNextDueMs(true, false, wantsRecovery, true, RxAgeMs()));
         }
 
@@ -698,7 +699,7 @@ namespace TalteVik.Infrastructure.Sessions
         /// <summary>장치 연결 재시도를 점검하는 시점인지 판정한다(최소 2.5초 주기).</summary>
         private bool ShouldAttemptReconnectNow()
         {
-            return ShouldAttemptNow(ref _lastReconnectAttemptTickMs, 2500);
+            return ShouldAttemptNow(ref _lastReconnectAttemptTickMs, AppRuntimeConfig.StreamingWorker.ReconnectAttemptIntervalMs);
         }
 
         /// <summary>

@@ -3,6 +3,8 @@
  * It returns once an attempt succeeds, the attempts run out or the token is cancelled, and it
  * never throws.
  */
+using TalteVik.Domain.StaticValues;
+
 namespace TalteVik.Infrastructure.Sessions;
 
 /// <summary>瞬态异常重试统一帮手（静态）。旧实现三份漂移副本合并：
@@ -26,7 +28,7 @@ internal static class SessionRetry
         System.Func<System.Threading.CancellationToken, System.Threading.Tasks.Task> action,
         System.Threading.CancellationToken ct)
     {
-        const int retryCount = 5;
+        const int retryCount = AppRuntimeConfig.Retry.RetryMax;
         for (var i = 0; i < retryCount; i++)
         {
             if (ct.IsCancellationRequested) return;
@@ -48,7 +50,7 @@ internal static class SessionRetry
             // delays, about 120 ms plus the time spent in the action.
             if (i == retryCount - 1) return;
             // A cancelled delay ends the loop quietly instead of throwing.
-            try { await System.Threading.Tasks.Task.Delay(30, ct).ConfigureAwait(false); }
+            try { await System.Threading.Tasks.Task.Delay(AppRuntimeConfig.Retry.RetryDelayMs, ct).ConfigureAwait(false); }
             catch { break; }
         }
     }

@@ -17,6 +17,7 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using WeifenLuo.WinFormsUI.Docking;
+using TalteVik.Domain.StaticValues;
 
 namespace TalteVik.WinUI.Themes
 {
@@ -966,9 +967,9 @@ namespace TalteVik.WinUI.Themes
 
         private static readonly ToolTip s_dockHintTip = new ToolTip
         {
-            AutoPopDelay = 8000,
-            InitialDelay = 300,
-            ReshowDelay = 100,
+            AutoPopDelay = AppRuntimeConfig.UiToolTip.StandardVisibleMs,
+            InitialDelay = AppRuntimeConfig.UiToolTip.InitialShowDelayMs,
+            ReshowDelay = AppRuntimeConfig.UiToolTip.ReshowDelayMs,
             ShowAlways = true
         };
 

@@ -367,8 +367,8 @@ public sealed class ProgramViewModel : IAsyncDisposable
     {
         // Text that does not parse falls back to 1 for start and 2 for end, and both are clamped
         // to 1..200. For example, "250" becomes 200 and "0" becomes 1.
-        int start = NormalizeInt(_startNo, 1, 1, 200);
-        int end = NormalizeInt(_endNo, 2, 1, 200);
+        int start = NormalizeInt(_startNo, 1, 1, ProgramDefinition.MaxLines);
+        int end = NormalizeInt(_endNo, 2, 1, ProgramDefinition.MaxLines);
         // Empty or invalid text gives 1, which is stored as 0. A UI value of "3" is stored as 2.
         int repeatUi = NormalizeInt(_replay, 1, 1, int.MaxValue);
         int repeatStored = Math.Max(0, repeatUi - 1);
@@ -377,7 +377,7 @@ public sealed class ProgramViewModel : IAsyncDisposable
         // Copies up to the first 200 lines and pads any gap with empty (None) lines numbered i+1.
         // Lines beyond 200 are dropped.
         ProgramLine[] src = _program.Lines?.ToArray() ?? Array.Empty<ProgramLine>();
-        ProgramLine[] fixed200 = new ProgramLine[200];
+        ProgramLine[] fixed200 = new ProgramLine[ProgramDefinition.MaxLines];
         for (int i = 0; i < fixed200.Length; i++)
         {
             fixed200[i] = i < src.Length
@@ -400,7 +400,7 @@ public sealed class ProgramViewModel : IAsyncDisposable
     {
         // The uint cast rejects negatives and values of 200 or more in one compare, because -1
         // becomes 4294967295.
-        if ((uint)index0 >= 200u)
+        if ((uint)index0 >= ProgramDefinition.MaxLines)
         {
             return;
         }
@@ -441,7 +441,7 @@ public sealed class ProgramViewModel : IAsyncDisposable
     {
         // Writes the trimmed value only. Unlike the mode edit, it neither bumps ProgramRevision
         // nor raises UiStateChanged.
-        if ((uint)index0 >= 200u)
+        if ((uint)index0 >= ProgramDefinition.MaxLines)
         {
             return;
         }
@@ -454,7 +454,7 @@ public sealed class ProgramViewModel : IAsyncDisposable
     /// <summary>ファイル I/O 用に速度を更新する。</summary>
     public void SetLineSpeed(int index0, string value)
     {
-        if ((uint)index0 >= 200u)
+        if ((uint)index0 >= ProgramDefinition.MaxLines)
         {
             return;
         }
@@ -481,7 +481,7 @@ public sealed class ProgramViewModel : IAsyncDisposable
     public void MoveLine(int fromIndex0, int toIndex0)
     {
         // Out-of-range or equal indexes are a no-op.
-        if ((uint)fromIndex0 >= 200u || (uint)toIndex0 >= 200u || fromIndex0 == toIndex0)
+        if ((uint)fromIndex0 >= ProgramDefinition.MaxLines || (uint)toIndex0 >= ProgramDefinition.MaxLines || fromIndex0 == toIndex0)
         {
             return;
         }
@@ -489,9 +489,9 @@ public sealed class ProgramViewModel : IAsyncDisposable
         ProgramLine[] src = _program.Lines?.ToArray() ?? Array.Empty<ProgramLine>();
         ProgramLine[] lines = src;
         // Pads to 200 lines first so both indexes are valid in the array that gets shifted.
-        if (lines.Length < 200)
+        if (lines.Length < ProgramDefinition.MaxLines)
         {
-            ProgramLine[] next = new ProgramLine[200];
+            ProgramLine[] next = new ProgramLine[ProgramDefinition.MaxLines];
             for (int k = 0; k < next.Length; k++)
             {
                 next[k] = k < lines.Length
@@ -531,7 +531,7 @@ public sealed class ProgramViewModel : IAsyncDisposable
     public void ToggleLineFinish(int index0)
     {
         // Any finish mode other than Inpos toggles to Inpos.
-        if ((uint)index0 >= 200u)
+        if ((uint)index0 >= ProgramDefinition.MaxLines)
         {
             return;
         }

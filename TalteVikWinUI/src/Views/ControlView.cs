@@ -21,6 +21,7 @@ using System.Windows.Forms;
 namespace TalteVik.WinUI.Views;
 
 using TalteVik.Domain.ValueObjects;
+using TalteVik.Domain.StaticValues;
 
 /// <summary>
 /// 制御パネル（ControlView）
@@ -106,9 +107,9 @@ public class ControlView : HighSpeedFocusAwareView
 	private readonly ToolTip _buttonHintTip =
 		new ToolTip
 		{
-			InitialDelay=300,
-			ReshowDelay=100,
-			AutoPopDelay=8000,
+			InitialDelay=AppRuntimeConfig.UiToolTip.InitialShowDelayMs,
+			ReshowDelay=AppRuntimeConfig.UiToolTip.ReshowDelayMs,
+			AutoPopDelay=AppRuntimeConfig.UiToolTip.StandardVisibleMs,
 			ShowAlways=true,
 		};
 

@@ -211,7 +211,7 @@ namespace TalteVik.WinUI.Views
 
             // Slot 0 matches paths[0] in RestoreRememberedFileSelections. Slots 1 and 2 are the
             // ISP and MAIN boxes.
-            WireRememberedFileSelection(tbUserBin, slot: 0, updateStartButton: true);
+            WireRememberedFileSelection(tbUserBin, slot: FirmUpdateViewModel.SlotUserBin, updateStartButton: true);
 
             // Single bin
             btnBrowseIspBin.Click += (_, __) =>
@@ -229,8 +229,8 @@ namespace TalteVik.WinUI.Views
                 await StartSingleAsync();
             };
 
-            WireRememberedFileSelection(tbIspBin, slot: 1, updateStartButton: true);
-            WireRememberedFileSelection(tbMainBin, slot: 2, updateStartButton: true);
+            WireRememberedFileSelection(tbIspBin, slot: FirmUpdateViewModel.SlotIspBin, updateStartButton: true);
+            WireRememberedFileSelection(tbMainBin, slot: FirmUpdateViewModel.SlotMainBin, updateStartButton: true);
 
             // Runs after the TextChanged handlers are attached, so each restored path saves itself
             // again and refreshes the start buttons.
@@ -932,9 +932,9 @@ namespace TalteVik.WinUI.Views
         private void RestoreRememberedFileSelections()
         {
             var paths = FirmUpdateViewModel.LoadRememberedPaths();
-            RestoreRememberedFileSelection(tbUserBin, paths.Length > 0 ? paths[0] : null);
-            RestoreRememberedFileSelection(tbIspBin, paths.Length > 1 ? paths[1] : null);
-            RestoreRememberedFileSelection(tbMainBin, paths.Length > 2 ? paths[2] : null);
+            RestoreRememberedFileSelection(tbUserBin, paths.Length > FirmUpdateViewModel.SlotUserBin ? paths[FirmUpdateViewModel.SlotUserBin] : null);
+            RestoreRememberedFileSelection(tbIspBin, paths.Length > FirmUpdateViewModel.SlotIspBin ? paths[FirmUpdateViewModel.SlotIspBin] : null);
+            RestoreRememberedFileSelection(tbMainBin, paths.Length > FirmUpdateViewModel.SlotMainBin ? paths[FirmUpdateViewModel.SlotMainBin] : null);
         }
 
         /// <summary>

@@ -695,7 +695,7 @@ public sealed partial class GraphPane : UserControl, IThemeAware
             int dy = Math.Abs(e.Y - _zoomStart.Y);
             if (!_zoomEngaged)
             {
-                if (dx >= 4 || dy >= 4) _zoomEngaged = true;
+                if (dx >= InteractionDragThresholdPx || dy >= InteractionDragThresholdPx) _zoomEngaged = true;
             }
             if (_zoomEngaged)
             {
@@ -716,7 +716,7 @@ public sealed partial class GraphPane : UserControl, IThemeAware
             int ady = Math.Abs(dy);
             if (!_panEngaged)
             {
-                if (adx >= 4 || ady >= 4)
+                if (adx >= InteractionDragThresholdPx || ady >= InteractionDragThresholdPx)
                 {
                     _panEngaged = true;
                     try { _chart.Cursor = Cursors.SizeAll; } catch { }

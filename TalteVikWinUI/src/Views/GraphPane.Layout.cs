@@ -166,7 +166,7 @@ public sealed partial class GraphPane : UserControl, IThemeAware
             return;
         }
         EnsureAlarmContextMenu();
-        if (!_seriesBySig.TryGetValue(9, out var series) || series == null)
+        if (!_seriesBySig.TryGetValue(AlarmSigIndex, out var series) || series == null)
         {
             return;
         }
@@ -239,7 +239,7 @@ public sealed partial class GraphPane : UserControl, IThemeAware
             var hasExpectedY = false;
             try
             {
-                expectedY = _toDisplay(9, code);
+                expectedY = _toDisplay(AlarmSigIndex, code);
                 hasExpectedY = !double.IsNaN(expectedY) && !double.IsInfinity(expectedY);
             }
             catch
@@ -297,8 +297,7 @@ public sealed partial class GraphPane : UserControl, IThemeAware
             // offsets and visibility.
             ann.Visible = false;
 
-            var created = ann;
-            _chart.Annotations.Add(created);
+            _chart.Annotations.Add(ann);
         }
 
         // The result is ignored because the out values are filled even on failure, falling back to

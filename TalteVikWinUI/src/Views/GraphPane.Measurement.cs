@@ -523,10 +523,10 @@ namespace TalteVik.WinUI.Views
             // once per 200 ms, and X-range updates and repaint at most once per 33 ms.
             bool doAuxiliaryRefresh =
                 _lastAuxiliaryRefreshTickMs == long.MinValue
-                || (nowMs - _lastAuxiliaryRefreshTickMs) >= 200;
+                || (nowMs - _lastAuxiliaryRefreshTickMs) >= LiveAuxiliaryRefreshIntervalMs;
             bool doPaintRefresh =
                 _lastPaintTickMs == long.MinValue
-                || (nowMs - _lastPaintTickMs) >= 33;
+                || (nowMs - _lastPaintTickMs) >= LiveUiUpdateIntervalMs;
 
             bool anyTrimmed = false;
 

@@ -132,7 +132,7 @@ namespace TalteVik.WinUI.Views
             // _alarmSelectable false, {3, 9, 3, 42} becomes {3}.
             _sel = (ordered ?? Enumerable.Empty<int>())
                 .Where(i => i >= 0 && i < _sigNames.Length)
-                .Where(i => _alarmSelectable || i != 9)
+                .Where(i => _alarmSelectable || i != AlarmSigIndex)
                 .Where(i => IsSigAvailable(i))
                 .Distinct()
                 .ToList();
@@ -296,8 +296,8 @@ namespace TalteVik.WinUI.Views
             {
                 // With no readable current range, the old view is taken as one window starting at
                 // the earliest browse time.
-                oldA = (double)_browseMinMs;
-                oldB = (double)(_browseMinMs + Math.Max(1, _windowMs));
+                oldA = _browseMinMs;
+                oldB = _browseMinMs + Math.Max(1, _windowMs);
             }
 
             long oldStart = (long)Math.Round(oldA);
@@ -487,7 +487,7 @@ namespace TalteVik.WinUI.Views
             // Index 9 is removed unless _alarmSelectable is set, the same rule SetSelection
             // applies.
             if (!_alarmSelectable)
-                ordered.RemoveAll(i => i == 9);
+                ordered.RemoveAll(i => i == AlarmSigIndex);
 
             _sel = ordered;
             MarkUnitMapDirty();
@@ -597,7 +597,7 @@ namespace TalteVik.WinUI.Views
         {
             // With fewer than four units on this side, every column is AxisStepPx wide; with four
             // or more, it narrows to the 40 px title offset.
-            if (a.ownUnitCount < 4) return (float)AxisStepPx;
+            if (a.ownUnitCount < 4) return AxisStepPx;
             return GetAxisTitleOffset(slot);
         }
 
@@ -723,7 +723,7 @@ namespace TalteVik.WinUI.Views
             {
                 for (int j = 0; j < n; j++)
                 {
-                    double v = t0 + step * (double)j;
+                    double v = t0 + step * j;
                     float y;
                     try { y = (float)ax.ValueToPixelPosition(v); }
                     catch { y = yBase - (float)((v - vMin) / (vMax - vMin)) * (yBase - yTop); }

@@ -77,7 +77,7 @@ namespace TalteVik.WinUI.Views
                         {
                             int sig = _sel[i];
                             if ((uint)sig >= (uint)_sigNames.Length) continue;
-                            if (!_alarmSelectable && sig == 9) continue;
+                            if (!_alarmSelectable && sig == AlarmSigIndex) continue;
                             if (IsSigAvailable(sig) && selected.Add(sig))
                                 order.Add(sig);
                         }
@@ -88,7 +88,7 @@ namespace TalteVik.WinUI.Views
                     // still listed, just unchecked.
                     for (int sig = 0; sig < _sigNames.Length; sig++)
                     {
-                        if (!_alarmSelectable && sig == 9) continue;
+                        if (!_alarmSelectable && sig == AlarmSigIndex) continue;
                         if (_hideUnavailableSignals && !IsSigAvailable(sig)) continue;
                         if (!selected.Contains(sig))
                             order.Add(sig);
@@ -486,7 +486,7 @@ namespace TalteVik.WinUI.Views
                 return false;
 
             Series s;
-            if (!_seriesBySig.TryGetValue(9, out s) || s == null)
+            if (!_seriesBySig.TryGetValue(AlarmSigIndex, out s) || s == null)
                 return false;
 
             if (s.Points == null || s.Points.Count == 0)

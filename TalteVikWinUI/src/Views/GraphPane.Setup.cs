@@ -93,11 +93,11 @@ namespace TalteVik.WinUI.Views
         /// Visible time span in milliseconds. The default of 15000 seeds _nudWindow, which keeps
         /// later values between 100 and 600000.
         /// </summary>
-        private int _windowMs = 15000;
+        private int _windowMs = DefaultWindowMs;
 
         // Auto-follow 윈도우(ms)
         // - _windowMs는 Auto-follow 중 pane간 동기화/표시 기준으로 사용됨
-        private int _userWindowMs = 15000;
+        private int _userWindowMs = DefaultWindowMs;
         private bool _drawXAxis = true;
 
         /// <summary>
@@ -632,7 +632,7 @@ namespace TalteVik.WinUI.Views
             {
                 for (int i = 0; i < _clb.Items.Count; i++)
                 {
-                    if (_clb.Items[i] is Item it && it.Index == 9)
+                    if (_clb.Items[i] is Item it && it.Index == AlarmSigIndex)
                     {
                         idx = i;
                         break;
@@ -679,7 +679,7 @@ namespace TalteVik.WinUI.Views
             {
                 for (int i = 0; i < _clb.Items.Count; i++)
                 {
-                    if (_clb.Items[i] is Item it && it.Index == 9)
+                    if (_clb.Items[i] is Item it && it.Index == AlarmSigIndex)
                     {
                         idx = i;
                         row = it;
@@ -701,9 +701,9 @@ namespace TalteVik.WinUI.Views
                 {
                     // A filtered copy replaces _sel, so any list already handed out is not
                     // changed.
-                    if (_sel != null && _sel.Contains(9))
+                    if (_sel != null && _sel.Contains(AlarmSigIndex))
                     {
-                        _sel = _sel.Where(i => i != 9).ToList();
+                        _sel = _sel.Where(i => i != AlarmSigIndex).ToList();
                         changed = true;
                     }
                 }
@@ -759,8 +759,8 @@ namespace TalteVik.WinUI.Views
                 // 이전에 분리해둔 row를 재삽입
                 var it = _alarmItemDetached ?? new Item
                 {
-                    Index = 9,
-                    Text = 9 < _sigNames.Length ? _sigNames[9] : UiText.GraphPane_Signal_Alarm
+                    Index = AlarmSigIndex,
+                    Text = AlarmSigIndex < _sigNames.Length ? _sigNames[AlarmSigIndex] : UiText.GraphPane_Signal_Alarm
                 };
 
                 // Enabling does nothing to the list while the item is still present. Otherwise the

@@ -16,6 +16,7 @@ using TalteVik.Domain.ValueObjects.Drivers;
 using TalteVik.Domain.Logics;
 using TalteVik.WinUI.ViewModels;
 using TalteVik.Domain.Runtime;
+using TalteVik.Domain.StaticValues;
 
 namespace TalteVik.WinUI.Views
 {
@@ -234,7 +235,7 @@ namespace TalteVik.WinUI.Views
         {
             // 33 ms gives about 30 ticks per second. UpdateCaptureMetricsDisplay's 200 ms window
             // therefore covers about six ticks.
-            _tmr.Interval = 33;
+            _tmr.Interval = AppRuntimeConfig.GraphView.LiveUiUpdateIntervalMs;
             // The handler is attached only here, and SetupTimer is called only from the
             // constructor, so it is never attached twice.
             _tmr.Tick += OnTimerTick;
@@ -580,7 +581,7 @@ namespace TalteVik.WinUI.Views
             _drain.Clear();
             // Drains at most 256 samples per tick, about 7,750 per second at 33 ms ticks. Hitting
             // the cap is what _capHitCount counts.
-            int drained = _vm.DrainSamples(_drain, 256);
+            int drained = _vm.DrainSamples(_drain, AppRuntimeConfig.GraphView.MaxPlotSamplesPerUiTick);
             // Panes are redrawn only when something arrived, so idle ticks cost one drain call.
             if (drained > 0)
             {
@@ -595,7 +596,7 @@ namespace TalteVik.WinUI.Views
             }
 
             // トリガ判定（1 tick あたり最大 512 件）
-            int budget = 512;
+            int budget = AppRuntimeConfig.GraphView.MaxTriggerSamplesPerUiTick;
             // The trigger queue is separate from the plot drain and capped at 512 samples per
             // tick. The budget is also used up by samples that are skipped.
             while (budget > 0 && _vm.TryDequeueTriggerSample(out var sample))
@@ -674,7 +675,7 @@ namespace TalteVik.WinUI.Views
                 _drainPeak = drainedThisTick;
             }
             // A tick that reached the 256 cap means the UI took as much as allowed in one tick.
-            if (drainedThisTick >= 256)
+            if (drainedThisTick >= AppRuntimeConfig.GraphView.MaxPlotSamplesPerUiTick)
             {
                 _capHitCount++;
             }

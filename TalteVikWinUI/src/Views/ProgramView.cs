@@ -45,7 +45,7 @@ namespace TalteVik.WinUI.Views
         private const int InitialGridLines = 20;
         /// <summary>
         /// Lower bound for every row-count clamp, so the grid never drops to zero rows. The upper
-        /// bound is the literal 200 used beside it.
+        /// bound is ProgramDefinition.MaxLines.
         /// </summary>
         private const int MinGridLines = 1;
 
@@ -110,7 +110,7 @@ namespace TalteVik.WinUI.Views
         /// Number of rows that loops may index: the row count capped at 200, the same cap used by
         /// every row-count clamp. Indexing Rows[i] below this value stays in range.
         /// </summary>
-        private int VisibleLineLimit => Math.Min(ContinueMovingDataGridView.Rows.Count, 200);
+        private int VisibleLineLimit => Math.Min(ContinueMovingDataGridView.Rows.Count, ProgramDefinition.MaxLines);
 
         /// <summary>
         /// Starts at -1, so the first RefreshGridIfProgramChanged sees a different non-negative
@@ -682,7 +682,7 @@ namespace TalteVik.WinUI.Views
         /// </summary>
         private void EnsureGridRowCountAtLeast(int want)
         {
-            want = Math.Clamp(want, MinGridLines, 200);
+            want = Math.Clamp(want, MinGridLines, ProgramDefinition.MaxLines);
 
             for (var i = ContinueMovingDataGridView.Rows.Count; i < want; i++)
             {
@@ -698,7 +698,7 @@ namespace TalteVik.WinUI.Views
         /// </summary>
         private void SetGridRowCountExact(int want)
         {
-            want = Math.Clamp(want, MinGridLines, 200);
+            want = Math.Clamp(want, MinGridLines, ProgramDefinition.MaxLines);
 
             var prevLoading = _gridLoading;
             _gridLoading = true;
@@ -757,7 +757,7 @@ namespace TalteVik.WinUI.Views
         /// </summary>
         private int ComputeDesiredRowCountMin()
         {
-            var want = Math.Clamp(ComputeRequiredLinesFromProgram(), MinGridLines, 200);
+            var want = Math.Clamp(ComputeRequiredLinesFromProgram(), MinGridLines, ProgramDefinition.MaxLines);
             if (want == 1 && _vm.GetLine(0).IsEmpty)
             {
                 want = InitialGridLines;
@@ -779,7 +779,7 @@ namespace TalteVik.WinUI.Views
                 want = InitialGridLines;
             }
 
-            return Math.Clamp(want, MinGridLines, 200);
+            return Math.Clamp(want, MinGridLines, ProgramDefinition.MaxLines);
         }
 
         /// <summary>
@@ -813,7 +813,7 @@ namespace TalteVik.WinUI.Views
             try
             {
                 var current = ContinueMovingDataGridView.Rows.Count;
-                SetGridRowCountExact(Math.Min(200, current + 1));
+                SetGridRowCountExact(Math.Min(ProgramDefinition.MaxLines, current + 1));
             }
             catch { }
         }
@@ -1963,9 +1963,7 @@ namespace TalteVik.WinUI.Views
             var p = ContinueMovingDataGridView.PointToClient(new Point(e.X, e.Y));
             var hit = ContinueMovingDataGridView.HitTest(p.X, p.Y);
 
-            var rawDropRow = hit.RowIndex;
-
-            var toRow = rawDropRow;
+            var toRow = hit.RowIndex;
             if (toRow < 0)
             {
                 toRow = ContinueMovingDataGridView.Rows.Count - 1;

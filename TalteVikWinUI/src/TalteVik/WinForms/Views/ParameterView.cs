@@ -164,9 +164,9 @@ namespace TalteVik.WinForms.Views {
             // Tooltip timings in milliseconds: a tip appears after 300, stays for 8000, and takes
             // 100 to move between neighbouring controls. ShowAlways lets hints appear even when
             // the form is not active.
-            this._hoverTip.AutoPopDelay = 8000;
-            this._hoverTip.InitialDelay = 300;
-            this._hoverTip.ReshowDelay = 100;
+            this._hoverTip.AutoPopDelay = TalteVik.Domain.StaticValues.AppRuntimeConfig.UiToolTip.StandardVisibleMs;
+            this._hoverTip.InitialDelay = TalteVik.Domain.StaticValues.AppRuntimeConfig.UiToolTip.InitialShowDelayMs;
+            this._hoverTip.ReshowDelay = TalteVik.Domain.StaticValues.AppRuntimeConfig.UiToolTip.ReshowDelayMs;
             this._hoverTip.ShowAlways = true;
 
             this.dgvParams.ShowCellToolTips = true;
