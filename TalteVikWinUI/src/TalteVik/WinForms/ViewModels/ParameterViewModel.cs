@@ -1271,13 +1271,14 @@ public sealed partial class ParameterViewModel : IDisposable
     /// <summary>
     /// 全パラ Write（フッター「送信」）。
     /// 読取専用・予約以外の全行を送信する。空欄の行があれば送信を中止する。
+    /// Returns false when nothing was sent (offline, no target rows or a blank row).
     /// </summary>
-    public async Task WriteAllAsync(IProgress<(int Done, int Total)>? progress, CancellationToken ct)
+    public async Task<bool> WriteAllAsync(IProgress<(int Done, int Total)>? progress, CancellationToken ct)
     {
         if (!HasIo)
         {
             await InvokeUiAsync(() => StatusText = (UiText.Parameter_Status_Offline)).ConfigureAwait(false);
-            return;
+            return false;
         }
 
         // Targets every writable, non-reserved row, not only dirty ones.
@@ -1288,7 +1289,7 @@ public sealed partial class ParameterViewModel : IDisposable
         if (targets.Length == 0)
         {
             await InvokeUiAsync(() => StatusText = (UiText.Parameter_Status_NoTransfer_NotImplemented)).ConfigureAwait(false);
-            return;
+            return false;
         }
 
         var items = new List<(int, string)>(targets.Length);
@@ -1300,7 +1301,7 @@ public sealed partial class ParameterViewModel : IDisposable
             if (value.Length == 0)
             {
                 await InvokeUiAsync(() => StatusText = (string.Format(CultureInfo.InvariantCulture, UiText.Parameter_Status_TransferAborted_Error_Format, r.DisplayNo, AppText.Err_Parameter_NotNumeric))).ConfigureAwait(false);
-                return;
+                return false;
             }
 
             items.Add((r.CanonicalNo, value));
@@ -1332,6 +1333,8 @@ public sealed partial class ParameterViewModel : IDisposable
 
             StatusText = (string.Format(CultureInfo.InvariantCulture, UiText.Parameter_Status_Transfer_Format, ok, items.Count));
         }).ConfigureAwait(false);
+
+        return true;
     }
 
     /// <summary>選択中の 1 行を送る（番号指定の Write に相当）。Dirty でなければ送らない。</summary>
@@ -1444,10 +1447,9 @@ public sealed partial class ParameterViewModel : IDisposable
         // 未送信の変更を Save より前に送り、Save に反映されるようにする。
         if (HasUnsentDirtyTargets())
         {
-            await WriteAllAsync(null, ct).ConfigureAwait(false);
-            // WriteAllAsync sends nothing while a writable row is blank and leaves its abort
-            // status; saving then would report completion for edits that never reached the drive.
-            if (_allRows.Any(r => !r.IsReadOnly && !r.IsReservedByMaker && (r.Value ?? "").Trim().Length == 0))
+            // A send aborted by a blank row leaves its abort status; saving then would report
+            // completion for edits that never reached the drive.
+            if (!await WriteAllAsync(null, ct).ConfigureAwait(false))
             {
                 return;
             }
