@@ -227,16 +227,26 @@ internal sealed class SessionIoGate
         }
         catch
         {
-            // Undoes this call's increment. If no holders remain, a count below zero is brought back
-            // to zero and the end of suppression is announced here, since no guard exists to do it later.
-            var remaining = System.Threading.Interlocked.Decrement(ref _suppressDepth);
-            if (remaining <= 0)
+            // Undoes this call's increment. If no holders remain, the end of suppression is
+            // announced here, since no guard exists to do it later.
+            if (ReleaseSuppressDepth())
             {
-                if (remaining < 0) System.Threading.Interlocked.CompareExchange(ref _suppressDepth, 0, remaining);
                 _raiseStreamingSuppressionChanged(false);
             }
             throw;
         }
+    }
+
+    /// <summary>
+    /// Lowers the suppression count by one and returns true when no holder remains. A count that
+    /// went below zero is brought back to zero, without overwriting a count raised meanwhile by
+    /// another caller.
+    /// </summary>
+    private bool ReleaseSuppressDepth()
+    {
+        var remaining = System.Threading.Interlocked.Decrement(ref _suppressDepth);
+        if (remaining < 0) System.Threading.Interlocked.CompareExchange(ref _suppressDepth, 0, remaining);
+        return remaining <= 0;
     }
 
     private async System.Threading.Tasks.Task ResumeAfterSuppressionAsync(bool restoreHighSpeedGraph)
@@ -325,11 +335,7 @@ internal sealed class SessionIoGate
             if (o == null) return;
             // Example: with depth 2, the first dispose lowers it to 1 and returns. The second
             // lowers it to 0, resets it, notifies false and resumes streaming.
-            var remaining = System.Threading.Interlocked.Decrement(ref o._suppressDepth);
-            if (remaining > 0) return;
-            // Brings the count back to zero before notifying if the decrement went below it,
-            // without overwriting a count raised meanwhile by another caller.
-            if (remaining < 0) System.Threading.Interlocked.CompareExchange(ref o._suppressDepth, 0, remaining);
+            if (!o.ReleaseSuppressDepth()) return;
             o._raiseStreamingSuppressionChanged(false);
             await o.ResumeAfterSuppressionAsync(_restoreHighSpeedGraph).ConfigureAwait(false);
         }
