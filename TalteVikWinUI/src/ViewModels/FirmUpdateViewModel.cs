@@ -459,26 +459,31 @@ public sealed class FirmUpdateViewModel : INotifyPropertyChanged
             try
             {
                 // FirmUpdate開始通知を送った場合は、modeの実行結果に関係なく終了通知を必ず送る
-                if (result is { Success: true } && requestPowerResetAfterAsync is not null)
+                try
                 {
-                    await requestPowerResetAfterAsync();
-                }
-                // Read-back after a successful MC200 write tries for up to 8 seconds with 800 ms
-                // per attempt; values already in the result win over the probed ones.
-                if (result is { Success: true } && TargetKind != DriverKind.MC300)
-                {
-                    // メインfwアップデート後、数秒リトライしてヘッダーへ表示する。
-                    var firmwareAfterFromUser = await ProbeMc200Firmware427UntilAsync(totalMs: 8000, onceTimeoutMs: 800, ct: ct);
-                    result = result with
+                    if (result is { Success: true } && requestPowerResetAfterAsync is not null)
                     {
-                        FirmwareBefore = result.FirmwareBefore ?? firmwareBefore,
-                        FirmwareAfter = result.FirmwareAfter ?? firmwareAfterFromUser
-                    };
+                        await requestPowerResetAfterAsync();
+                    }
+                    // Read-back after a successful MC200 write tries for up to 8 seconds with
+                    // 800 ms per attempt; values already in the result win over the probed ones.
+                    if (result is { Success: true } && TargetKind != DriverKind.MC300)
+                    {
+                        // メインfwアップデート後、数秒リトライしてヘッダーへ表示する。
+                        var firmwareAfterFromUser = await ProbeMc200Firmware427UntilAsync(totalMs: 8000, onceTimeoutMs: 800, ct: ct);
+                        result = result with
+                        {
+                            FirmwareBefore = result.FirmwareBefore ?? firmwareBefore,
+                            FirmwareAfter = result.FirmwareAfter ?? firmwareAfterFromUser
+                        };
+                    }
                 }
-
-                if (fwUpdateStartCalled && _onFirmwareUpdateEndAsync is not null)
+                finally
                 {
-                    await _onFirmwareUpdateEndAsync();
+                    if (fwUpdateStartCalled && _onFirmwareUpdateEndAsync is not null)
+                    {
+                        await _onFirmwareUpdateEndAsync();
+                    }
                 }
 
                 if (result is { Success: true } && notifyPowerResetConfirmedAsync is not null)
@@ -602,26 +607,31 @@ public sealed class FirmUpdateViewModel : INotifyPropertyChanged
             try
             {
                 // FirmUpdate開始通知を送った場合は、mode実行結果に関係なく終了通知を必ず送る
-                if (result is { Success: true } && requestPowerResetAfterAsync is not null)
+                try
                 {
-                    await requestPowerResetAfterAsync();
-                }
-                // Unlike the user update, the read-back runs on every success because this path is
-                // MC200 only; IsMc300 would still make the probe return null.
-                if (result is { Success: true })
-                {
-                    // メインfwアップデート後、数秒リトライしてヘッダーへ表示する。
-                    var firmwareAfterFromUser = await ProbeMc200Firmware427UntilAsync(totalMs: 8000, onceTimeoutMs: 800, ct: ct);
-                    result = result with
+                    if (result is { Success: true } && requestPowerResetAfterAsync is not null)
                     {
-                        FirmwareBefore = result.FirmwareBefore ?? firmwareBefore,
-                        FirmwareAfter = result.FirmwareAfter ?? firmwareAfterFromUser
-                    };
+                        await requestPowerResetAfterAsync();
+                    }
+                    // Unlike the user update, the read-back runs on every success because this
+                    // path is MC200 only; IsMc300 would still make the probe return null.
+                    if (result is { Success: true })
+                    {
+                        // メインfwアップデート後、数秒リトライしてヘッダーへ表示する。
+                        var firmwareAfterFromUser = await ProbeMc200Firmware427UntilAsync(totalMs: 8000, onceTimeoutMs: 800, ct: ct);
+                        result = result with
+                        {
+                            FirmwareBefore = result.FirmwareBefore ?? firmwareBefore,
+                            FirmwareAfter = result.FirmwareAfter ?? firmwareAfterFromUser
+                        };
+                    }
                 }
-
-                if (fwUpdateStartCalled && _onFirmwareUpdateEndAsync is not null)
+                finally
                 {
-                    await _onFirmwareUpdateEndAsync();
+                    if (fwUpdateStartCalled && _onFirmwareUpdateEndAsync is not null)
+                    {
+                        await _onFirmwareUpdateEndAsync();
+                    }
                 }
 
                 if (result is { Success: true } && notifyPowerResetConfirmedAsync is not null)

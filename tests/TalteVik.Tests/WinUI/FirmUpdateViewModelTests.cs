@@ -45,4 +45,30 @@ public class FirmUpdateViewModelTests
             try { Directory.Delete(dir, true); } catch (IOException) { }
         }
     }
+
+    // A successful MC200 user update on the device stand-in whose power-reset prompt fails: the
+    // end hook still runs, so the session taken at the start is given back.
+    [Fact]
+    public async Task Mc200_update_gives_the_session_back_when_the_power_reset_prompt_fails()
+    {
+        using var device = new DeviceStandIn("3.03.02");
+        var bin = Path.Combine(Path.GetTempPath(), "taltevik-fw-" + Guid.NewGuid().ToString("N") + ".bin");
+        File.WriteAllBytes(bin, new byte[1000]);
+        try
+        {
+            int ended = 0;
+            var vm = new FirmUpdateViewModel(new DriverFirmwareUpdater(), device.SerialLink(), DriverKind.MC200,
+                () => Task.CompletedTask, () => { ended++; return Task.CompletedTask; });
+
+            var res = await vm.StartUserUpdateAsync(bin, null, null, () => Task.CompletedTask, () => Task.FromResult<string?>(null),
+                requestPowerResetAfterAsync: () => throw new InvalidOperationException("prompt failed"));
+
+            Assert.True(res.Success, res.Message);
+            Assert.Equal(1, ended);
+        }
+        finally
+        {
+            File.Delete(bin);
+        }
+    }
 }
