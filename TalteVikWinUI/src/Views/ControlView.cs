@@ -45,9 +45,9 @@ public class ControlView : HighSpeedFocusAwareView
 	// 押しっぱなし用キャンセル
 	private CancellationTokenSource _jogCts;
 	/// <summary>
-	/// Is 1 while a jog start is outstanding. EndJog swaps it to 0 with Interlocked.Exchange, so
-	/// only the first of several release paths (mouse up, capture loss, key up, hide) sends the
-	/// stop.
+	/// Is 1 while a jog started here may be turning, held or kept by the hold checkbox. EndJog
+	/// swaps it to 0 with Interlocked.Exchange, so only the first of several release paths (mouse
+	/// up, capture loss, key up, hide) sends the stop.
 	/// </summary>
 	private int _jogHolding; // 0/1
 
@@ -1003,10 +1003,10 @@ public class ControlView : HighSpeedFocusAwareView
 	}
 
 	/// <summary>
-	/// Always cancels a pending start. A stop is sent only if _jogHolding was 1, and then only when
-	/// forced or when the hold checkbox is unchecked; with hold checked, a normal release leaves
-	/// the motor turning. Example: with hold unchecked, a release swaps the flag from 1 to 0 and
-	/// sends a stop, and a second call finds 0 and sends nothing.
+	/// Always cancels a pending start. With hold checked, a normal release leaves the motor turning
+	/// and _jogHolding at 1, so a later forced stop (hide, close) still sends the stop. Otherwise a
+	/// stop is sent only if _jogHolding was 1. Example: with hold unchecked, a release swaps the
+	/// flag from 1 to 0 and sends a stop, and a second call finds 0 and sends nothing.
 	/// </summary>
 	private void EndJog(bool forceStop = false)
 	{
@@ -1015,14 +1015,14 @@ public class ControlView : HighSpeedFocusAwareView
 		CancelJogStart_NoThrow();
 
 		// forceStop=true: フォーカス喪失/起動時/フォーム停止時など「戻る保証」
-		// forceStop=false: 通常の離し/キーアップ（維持中は送らない）
+		// forceStop=false: 通常の離し/キーアップ（維持中は送らず、フラグも残す）
+		if(!forceStop && (JogHoldCheckBox?.Checked??false))
+			return;
+
 		if(Interlocked.Exchange(ref _jogHolding,0)!=0)
 		{
-			if(forceStop || !(JogHoldCheckBox?.Checked??false))
-			{
-				// 停止は busy でも飛ばす（押しっぱなし解除が最優先）
-				_ = RunAsync(() => _vm.JogStopAsync(CancellationToken.None),allowWhenBusy: true);
-			}
+			// 停止は busy でも飛ばす（押しっぱなし解除が最優先）
+			_ = RunAsync(() => _vm.JogStopAsync(CancellationToken.None),allowWhenBusy: true);
 		}
 	}
 

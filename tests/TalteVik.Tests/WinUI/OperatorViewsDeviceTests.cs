@@ -1,8 +1,11 @@
+using System.Reflection;
+using System.Windows.Forms;
 using TalteVik.Domain.Language;
 using TalteVik.Infrastructure.Sessions;
 using TalteVik.Infrastructure.Transports.Serial;
 using TalteVik.WinUI.Language;
 using TalteVik.WinUI.ViewModels;
+using TalteVik.WinUI.Views;
 using Xunit;
 using static TalteVik.Tests.WinUI.ConnectedDevice;
 
@@ -62,6 +65,37 @@ public class OperatorViewsDeviceTests
         Assert.Null(await vm.CounterClearAsync());
         Assert.True(d.State.Contains("R=0 E=0"), d.State);
         Assert.True(d.State.Contains("servo=on"), d.State);
+    }
+
+    // With "keep JOG running" checked, releasing the jog button leaves the motor turning, and
+    // closing the Control view stops it.
+    [Fact]
+    public async Task Control_view_stops_a_kept_jog_when_it_closes()
+    {
+        await using var d = await StartAsync();
+        var vm = new ControlViewModel(d.Session, d.Session, d.Session, d.Feed);
+        Assert.True(await Until(() => vm.Connected));
+        Assert.Null(await vm.ToggleServoAsync());
+        Assert.True(await Until(() => vm.ServoOn));
+        // The view lives on its own UI thread with a message loop, as in the program.
+        var made = new TaskCompletionSource<ControlView>();
+        var ui = new Thread(() => { var v = new ControlView(vm); _ = v.Handle; made.SetResult(v); Application.Run(); });
+        ui.SetApartmentState(ApartmentState.STA);
+        ui.Start();
+        var view = await made.Task;
+        T Field<T>(string name) => (T)typeof(ControlView).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(view)!;
+        void Mouse(string on) => view.Invoke((Action)(() => typeof(Control).GetMethod(on, BindingFlags.NonPublic | BindingFlags.Instance)!
+            .Invoke(Field<Control>("InstructionJogCWButton"), new object[] { new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) })));
+
+        view.Invoke((Action)(() => Field<CheckBox>("JogHoldCheckBox").Checked = true));
+        Mouse("OnMouseDown");
+        Assert.True(await Until(() => d.State.Contains("motion=Jog")), d.State);
+        Mouse("OnMouseUp");
+        await Task.Delay(300);
+        Assert.True(d.State.Contains("motion=Jog"), d.State);
+
+        view.Invoke((Action)(() => { view.Dispose(); Application.ExitThread(); }));
+        Assert.True(await Until(() => !d.State.Contains("motion=Jog")), d.State);
     }
 
     /// <summary>The motion checks, first failing one wins; the servo is off on the stand-in.</summary>
