@@ -455,6 +455,10 @@ public sealed class Mc300Streaming_Fw400 : IDriverStreamingPort, IAsyncDisposabl
         public const int POLL_DIN_MS = 200;
         public const int POLL_HIST_RETRY_MS = 200;
         public const int HIST_RETRY_MAX = 2;
+        /// <summary>
+        /// New alarm or limit bits are adopted once this many polls in a row have read them.
+        /// </summary>
+        private const int STATUS_STABLE_POLLS = 2;
 
         /// <summary>다음 History 조회 예약 Tick — 0이면 예약 없음</summary>
         public long NextHistoryTick;
@@ -500,8 +504,8 @@ public sealed class Mc300Streaming_Fw400 : IDriverStreamingPort, IAsyncDisposabl
 
         /// <summary>
         /// Compares the alarm and limit bits of the new word with the stored word and stores the
-        /// merged result as the new baseline. Candidate bits and count are back at zero whenever
-        /// the method returns.
+        /// merged result as the new baseline. Changed bits stay a candidate, and the stored bits
+        /// are kept, until STATUS_STABLE_POLLS polls in a row have read the same changed bits.
         /// </summary>
         public uint ApplyStatusWithStability(uint stRaw)
         {
@@ -523,13 +527,16 @@ public sealed class Mc300Streaming_Fw400 : IDriverStreamingPort, IAsyncDisposabl
                     StatusCandCount = 1;
                 }
 
-                stable = observed;
-                StatusCandBits = 0;
-                StatusCandCount = 0;
+                if (StatusCandCount >= STATUS_STABLE_POLLS)
+                {
+                    stable = observed;
+                    StatusCandBits = 0;
+                    StatusCandCount = 0;
+                }
             }
 
-            // Example: stored 0b011 and raw 0b101 give observed 0b100, which is adopted; kept is
-            // 0b001, so the result is 0b101.
+            // Example: stored 0b011 and raw 0b101 give observed 0b100, which is adopted on the
+            // second such poll; kept is 0b001, so the result is then 0b101.
             var kept = stRaw & ~MASK_ALARM_BITS;
             var applied = kept | stable;
             StatusStable = applied;
