@@ -218,7 +218,7 @@ public sealed class TcpCommandTransport : ICommandTransport, IAsyncDisposable
 
             try
             {
-                // Then discards bytes already waiting in the socket buffer.
+                // Then discards bytes the read loop has added since.
                 await ConsumeAvailableAsync().ConfigureAwait(false);
             }
             catch
@@ -236,32 +236,18 @@ public sealed class TcpCommandTransport : ICommandTransport, IAsyncDisposable
     }
 
     /// <summary>
-    /// Reads only as much as Available reports, so it returns once the socket buffer is empty and
-    /// never waits for more data. The bytes read are discarded; only the activity timestamp is
-    /// updated.
+    /// Discards what has arrived so far without waiting for more. The read loop is the stream's
+    /// only reader (a second read would split the incoming bytes with it and could wait for data
+    /// that never comes), so what has arrived is dropped from its buffer.
     /// </summary>
-    private async Task ConsumeAvailableAsync()
+    private Task ConsumeAvailableAsync()
     {
         // 只 drain 当前时刻已经到达的数据（不做长时间阻塞）
-        var buf = new byte[4096];
-        while (_client.Connected && _client.Available > 0)
+        lock (_gate)
         {
-            var toRead = Math.Min(buf.Length, _client.Available);
-            if (toRead <= 0) break;
-            int n;
-            try
-            {
-                n = await _stream.ReadAsync(buf.AsMemory(0, toRead), CancellationToken.None).ConfigureAwait(false);
-            }
-            catch
-            {
-                // 外部复位可能已经 cancel；此时退出即可
-                break;
-            }
-            // Zero bytes means the peer closed the connection.
-            if (n <= 0) break;
-            TouchRxActivityUtc(DateTime.UtcNow);
+            _rx.Clear();
         }
+        return Task.CompletedTask;
     }
 
     /// <summary>
@@ -868,8 +854,8 @@ public sealed class TcpCommandTransport : ICommandTransport, IAsyncDisposable
     }
 
     /// <summary>
-    /// Raised on the reading thread for every chunk, before it is parsed, and also for each read
-    /// discarded by ConsumeAvailableAsync; handler exceptions are swallowed.
+    /// Raised on the reading thread for every chunk, before it is parsed; handler exceptions are
+    /// swallowed.
     /// </summary>
     public event EventHandler<DateTime>? RxActivityUtcUpdated;
 
